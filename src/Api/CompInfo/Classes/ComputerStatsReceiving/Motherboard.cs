@@ -1,0 +1,54 @@
+using System.Management;
+using System.Runtime.Serialization.Json;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using System.Threading.Tasks;
+
+namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
+{
+    public class Motherboard
+    {
+        public string Manufacturer { get; set; }
+        public string Model { get; set; }
+        public string SerialNumber { get; set; }
+
+        [JsonIgnore]
+        public static string JsonResult 
+        {
+            get 
+            {
+                return motherboatdtoJson().Result;
+            }
+        }
+        private async static Task<string> motherboatdtoJson() 
+        {
+            string result = "";
+            try
+            {
+                ManagementObjectSearcher mo_20 = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BaseBoard");
+                ManagementObjectCollection moc = mo_20.Get();
+                Motherboard[] hws = new Motherboard[moc.Count];
+                int cntr = 0;
+                foreach (ManagementObject wmi_HD in moc)
+                {
+                    hws[cntr] = new Motherboard();
+
+                    try { hws[cntr].Manufacturer = wmi_HD.GetPropertyValue("Manufacturer").ToString() ?? ""; }
+                    catch { }
+
+                    try { hws[cntr].Model = wmi_HD.GetPropertyValue("Product").ToString() ?? ""; }
+                    catch { }
+
+                    try { hws[cntr].SerialNumber = wmi_HD.GetPropertyValue("SerialNumber").ToString() ?? ""; }
+                    catch { }
+
+                    cntr++;
+                }
+                result = JsonSerializer.Serialize(hws);
+            }
+            catch { }            
+            return result;
+        }
+
+    }
+}

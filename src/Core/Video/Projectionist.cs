@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+
+namespace Snitch.Core.Video
+{
+    /// <summary>
+    /// Splits buffers into fixed-size chunks and joins received packets back into one frame.
+    /// </summary>
+    public static class Projectionist
+    {
+        /// <summary>
+        /// Chunks of MaxSize bytes followed by one remainder chunk. Example: 2500 bytes at 1000
+        /// gives 1000, 1000, 500. An exact multiple still yields a trailing empty chunk, so 2000
+        /// gives 1000, 1000, 0. MaxSize must be positive.
+        /// </summary>
+        public static byte[][] Chunk(byte[] mass, int MaxSize)
+        {
+            int fullLenght = mass.Length / MaxSize;
+            byte[][] y = new byte[fullLenght + 1][];
+            int shift = 0;
+            for (int i = 0; i <= fullLenght; i++)
+            {
+
+                if (i == fullLenght)
+                {
+                    y[i] = new byte[mass.Length - shift];
+                    Array.Copy(mass, shift, y[i], 0, y[i].Length);
+                }
+                else
+                {
+
+                    y[i] = new byte[MaxSize];
+                    Array.Copy(mass, shift, y[i], 0, MaxSize);
+                }
+                shift += y[i].Length;
+            }
+            return y;
+        }
+
+        /// <summary>
+        /// Packets are joined in array order, so the caller must put them in Order sequence. A null
+        /// slot throws. An empty array throws when the last element is read.
+        /// </summary>
+        public static FrameBag CollectFrameBag(FramePacket[] FramePackets)
+        {
+            List<byte> ListEncodedImageBytes = new List<byte>();
+            ushort mtu = 0;
+            foreach (var packet in FramePackets)
+            {
+                if (packet != null)
+                {
+                    mtu = packet.MTU;
+                    ListEncodedImageBytes.AddRange(packet.ImageBytes);
+                }
+                else
+                {
+                    throw new Exception("loss packet");
+                }
+            }
+
+
+            return new FrameBag()
+            {
+                EncodedImageBytes = ListEncodedImageBytes.ToArray(),
+                KeyFrame = FramePackets[FramePackets.Length - 1].KeyFrame,
+                Sequence = FramePackets[FramePackets.Length - 1].Sequence
+            };
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using Snitch.Core.Abstractions;
+
+namespace Snitch.Core.Web.Request {
+    [Serializable]
+    public class FinishUdpSpeedTestRequest : IRequestData {
+        public byte[] data { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using Snitch.Core.Abstractions;
+using System;
+
+namespace Snitch.Core.Web.Request {
+    [Serializable]
+    public class GetPotralInfoRequest : IRequestData {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using Snitch.Core.Abstractions;
+
+namespace Snitch.Core.Web.Request {
+    [Serializable]
+    public class PrepareProgressBarRequest : IRequestData {
+        public Guid GuidSession { get; set; }
+        public Guid TransactionGuid { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using Snitch.Core.Abstractions;
+using System;
+
+namespace Snitch.Core.Web.Request {
+    [Serializable]
+    public class StopSessionRequest : IRequestData {
+        public ulong InitiatorID { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+using Snitch.Core.Abstractions;
+
+namespace Snitch.Core.Web.Request {
+    [Serializable]
+    public class WhatRequest : IRequestData {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using Snitch.Core.Abstractions;
+
+namespace Snitch.Core.Web.Response {
+    [Serializable]
+    public class HeartBeatResponse : IResponseData {
+        public bool NeedWhat { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using Snitch.Core.Abstractions;
+using System;
+
+namespace Snitch.Core.Web.Response {
+    [Serializable]
+    public class PingResponse : IResponseData {
+    }
+}

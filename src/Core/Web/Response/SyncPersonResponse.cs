@@ -1,0 +1,10 @@
+using Snitch.Api.User.Models;
+using Snitch.Core.Abstractions;
+using System;
+
+namespace Snitch.Core.Web.Response {
+    [Serializable]
+    public class SyncPersonResponse: IResponseData {
+        public SyncResponse SyncResponse { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using Snitch.Core.Abstractions;
+using System;
+
+namespace Snitch.Core.Web.Response {
+    [Serializable]
+    public class ToWorkerHSResponse : IResponseData {
+        public WebResponse WebResponse { get; set; }
+    }
+}
