@@ -1,5 +1,4 @@
 using DeviceId;
-using Net.Windows.ADSI.Lite.Connection;
 using System;
 using System.Management;
 using System.Runtime.Serialization.Json;

@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Net.Windows.ADSI.Lite.Connection;
 
 
 namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations

@@ -1,0 +1,21 @@
+using Newtonsoft.Json;
+using System.Text;
+
+namespace Snitch.Core.Utilities
+{
+    /// <summary>
+    /// Заворачивает объект в строку и обратно: JSON, затем Base64.
+    /// </summary>
+    public static class Dilettante
+    {
+        public static string Shifrovka<T>(T Object)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(Object)));
+        }
+
+        public static T DeShifrovka<T>(string text)
+        {
+            return JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(Convert.FromBase64String(text)));
+        }
+    }
+}
