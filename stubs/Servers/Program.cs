@@ -13,6 +13,7 @@ public static class Program
             stop.TrySetResult();
         };
 
+        using var ntp = NtpServer.Start(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 123));
         Console.WriteLine("Stand-in servers running; Ctrl+C stops");
         await stop.Task;
     }

@@ -36,6 +36,7 @@ public static class AppPath
     public static string LVRDPConfigFilePath { get; } = MainConfigPath + "\\LVRDPConfig.json";
     public static string UpdateStatusFilePath { get; } = MainConfigPath + "\\UpdateStatus.json";
     public static string ConnectionStringPath { get; } = MainConfigPath + "\\Ass.json";
+    public static string TaskListFilePath { get; } = MainConfigPath + "\\TaskList.json";
 
     public static string MainLogsPath { get; } = LiteViewerPath + "\\Logs";
     public static string ForemanLogsPath { get; } = MainLogsPath + "\\Foreman";

@@ -1,6 +1,7 @@
 using DotRas;
 using System.Net;
 using System.Text.Json;
+using Snitch.Api.CompInfo.Classes.VPNService;
 using LanteTia.Interfaces;
 using LanteTia.Models;
 
