@@ -360,7 +360,7 @@ namespace Snitch.Core.NFile
                 {
                     fileBag.Directory = false;
 
-                    FileStream fstream = File.Open(item.Path, FileMode.Open, FileAccess.Read);
+                    using FileStream fstream = File.Open(item.Path, FileMode.Open, FileAccess.Read);
                     FileInfo file = new FileInfo(item.Path);
                     fileBag.FileName = file.Name;
 
@@ -497,8 +497,9 @@ namespace Snitch.Core.NFile
 
         /// <summary>
         /// Returns the orders still missing for the bag. When none are missing, the bag is marked
-        /// done once and assembly starts on a separate task that is not awaited. Later calls for
-        /// that bag return an empty array.
+        /// done once and its packets are taken under the lock, so the next bag's packets start a new
+        /// list; the file is written on a separate task that is not awaited. Later calls for that
+        /// bag return an empty array.
         /// </summary>
         internal async Task<int[]> CheckFilePackets(Guid fileGuid, bool EndTransaction)
         {
@@ -513,7 +514,8 @@ namespace Snitch.Core.NFile
                     if (loss.Length == 0)
                     {
                         bagInfo.Sent = true;
-                        Task.Run(async () => { await CollectFile(PrepareFilePacket(bagInfo, EndTransaction)); });
+                        var bag = PrepareFilePacket(bagInfo, EndTransaction);
+                        Task.Run(async () => { await CollectFile(bag); });
                     }
                     return loss;
                 }
