@@ -172,7 +172,7 @@ namespace Snitch.Api.CompInfo.Classes.Software
             return false;
         }
 
-        public static async void UpdateUpdater(bool selfContained)
+        public static async Task UpdateUpdater(bool selfContained)
         {
             if (selfContained)
             {
