@@ -15,6 +15,7 @@ public class FileMasterTests : IDisposable
     private class Customer : IFinishMaster
     {
         public TaskCompletionSource<string> Finished = new();
+        public string Where = "Fail";
 
         public Task MasterFinish(Guid TransactionGuid, string downloadDirectory)
         {
@@ -22,7 +23,7 @@ public class FileMasterTests : IDisposable
             return Task.CompletedTask;
         }
 
-        public Task<string> AskWhere(string fileName) => Task.FromResult("Fail");
+        public Task<string> AskWhere(string fileName) => Task.FromResult(Where);
     }
 
     [Fact]
@@ -52,6 +53,22 @@ public class FileMasterTests : IDisposable
         // The code joins the folder and the name with a backslash, a plain file name character here.
         Assert.True(SpinWait.SpinUntil(() =>
             Same(a, download + "\\a.bin") && Same(b, download + "\\b.txt"), 5000));
+    }
+
+    [Fact]
+    public async Task AskWhere_ObjectIsWrittenWhereTheCustomerSays()
+    {
+        var bags = FileMaster.PackagingObject("clipboard text", "t.txt", 8);
+        var info = FileMaster.GetTransactionInfo(Guid.NewGuid(), bags);
+        // The answer is a Windows path: the folder is the text before its last backslash.
+        var customer = new Customer { Where = root + "/chosen\\t.txt" };
+        var receiver = new FileMaster(root, info.TransactionGuid, customer, info.fileBagInfos);
+
+        bags[0].FilePackList.ForEach(receiver.HandlingPacket);
+        Assert.Empty(await receiver.CheckFilePackets(bags[0].FileGuid, true));
+
+        Assert.Equal(root + "/chosen", await customer.Finished.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.Equal("clipboard text", File.ReadAllText(customer.Where, Encoding.Unicode));
     }
 
     private static bool Same(string source, string copy)
