@@ -1,20 +1,16 @@
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO.Compression;
-using System.Text;
 using Snitch.Api.CompInfo.Classes.Software;
 using Snitch.Core.Config;
 using Xunit;
 
 namespace Snitch.Tests.Files;
 
-[CollectionDefinition("Install layout", DisableParallelization = true)]
-public class InstallLayoutCollection { }
-
 /// <summary>
 /// The install layout is built from AppPath; on Linux its backslash paths are names in the working folder.
 /// </summary>
-[Collection("Install layout")]
+[Collection("AppPath")]
 public class SoftwareTests : IDisposable
 {
     private static readonly string Root = AppPath.LiteViewerPath;
@@ -51,6 +47,7 @@ public class SoftwareTests : IDisposable
             zip.CreateEntryFromFile(Dll(typeof(SoftVersions)), "Lib.dll");
             if (withUpdater)
             {
+                // The updater is an executable script that records the arguments it was started with.
                 var updater = zip.CreateEntry("Updater.exe");
                 updater.ExternalAttributes = Convert.ToInt32("100755", 8) << 16;
                 using var writer = new StreamWriter(updater.Open());
