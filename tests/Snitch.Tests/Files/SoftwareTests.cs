@@ -113,6 +113,11 @@ public class SoftwareTests : IDisposable
         UpdateManager.CheckPath(true);
         Assert.Empty(SoftwareVersions.GetSelfContainedUpdateVersions());
         Assert.True(UpdateManager.UnpackingUpdate(new SoftFileModel { Module = "BoundPack64", FileArray = Pack(false) }));
+        // A single file lands in the update folder ("/" here: the code adds a backslash, a name character),
+        // and a path leading out of it is refused.
+        Assert.True(UpdateManager.UnpackingUpdate(new SoftFileModel { Module = "Client", Path = "/", Name = "Note.txt", FileArray = new byte[] { 1 } }));
+        Assert.True(File.Exists(Root + "\\Temp\\Update/\\Note.txt"));
+        Assert.False(UpdateManager.UnpackingUpdate(new SoftFileModel { Module = "Client", Path = "/..", Name = "Out.txt", FileArray = new byte[] { 1 } }));
 
         await UpdateManager.UpdateUpdater(true);
 
