@@ -37,6 +37,8 @@ public class FileMasterTests : IDisposable
         var bags = FileMaster.PackagingFiles(FileMaster.GetFileList(new List<string> { a, b }), 1000);
         var info = FileMaster.GetTransactionInfo(Guid.NewGuid(), bags);
         var customer = new Customer();
+        // The code joins the folder and the name with a backslash, a plain name character here: the
+        // trailing separator keeps the files inside the folder.
         var download = Path.Combine(root, "dl") + "/";
         var receiver = new FileMaster(download, info.TransactionGuid, customer, info.fileBagInfos);
 
@@ -50,7 +52,6 @@ public class FileMasterTests : IDisposable
         Assert.Empty(await receiver.CheckFilePackets(bags[1].FileGuid, bags[1].EndTransaction));
 
         Assert.Equal(download, await customer.Finished.Task.WaitAsync(TimeSpan.FromSeconds(10)));
-        // The code joins the folder and the name with a backslash, a plain file name character here.
         Assert.True(SpinWait.SpinUntil(() =>
             Same(a, download + "\\a.bin") && Same(b, download + "\\b.txt"), 5000));
     }
