@@ -1,0 +1,31 @@
+// Writes, in the work folder (the current directory), the settings that point the program at the
+// stand-in servers on this machine: the encrypted ConnectionSettings.json of the Global connector, the
+// address book's address packs, and the installed-files layout whose file versions SoftwareVersions reads
+// (copies of the program's own assembly). Run by stubs/setup.sh as `Servers setup`.
+using Snitch.Api;
+using Snitch.Api.User;
+using Snitch.Api.User.Models;
+using Snitch.Client.Service;
+using Snitch.Core.Config;
+using Snitch.Core.Utilities;
+
+namespace Servers;
+
+public static class Setup
+{
+    public static void WriteSettings()
+    {
+        var api = new ConnectionInfoModel { IP = ApiServer.Setting("SNITCH_API_HOST", "127.0.0.1"), Port = int.Parse(ApiServer.Setting("SNITCH_API_PORT", "17443")) };
+        new FileSaver(Connector.GlobalPath).SaveToFile(new ConnectionSettingsModel(api.IP, api.Port.ToString()) { FileName = ConnectionSettingsModel.FileNameToSave });
+
+        var file = AppPath.MainConfigPath + AddressStorage.FileName;
+        var book = File.Exists(file) ? Dilettante.DeShifrovka<AddressStorage>(File.ReadAllText(file)) : new AddressStorage();
+        book.LVIDAdrresses = book.GlobalApiAdrresses = book.LocalApiAdrresses = book.LVUCAdrresses =
+            Dilettante.Shifrovka(new AddressPack { Adrresses = new[] { api } });
+        File.WriteAllText(file, Dilettante.Shifrovka(book));
+
+        Directory.CreateDirectory(AppPath.LiteViewerPath);
+        foreach (var exe in new[] { AppPath.ClientPath, AppPath.LiteViewerPath + "\\Service\\" + AppPath.ServiceName + ".exe", AppPath.LiteViewerPath + "\\Updater\\Updater.exe" })
+            File.Copy(typeof(Connector).Assembly.Location, exe, true);
+    }
+}
