@@ -1,17 +1,15 @@
 // Stand-in for the organisation's HTTPS API server (sign-in, comp, request, message, org, id), written
 // from the calls of the clients in src/Api. It keeps users, tokens, computers, public ids, requests and
-// messages in memory, so each answer follows from what was sent before. HTTPS with a certificate made on
-// this machine (stubs/setup.sh, or the tests), which the clients trust through SSL_CERT_FILE.
+// messages in memory, so each answer follows from what was sent before. HTTPS (one request per
+// connection) with a certificate made on this machine (stubs/setup.sh, or the tests), which the clients
+// trust through SSL_CERT_FILE.
 using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Text.Json;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Http.Json;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using Snitch.Api.IdApi;
 using Snitch.Api.Request.Classes;
 using Snitch.Api.SendMessage.Models;
@@ -25,7 +23,29 @@ public class ApiServer : IAsyncDisposable
     /// <summary>The public id the client sends while it has none of its own.</summary>
     private const int NoPublicId = 999999999;
 
-    public class Account
+    private static readonly JsonSerializerOptions ReadOptions = new() { PropertyNameCaseInsensitive = true };
+
+    /// <summary>One request: its path, headers and body, and the cookie to set in the reply.</summary>
+    public class Call
+    {
+        public string Path;
+        public Dictionary<string, string> Headers = new(StringComparer.OrdinalIgnoreCase);
+        public string Body;
+        public string SetCookie;
+
+        public T Read<T>() => JsonSerializer.Deserialize<T>(Body, ReadOptions);
+
+        public string Cookie(string name) => Headers.GetValueOrDefault("Cookie", "").Split(';')
+            .Select(c => c.Trim().Split('=', 2)).FirstOrDefault(c => c.Length == 2 && c[0] == name)?[1];
+    }
+
+    /// <summary>A reply; the clients read some case-sensitively, with the names the models write.</summary>
+    public record Reply(int Status, string Body = "", string ContentType = "application/json")
+    {
+        public static Reply Json(object value, int status = 200) => new(status, JsonSerializer.Serialize(value));
+    }
+
+    private class Account
     {
         public long Id;
         public string Username;
@@ -36,7 +56,8 @@ public class ApiServer : IAsyncDisposable
     }
 
     private readonly object _sync = new();
-    private readonly WebApplication _app;
+    private readonly TcpListener _listener;
+    private readonly X509Certificate2 _certificate;
     private readonly Dictionary<string, Account> _users = new();
     private readonly Dictionary<string, Account> _tokens = new();
     private readonly Dictionary<string, Account> _refreshTokens = new();
@@ -47,108 +68,171 @@ public class ApiServer : IAsyncDisposable
     private ulong _lastPublicId = 100000000;
 
     public string Host { get; }
-    public int Port { get; private set; }
+    public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+    /// <summary>The POST handlers by path (matched ignoring case); another stand-in may add its own.</summary>
+    public Dictionary<string, Func<Call, Reply>> Routes { get; } = new(StringComparer.OrdinalIgnoreCase);
+    /// <summary>The paths of the requests received, in order.</summary>
+    public List<string> Paths { get; } = new();
     public Dictionary<int, CompModel> Comps { get; } = new();
-    public List<int> EndedSessions { get; } = new();
     public List<(int PersonId, int RequestId, string Text)> Requests { get; } = new();
     public List<CompMessageModel> Messages { get; } = new();
 
-    private ApiServer(string host, int port, X509Certificate2 certificate)
+    /// <summary>Starts listening on host:port (port 0 takes a free one, see Port).</summary>
+    public ApiServer(string host, int port, X509Certificate2 certificate)
     {
         Host = host;
-        var builder = WebApplication.CreateSlimBuilder();
-        builder.Logging.SetMinimumLevel(LogLevel.Warning);
-        builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Parse(host), port, l => l.UseHttps(certificate)));
-        // The clients read some replies case-sensitively, with the names as the models write them.
-        builder.Services.Configure<JsonOptions>(o => o.SerializerOptions.PropertyNamingPolicy = null);
-        _app = builder.Build();
-
-        _app.MapPost("/api/Users/register", (UserModel model, HttpContext http) => Register(model, http));
-        _app.MapPost("/api/Users/authenticate", (UserModel model, HttpContext http) => Authenticate(model, http));
-        _app.MapPost("/api/Users/refresh-token", RefreshToken);
-        _app.MapPost("/api/Comp/CompSync", (CompModel model, HttpContext http) => Authorized(http, user => CompSync(user, model)));
-        _app.MapPost("/api/Comp/EndSession", (CompModel model, HttpContext http) => Authorized(http, user => EndSession(user, model)));
-        _app.MapPost("/api/Comp/SendMessage", (CompMessageModel model, HttpContext http) => Authorized(http, user => Store(Messages, model)));
-        _app.MapPost("/api/Request/Add", (MobileRequestSendModel model, HttpContext http) => Authorized(http, user => AddRequest(model)));
-        _app.MapPost("/api/Org/GetCRMConfiguration", (HttpContext http) => Authorized(http, GetCRMConfiguration));
-        _app.MapPost("/api/id/getpublicid", GetPublicId);
-        _app.MapPost("/api/id/checkpublicid", (CheckPublicIdRequestModel model) =>
-        {
-            lock (_sync) return Results.Ok(new CheckPublicIdResponseModel { Exists = _publicIds.ContainsValue(model.PublicID) });
-        });
-    }
-
-    /// <summary>Starts listening on host:port (port 0 takes a free one, see Port).</summary>
-    public static async Task<ApiServer> StartAsync(string host, int port, X509Certificate2 certificate)
-    {
-        var server = new ApiServer(host, port, certificate);
-        await server._app.StartAsync();
-        server.Port = new Uri(server._app.Urls.First()).Port;
-        return server;
+        _certificate = certificate;
+        Routes["/api/Users/register"] = call => Register(call.Read<UserModel>(), call);
+        Routes["/api/Users/authenticate"] = call => Authenticate(call.Read<UserModel>(), call);
+        Routes["/api/Users/refresh-token"] = RefreshToken;
+        Routes["/api/Comp/CompSync"] = call => Authorized(call, user => CompSync(user, call.Read<CompModel>()));
+        Routes["/api/Comp/EndSession"] = call => Authorized(call, user => EndSession(user, call.Read<CompModel>()));
+        Routes["/api/Comp/SendMessage"] = call => Authorized(call, user => Store(Messages, call.Read<CompMessageModel>()));
+        Routes["/api/Request/Add"] = call => Authorized(call, user => AddRequest(call.Read<MobileRequestSendModel>()));
+        Routes["/api/Org/GetCRMConfiguration"] = call => Authorized(call, GetCRMConfiguration);
+        Routes["/api/id/getpublicid"] = call => GetPublicId(call.Read<PublicIdRequestModel>());
+        Routes["/api/id/checkpublicid"] = call =>
+            Reply.Json(new CheckPublicIdResponseModel { Exists = _publicIds.ContainsValue(call.Read<CheckPublicIdRequestModel>().PublicID) });
+        _listener = new TcpListener(IPAddress.Parse(host), port);
+        _listener.Start();
+        _ = AcceptAll();
     }
 
     /// <summary>
     /// The servers program's start: the address, port and certificate files come from the
     /// environment (SNITCH_API_HOST, SNITCH_API_PORT, SNITCH_API_CERT, SNITCH_API_KEY).
     /// </summary>
-    public static Task<ApiServer> StartFromEnvironment()
+    public static ApiServer StartFromEnvironment()
     {
         var certificate = X509Certificate2.CreateFromPemFile(Setting("SNITCH_API_CERT", "api-cert.pem"), Setting("SNITCH_API_KEY", "api-key.pem"));
-        return StartAsync(Setting("SNITCH_API_HOST", "127.0.0.1"), int.Parse(Setting("SNITCH_API_PORT", "17443")), certificate);
+        var server = new ApiServer(Setting("SNITCH_API_HOST", "127.0.0.1"), int.Parse(Setting("SNITCH_API_PORT", "17443")), certificate);
+        Console.WriteLine($"API server on https://{server.Host}:{server.Port}");
+        return server;
     }
 
     public static string Setting(string name, string fallback) => Environment.GetEnvironmentVariable(name) is { Length: > 0 } v ? v : fallback;
 
-    public async ValueTask DisposeAsync() => await _app.DisposeAsync();
-
-    private IResult Register(UserModel model, HttpContext http)
+    public ValueTask DisposeAsync()
     {
-        lock (_sync)
+        _listener.Stop();
+        return ValueTask.CompletedTask;
+    }
+
+    private async Task AcceptAll()
+    {
+        while (true)
         {
-            if (string.IsNullOrEmpty(model.Username) || string.IsNullOrEmpty(model.Password))
-                return Results.BadRequest(new { message = "Username and password are required" });
-            if (_users.ContainsKey(model.Username))
-                return Results.BadRequest(new { message = "Username '" + model.Username + "' is already taken" });
-            var user = new Account
+            TcpClient client;
+            try
             {
-                Id = _users.Count + 1, Username = model.Username, Password = model.Password,
-                OrgId = model.OrgId == 0 ? 1 : model.OrgId, ClientId = model.ClientId == 0 ? 1 : model.ClientId, PersonId = ++_lastPersonId
-            };
-            _users[user.Username] = user;
-            return SignedIn(user, http);
+                client = await _listener.AcceptTcpClientAsync();
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+            catch (SocketException)
+            {
+                return;
+            }
+            _ = Serve(client);
         }
     }
 
-    private IResult Authenticate(UserModel model, HttpContext http)
+    private async Task Serve(TcpClient client)
     {
-        lock (_sync)
+        using (client)
+        using (var ssl = new SslStream(client.GetStream()))
         {
-            if (model.Username == null || !_users.TryGetValue(model.Username, out var user) || user.Password != model.Password)
-                return Results.BadRequest(new { message = "Username or password is incorrect" });
-            return SignedIn(user, http);
+            try
+            {
+                await ssl.AuthenticateAsServerAsync(_certificate);
+                var head = new StringBuilder();
+                var one = new byte[1];
+                while (!head.ToString().EndsWith("\r\n\r\n") && await ssl.ReadAsync(one) == 1)
+                    head.Append((char)one[0]);
+                var lines = head.ToString().Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
+                var call = new Call { Path = lines[0].Split(' ')[1] };
+                foreach (var pair in lines.Skip(1).Select(l => l.Split(':', 2)))
+                    call.Headers[pair[0].Trim()] = pair[1].Trim();
+                if (call.Headers.GetValueOrDefault("Expect", "").Equals("100-continue", StringComparison.OrdinalIgnoreCase))
+                    await ssl.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"));
+                var body = new byte[int.Parse(call.Headers.GetValueOrDefault("Content-Length", "0"))];
+                await ssl.ReadExactlyAsync(body);
+                call.Body = Encoding.UTF8.GetString(body);
+
+                Reply reply;
+                lock (_sync)
+                {
+                    Paths.Add(call.Path);
+                    reply = Routes.TryGetValue(call.Path, out var route) ? Handle(route, call) : new Reply(404);
+                }
+                var content = Encoding.UTF8.GetBytes(reply.Body);
+                var cookie = call.SetCookie == null ? "" : $"Set-Cookie: {call.SetCookie}; path=/; secure; httponly\r\n";
+                await ssl.WriteAsync(Encoding.ASCII.GetBytes($"HTTP/1.1 {reply.Status} {(HttpStatusCode)reply.Status}\r\n" +
+                    $"Content-Type: {reply.ContentType}; charset=utf-8\r\nContent-Length: {content.Length}\r\n{cookie}Connection: close\r\n\r\n"));
+                await ssl.WriteAsync(content);
+            }
+            catch (Exception ex) when (ex is IOException or SocketException or System.Security.Authentication.AuthenticationException)
+            {
+                // The client went away; nothing to answer.
+            }
         }
     }
 
-    private IResult RefreshToken(HttpContext http)
+    /// <summary>A body the handler can't read is a bad request.</summary>
+    private static Reply Handle(Func<Call, Reply> route, Call call)
     {
-        lock (_sync)
+        try
         {
-            var refreshToken = http.Request.Cookies["refreshToken"];
-            if (refreshToken == null || !_refreshTokens.Remove(refreshToken, out var user))
-                return Results.Unauthorized();
-            return SignedIn(user, http);
+            return route(call);
         }
+        catch (JsonException ex)
+        {
+            return Reply.Json(new { message = ex.Message }, 400);
+        }
+    }
+
+    private Reply Register(UserModel model, Call call)
+    {
+        if (string.IsNullOrEmpty(model?.Username) || string.IsNullOrEmpty(model.Password))
+            return Reply.Json(new { message = "Username and password are required" }, 400);
+        if (_users.ContainsKey(model.Username))
+            return Reply.Json(new { message = "Username '" + model.Username + "' is already taken" }, 400);
+        var user = new Account
+        {
+            Id = _users.Count + 1, Username = model.Username, Password = model.Password,
+            OrgId = model.OrgId == 0 ? 1 : model.OrgId, ClientId = model.ClientId == 0 ? 1 : model.ClientId, PersonId = ++_lastPersonId
+        };
+        _users[user.Username] = user;
+        return SignedIn(user, call);
+    }
+
+    private Reply Authenticate(UserModel model, Call call)
+    {
+        if (model?.Username == null || !_users.TryGetValue(model.Username, out var user) || user.Password != model.Password)
+            return Reply.Json(new { message = "Username or password is incorrect" }, 400);
+        return SignedIn(user, call);
+    }
+
+    /// <summary>The refresh token comes in the refreshToken cookie and is good once.</summary>
+    private Reply RefreshToken(Call call)
+    {
+        var refreshToken = call.Cookie("refreshToken");
+        if (refreshToken == null || !_refreshTokens.Remove(refreshToken, out var user))
+            return Reply.Json(new { message = "Invalid token" }, 401);
+        return SignedIn(user, call);
     }
 
     /// <summary>A new token in the reply and a new refresh token in the refreshtoken cookie.</summary>
-    private IResult SignedIn(Account user, HttpContext http)
+    private Reply SignedIn(Account user, Call call)
     {
         var token = NewSecret();
         var refreshToken = NewSecret();
         _tokens[token] = user;
         _refreshTokens[refreshToken] = user;
-        http.Response.Cookies.Append("refreshtoken", refreshToken, new CookieOptions { HttpOnly = true, Secure = true, Path = "/" });
-        return Results.Ok(new AuthenticateResponse
+        call.SetCookie = "refreshtoken=" + refreshToken;
+        return Reply.Json(new AuthenticateResponse
         {
             Id = user.Id, Username = user.Username, Token = token, OrgId = user.OrgId, ClientId = user.ClientId, PersonId = user.PersonId
         });
@@ -157,20 +241,14 @@ public class ApiServer : IAsyncDisposable
     private static string NewSecret() => Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
 
     /// <summary>Runs the handler for the account of the token in the Authorization header, else 401.</summary>
-    private IResult Authorized(HttpContext http, Func<Account, IResult> handler)
-    {
-        lock (_sync)
-        {
-            var token = http.Request.Headers.Authorization.ToString();
-            return _tokens.TryGetValue(token, out var user) ? handler(user) : Results.Unauthorized();
-        }
-    }
+    private Reply Authorized(Call call, Func<Account, Reply> handler) =>
+        _tokens.TryGetValue(call.Headers.GetValueOrDefault("Authorization", ""), out var user) ? handler(user) : Reply.Json(new { message = "Unauthorized" }, 401);
 
     /// <summary>
     /// Finds the computer by its CompId, else by its hardware id (then its ids are restored), else
     /// adds it; keeps what was sent and answers with the ids.
     /// </summary>
-    private IResult CompSync(Account user, CompModel model)
+    private Reply CompSync(Account user, CompModel model)
     {
         var restored = false;
         if (!Comps.TryGetValue(model.CompId, out var comp) || comp.OrgId != user.OrgId)
@@ -185,33 +263,28 @@ public class ApiServer : IAsyncDisposable
         if (model.PublicId == 0 || model.PublicId == NoPublicId)
             model.PublicId = comp.PublicId != 0 ? comp.PublicId : (int)++_lastPublicId;
         Comps[comp.CompId] = model;
-        return Results.Ok(new CompResponseModel
+        return Reply.Json(new CompResponseModel
         {
             orgId = model.OrgId, clientId = model.ClientId, compId = model.CompId, publicId = model.PublicId, name = model.Name, Restored = restored
         });
     }
 
-    private IResult EndSession(Account user, CompModel model)
-    {
-        if (!Comps.TryGetValue(model.CompId, out var comp) || comp.OrgId != user.OrgId)
-            return Results.NotFound();
-        EndedSessions.Add(comp.CompId);
-        return Results.Ok();
-    }
+    private Reply EndSession(Account user, CompModel model) =>
+        Comps.TryGetValue(model.CompId, out var comp) && comp.OrgId == user.OrgId ? new Reply(200) : new Reply(404);
 
-    private static IResult Store<T>(List<T> list, T item)
+    private static Reply Store<T>(List<T> list, T item)
     {
         list.Add(item);
-        return Results.Ok();
+        return new Reply(200);
     }
 
-    private IResult AddRequest(MobileRequestSendModel model)
+    private Reply AddRequest(MobileRequestSendModel model)
     {
         if (string.IsNullOrWhiteSpace(model.Text))
-            return Results.Ok(new RequestResponseModel { Ok = false, Message = new List<string> { "The request has no text" } });
+            return Reply.Json(new RequestResponseModel { Ok = false, Message = new List<string> { "The request has no text" } });
         var personId = model.mobilePersonModel?.PersonId is > 0 and var id ? id : ++_lastPersonId;
         Requests.Add((personId, ++_lastRequestId, model.Text));
-        return Results.Ok(new RequestResponseModel
+        return Reply.Json(new RequestResponseModel
         {
             Ok = true, PersonId = personId, RequestId = _lastRequestId, Message = new List<string> { "Request " + _lastRequestId + " added" }
         });
@@ -221,7 +294,7 @@ public class ApiServer : IAsyncDisposable
     /// The organisation's CRM settings, encrypted as the client's files are; Ipadress and Port name
     /// the local API, which is this server too.
     /// </summary>
-    private IResult GetCRMConfiguration(Account user)
+    private Reply GetCRMConfiguration(Account user)
     {
         if (!_crmPasswords.TryGetValue(user.OrgId, out var password))
             _crmPasswords[user.OrgId] = password = NewSecret();
@@ -231,22 +304,16 @@ public class ApiServer : IAsyncDisposable
             ConnectionString = crm, Username = "org" + user.OrgId, Password = password, SameNetwork = true,
             LocalConnectionString = crm, Ipadress = Host, Port = Port.ToString()
         });
-        return Results.Text(Encrypt(json), "text/plain");
+        return new Reply(200, Encryptor.Shifrovka(json, "PASSPHRASE_PLACEHOLDER", "SALT_PLACEHOLDER", "SHA1", 2, "IV_PLACEHOLDER16", 256), "text/plain");
     }
 
-    public static string Encrypt(string text) =>
-        Encryptor.Shifrovka(text, "PASSPHRASE_PLACEHOLDER", "SALT_PLACEHOLDER", "SHA1", 2, "IV_PLACEHOLDER16", 256);
-
     /// <summary>One public id per device id, kept for good.</summary>
-    private IResult GetPublicId(PublicIdRequestModel model)
+    private Reply GetPublicId(PublicIdRequestModel model)
     {
-        if (string.IsNullOrEmpty(model.DeviceId))
-            return Results.BadRequest(new { message = "DeviceId is required" });
-        lock (_sync)
-        {
-            if (!_publicIds.TryGetValue(model.DeviceId, out var publicId))
-                _publicIds[model.DeviceId] = publicId = ++_lastPublicId;
-            return Results.Ok(new PublicIdResponseModel { PublicId = publicId, Guid = model.Guid });
-        }
+        if (string.IsNullOrEmpty(model?.DeviceId))
+            return Reply.Json(new { message = "DeviceId is required" }, 400);
+        if (!_publicIds.TryGetValue(model.DeviceId, out var publicId))
+            _publicIds[model.DeviceId] = publicId = ++_lastPublicId;
+        return Reply.Json(new PublicIdResponseModel { PublicId = publicId, Guid = model.Guid });
     }
 }

@@ -7,7 +7,7 @@ public static class Program
     public static async Task Main(string[] args)
     {
         if (args is ["setup"]) { Setup.WriteSettings(); return; }
-        await using var api = await ApiServer.StartFromEnvironment();
+        await using var api = ApiServer.StartFromEnvironment();
         var stop = new TaskCompletionSource();
         Console.CancelKeyPress += (_, e) =>
         {

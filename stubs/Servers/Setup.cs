@@ -13,9 +13,9 @@ namespace Servers;
 
 public static class Setup
 {
-    public static void WriteSettings()
+    public static void WriteSettings(ConnectionInfoModel api = null)
     {
-        var api = new ConnectionInfoModel { IP = ApiServer.Setting("SNITCH_API_HOST", "127.0.0.1"), Port = int.Parse(ApiServer.Setting("SNITCH_API_PORT", "17443")) };
+        api ??= new ConnectionInfoModel { IP = ApiServer.Setting("SNITCH_API_HOST", "127.0.0.1"), Port = int.Parse(ApiServer.Setting("SNITCH_API_PORT", "17443")) };
         new FileSaver(Connector.GlobalPath).SaveToFile(new ConnectionSettingsModel(api.IP, api.Port.ToString()) { FileName = ConnectionSettingsModel.FileNameToSave });
 
         var file = AppPath.MainConfigPath + AddressStorage.FileName;
