@@ -1,8 +1,8 @@
-// Stand-in for the organisation's HTTPS API server (sign-in, comp, request, message, org, id), written
-// from the calls of the clients in src/Api. It keeps users, tokens, computers, public ids, requests and
-// messages in memory, so each answer follows from what was sent before. HTTPS (one request per
-// connection) with a certificate made on this machine (stubs/setup.sh, or the tests), which the clients
-// trust through SSL_CERT_FILE.
+// Stand-in for the organisation's HTTPS API server (sign-in, comp, request, message, monitoring, org,
+// id), written from the calls of the clients in src/Api. It keeps users, tokens, computers, public ids,
+// requests, messages and reports in memory, so each answer follows from what was sent before. HTTPS
+// (one request per connection) with a certificate made on this machine (stubs/setup.sh, or the tests),
+// which the clients trust through SSL_CERT_FILE.
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -76,6 +76,8 @@ public class ApiServer : IAsyncDisposable
     public Dictionary<int, CompModel> Comps { get; } = new();
     public List<(int PersonId, int RequestId, string Text)> Requests { get; } = new();
     public List<CompMessageModel> Messages { get; } = new();
+    /// <summary>The LanteTia tasks' reports (MonitoringInformationModel JSON), as sent.</summary>
+    public List<string> Monitoring { get; } = new();
 
     /// <summary>Starts listening on host:port (port 0 takes a free one, see Port).</summary>
     public ApiServer(string host, int port, X509Certificate2 certificate)
@@ -88,6 +90,7 @@ public class ApiServer : IAsyncDisposable
         Routes["/api/Comp/CompSync"] = call => Authorized(call, user => CompSync(user, call.Read<CompModel>()));
         Routes["/api/Comp/EndSession"] = call => Authorized(call, user => EndSession(user, call.Read<CompModel>()));
         Routes["/api/Comp/SendMessage"] = call => Authorized(call, user => Store(Messages, call.Read<CompMessageModel>()));
+        Routes["/api/Comp/SendMonitoringInformation"] = call => Authorized(call, user => Store(Monitoring, call.Body));
         Routes["/api/Request/Add"] = call => Authorized(call, user => AddRequest(call.Read<MobileRequestSendModel>()));
         Routes["/api/Org/GetCRMConfiguration"] = call => Authorized(call, GetCRMConfiguration);
         Routes["/api/id/getpublicid"] = call => GetPublicId(call.Read<PublicIdRequestModel>());
