@@ -6,8 +6,8 @@ public static class Program
 {
     public static async Task Main(string[] args)
     {
-        if (args is ["setup"]) { Setup.WriteSettings(); return; }
         await using var api = ApiServer.StartFromEnvironment();
+        Setup.WriteSettings(new() { IP = api.Host, Port = api.Port });
         var stop = new TaskCompletionSource();
         Console.CancelKeyPress += (_, e) =>
         {

@@ -1,7 +1,8 @@
 // Writes, in the work folder (the current directory), the settings that point the program at the
 // stand-in servers on this machine: the encrypted ConnectionSettings.json of the Global connector, the
 // address book's address packs, and the installed-files layout whose file versions SoftwareVersions reads
-// (copies of the program's own assembly). Run by stubs/setup.sh as `Servers setup`.
+// (copies of the program's own assembly), all pointing at the stand-in API server. Run when the servers
+// start; the address book keeps the entries other servers wrote.
 using Snitch.Api;
 using Snitch.Api.User;
 using Snitch.Api.User.Models;
@@ -13,11 +14,11 @@ namespace Servers;
 
 public static class Setup
 {
-    public static void WriteSettings(ConnectionInfoModel api = null)
+    public static void WriteSettings(ConnectionInfoModel api)
     {
-        api ??= new ConnectionInfoModel { IP = ApiServer.Setting("SNITCH_API_HOST", "127.0.0.1"), Port = int.Parse(ApiServer.Setting("SNITCH_API_PORT", "17443")) };
         new FileSaver(Connector.GlobalPath).SaveToFile(new ConnectionSettingsModel(api.IP, api.Port.ToString()) { FileName = ConnectionSettingsModel.FileNameToSave });
 
+        Directory.CreateDirectory(AppPath.MainConfigPath);
         var file = AppPath.MainConfigPath + AddressStorage.FileName;
         var book = File.Exists(file) ? Dilettante.DeShifrovka<AddressStorage>(File.ReadAllText(file)) : new AddressStorage();
         book.LVIDAdrresses = book.GlobalApiAdrresses = book.LocalApiAdrresses = book.LVUCAdrresses =

@@ -1,8 +1,5 @@
 namespace Snitch.Core.Abstractions.Client
 {
-    /// <summary>
-    /// Внешний клиентский сервис
-    /// </summary>
     public interface IClientService
     {
     }
