@@ -9,15 +9,12 @@ namespace System.DirectoryServices.AccountManagement
     public enum ContextType
     {
         Machine = 0,
-        Domain = 1,
-        ApplicationDirectory = 2
+        Domain = 1
     }
 
     public enum GroupScope
     {
-        Local = 0,
-        Global = 1,
-        Universal = 2
+        Local = 0
     }
 
     public class PrincipalServerDownException : Exception
@@ -36,8 +33,6 @@ namespace System.DirectoryServices.AccountManagement
         }
 
         public string Value { get; }
-
-        public override string ToString() => Value;
     }
 
     public class PrincipalContext : IDisposable
@@ -48,7 +43,6 @@ namespace System.DirectoryServices.AccountManagement
             {
                 throw new PrincipalServerDownException("The server could not be contacted.");
             }
-            ContextType = contextType;
             Name = name;
         }
 
@@ -56,8 +50,6 @@ namespace System.DirectoryServices.AccountManagement
             : this(contextType, name, userName, password)
         {
         }
-
-        public ContextType ContextType { get; }
 
         public string Name { get; }
 

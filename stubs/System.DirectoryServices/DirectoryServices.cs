@@ -7,7 +7,7 @@ using Stubs;
 
 namespace System.DirectoryServices
 {
-    public class DirectoryEntry : IDisposable
+    public class DirectoryEntry
     {
         private readonly Dictionary<string, object> _changes = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         private string _schemaClassName;
@@ -158,10 +158,6 @@ namespace System.DirectoryServices
         }
 
         public void Close()
-        {
-        }
-
-        public void Dispose()
         {
         }
     }
