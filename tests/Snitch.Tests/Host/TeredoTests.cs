@@ -21,16 +21,9 @@ public class TeredoTests : HostTest
     [Fact]
     public void PrepareTeredoFailsWithoutTheAdapter()
     {
-        var path = Environment.GetEnvironmentVariable("PATH");
-        Environment.SetEnvironmentVariable("PATH", HostDir);
-        try
-        {
-            Assert.False(new TeredoManager(_logger).PrepareTeredo());
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("PATH", path);
-        }
+        File.Delete(Path.Combine(HostDir, "teredo-adapter"));
+
+        Assert.False(new TeredoManager(_logger).PrepareTeredo());
         Assert.Contains("Teredo Interface not found", _logger.Errors);
         Assert.Contains("Reinstallation of Teredo failed. Closing the application ...", _logger.Errors);
     }
