@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Snitch.Tests.Files;
 
+[Collection("Host")]
 public class FileMasterTests : IDisposable
 {
     private readonly string root = Directory.CreateTempSubdirectory("files-").FullName;

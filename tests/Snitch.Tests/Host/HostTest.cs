@@ -10,13 +10,16 @@ public class HostCollection
 
 /// <summary>
 /// Gives each test a fresh copy of the sample host data (stubs/host) named by SNITCH_HOST_DIR, and
-/// puts stubs/bin on PATH. Both are process-wide, so the tests that use them are one collection.
+/// puts stubs/bin on PATH. Both are process-wide, so the tests that use them (or start a stand-in
+/// program that reads them) are one collection.
 /// </summary>
 [Collection("Host")]
 public abstract class HostTest : IDisposable
 {
     protected static readonly string Stubs = FindStubs();
     protected readonly string HostDir = Path.Combine(Path.GetTempPath(), "snitch-host-" + Guid.NewGuid().ToString("N"));
+
+    private readonly string _previousHostDir = Environment.GetEnvironmentVariable("SNITCH_HOST_DIR");
 
     protected HostTest()
     {
@@ -39,11 +42,23 @@ public abstract class HostTest : IDisposable
 
     public void Dispose()
     {
+        Environment.SetEnvironmentVariable("SNITCH_HOST_DIR", _previousHostDir);
+        if (_previousHostDir == null)
+        {
+            unsetenv("SNITCH_HOST_DIR");
+        }
+        else
+        {
+            setenv("SNITCH_HOST_DIR", _previousHostDir, 1);
+        }
         Directory.Delete(HostDir, true);
     }
 
     [DllImport("libc")]
     private static extern int setenv(string name, string value, int overwrite);
+
+    [DllImport("libc")]
+    private static extern int unsetenv(string name);
 
     private static string FindStubs()
     {
