@@ -1,8 +1,12 @@
 using Microsoft.Extensions.Logging;
+using Snitch.Api;
 using Snitch.Core.Config;
 using Snitch.Core.Logging.ConsoleProvider;
 using Snitch.Core.Logging.Extensions;
 using Snitch.Core.Logging.FileProvider;
+using Snitch.Core.Utilities;
+using Snitch.Server;
+using Snitch.Server.Options;
 
 namespace Snitch;
 
@@ -27,6 +31,18 @@ public static class Program
         }
         logger.LogInformation("SPID {Spid}", spid);
 
+        // The worker's local TCP server; the default port is the setting SNITCH_LOCAL_SERVER_PORT.
+        var localPort = ConfigMaster.GetLocalConnectOptions(int.Parse(Environment.GetEnvironmentVariable("SNITCH_LOCAL_SERVER_PORT") ?? "17002")).WorkerLocalServerPort;
+        var localServer = new WorkerLocalServer(loggerFactory.CreateLogger("Snitch.LocalServer"),
+            new DefaultObtadexServerOptions("127.0.0.1", localPort) { ServerPort = localPort });
+        localServer.StartInServerMode();
+
+        // The UDP portal peer, pinging the first handshake server of the address book.
+        var handShakeServer = Dilettante.DeShifrovka<AddressPack>(AddressStorage.GetAddressStorage().HandShakeServerAdrresses).Adrresses[0];
+        var portalServer = new PortalServer(loggerFactory.CreateLogger("Snitch.PortalServer"),
+            new DefaultObtadexServerOptions(handShakeServer.IP, handShakeServer.Port));
+        await portalServer.InitializeAsync();
+
         var stop = new TaskCompletionSource();
         Console.CancelKeyPress += (_, e) =>
         {
@@ -35,6 +51,9 @@ public static class Program
         };
         logger.LogInformation("Started; Ctrl+C stops");
         await stop.Task;
+
+        portalServer.Dispose();
+        localServer.Dispose();
 
         logger.LogInformation("Stopped");
     }

@@ -224,7 +224,7 @@ public abstract class CoreObtadexTcpServer
             // as IPv4-mapped addresses.
             Socket.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.IPv6Only, false);
 
-            Socket.SetIPProtectionLevel(IPProtectionLevel.Unrestricted);
+            if (OperatingSystem.IsWindows()) Socket.SetIPProtectionLevel(IPProtectionLevel.Unrestricted);
 
             Socket.Bind(new IPEndPoint(IPAddress.IPv6Any, Options.ServerPort));
 
@@ -639,7 +639,7 @@ public abstract class CoreObtadexTcpServer
         }
 
         // if this message request => send to client
-        if (webRequest.Type == (int)RequestMarkEnum.Response)
+        if (webRequest.Type == (int)RequestMarkEnum.ResponseRequest)
         {
             ManageResponseRequest(webRequest.Data, webRequest.RequestId);
             return;
@@ -651,7 +651,7 @@ public abstract class CoreObtadexTcpServer
         {
             // The reply reuses the caller's RequestId as its own id, which is how the other side
             // finds its pending task.
-            await SendRequestAsyncNoResponse(socket, response.Data, (ushort)RequestMarkEnum.Response, response.CallingRequestId);
+            await SendRequestAsyncNoResponse(socket, response.Data, (ushort)RequestMarkEnum.ResponseRequest, response.CallingRequestId);
         }
     }
 

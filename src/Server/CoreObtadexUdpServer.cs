@@ -417,7 +417,7 @@ namespace Snitch.Server
                 Socket = new Socket(AddressFamily.InterNetworkV6, SocketType.Dgram, ProtocolType.Udp);
                 Socket.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.IPv6Only, false);
                 Socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.TcpKeepAliveTime, 46);
-                Socket.SetIPProtectionLevel(IPProtectionLevel.Unrestricted);
+                if (OperatingSystem.IsWindows()) Socket.SetIPProtectionLevel(IPProtectionLevel.Unrestricted);
                 Socket.ReceiveBufferSize = Options.ReceiveBufferSize;
                 Socket.SendBufferSize = Options.ReceiveBufferSize;
                 Socket.ReceiveTimeout = 1000;

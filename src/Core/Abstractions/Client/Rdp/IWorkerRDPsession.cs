@@ -20,7 +20,7 @@ namespace Snitch.Core.Abstractions.Client.Rdp {
         /// <summary>
         /// Read-only like GuidSession, and WinSessionID is the only settable identifier.
         /// </summary>
-        public Server.MetaData.LVSession LVSession { get; }
+        public LVSession LVSession { get; }
 
         /// <summary>
         /// Главный сервис

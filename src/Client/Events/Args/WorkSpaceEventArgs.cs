@@ -1,0 +1,6 @@
+namespace Snitch.Client.Events.Args
+{
+    public class WorkSpaceEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Snitch.Client
+{
+    public class SnitchEventHandler
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Snitch.Core.Abstractions.Client
+{
+    public interface IHandShakeService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Snitch.Core.Abstractions
+{
+    /// <summary>
+    /// Marks the messages that carry a refusal.
+    /// </summary>
+    public interface IRejectInfo
+    {
+    }
+}

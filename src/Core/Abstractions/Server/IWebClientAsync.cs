@@ -1,0 +1,6 @@
+namespace Snitch.Core.Abstractions.Server
+{
+    public interface IWebClientAsync
+    {
+    }
+}
