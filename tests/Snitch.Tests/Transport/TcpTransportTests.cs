@@ -1,0 +1,156 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.Extensions.Logging.Abstractions;
+using Snitch.Server;
+using Snitch.Server.Options;
+using Xunit;
+using WebRequest = Snitch.Core.Web.WebRequest;
+using WebResponse = Snitch.Core.Web.WebResponse;
+
+namespace Snitch.Tests.Transport;
+
+public class TcpTransportTests
+{
+    private static DefaultObtadexServerOptions Options(int port = 0) =>
+        new("127.0.0.1", port) { PingDelay = TimeSpan.FromMilliseconds(200) };
+
+    private static WorkerLocalServer StartServer(int port = 0)
+    {
+        var server = new WorkerLocalServer(NullLogger.Instance, Options(port));
+        server.Options.ServerPort = port;
+        server.StartInServerMode();
+        return server;
+    }
+
+    private static async Task<WorkerLocalServer> ConnectClient(int port, TaskCompletionSource connected, TaskCompletionSource disconnected = null)
+    {
+        var client = new WorkerLocalServer(NullLogger.Instance, Options());
+        client.SetEndPoint(port);
+        client.OnConnectedAsync += (_, _) => { connected.TrySetResult(); return Task.CompletedTask; };
+        client.OnDisconnectedAsync += (_, _) => { disconnected?.TrySetResult(); return Task.CompletedTask; };
+        await client.StartInClientMode();
+        await connected.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        return client;
+    }
+
+    [Fact]
+    public async Task ClientConnectsPingsAndSpeedTestEchoes()
+    {
+        var server = StartServer();
+        var client = await ConnectClient(server.Port, new TaskCompletionSource());
+        try
+        {
+            var firstPing = client.LastPingTime;
+            await Task.Delay(700);
+            Assert.True(client.IsConnected);
+            Assert.True(client.LastPingTime > firstPing);
+
+            var speed = await client.SpeedTestAsync();
+            Assert.True(speed.IsSuccess, speed.Exception?.Message);
+            Assert.True(speed.Value > 0);
+        }
+        finally
+        {
+            client.Disconnect();
+            server.Dispose();
+        }
+    }
+
+    [Fact]
+    public async Task UnknownRequestTypeComesBackWithTheRemoteError()
+    {
+        var server = StartServer();
+        var client = await ConnectClient(server.Port, new TaskCompletionSource());
+        try
+        {
+            var watch = Stopwatch.StartNew();
+            var response = await client.SendRequestAsyncControl(new byte[1], 9999, TimeSpan.FromSeconds(3));
+
+            Assert.Null(response.Exception);
+            var e = Assert.Throws<Exception>(() => client.CheckOkResponse(response));
+            Assert.Equal("|OS|Can't initialize request for: 9999", e.Message);
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(2));
+        }
+        finally
+        {
+            client.Disconnect();
+            server.Dispose();
+        }
+    }
+
+    [Fact]
+    public async Task RequestWithNoAnswerTimesOut()
+    {
+        using var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        using var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        await socket.ConnectAsync((IPEndPoint)listener.LocalEndpoint);
+        using var silent = await listener.AcceptSocketAsync();
+        var client = new WorkerLocalServer(NullLogger.Instance, Options());
+
+        var response = await client.SendRequestAsyncControl(socket, new byte[1], 4, TimeSpan.FromMilliseconds(300));
+
+        Assert.Equal("Timeout: 300 ms.", response.Exception?.Message);
+    }
+
+    [Fact]
+    public async Task ClientSeesTheServerGoAndReconnectsWhenItIsBack()
+    {
+        var first = new DroppableServer();
+        first.StartInServerMode();
+        var port = first.Port;
+        var connected = new TaskCompletionSource();
+        var disconnected = new TaskCompletionSource();
+        var client = await ConnectClient(port, connected, disconnected);
+        WorkerLocalServer second = null;
+        try
+        {
+            var reconnected = new TaskCompletionSource();
+            client.OnConnectedAsync += (_, _) => { reconnected.TrySetResult(); return Task.CompletedTask; };
+
+            first.Drop();
+            await disconnected.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.False(client.IsConnected);
+
+            second = StartServer(port);
+            await reconnected.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.True(client.IsConnected);
+        }
+        finally
+        {
+            client.Disconnect();
+            second?.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// A server that can go away as a stopped process does: listening socket and client links closed.
+    /// </summary>
+    private class DroppableServer : CoreObtadexTcpServer
+    {
+        private readonly ConcurrentBag<Socket> _clients = new();
+
+        public DroppableServer()
+        {
+            Logger = NullLogger.Instance;
+            Options = TcpTransportTests.Options();
+        }
+
+        public override Task<WebResponse> ManageRequest(WebRequest webRequest, Socket socket)
+        {
+            _clients.Add(socket);
+            return base.ManageRequest(webRequest, socket);
+        }
+
+        public void Drop()
+        {
+            Dispose();
+            foreach (var socket in _clients)
+            {
+                socket.Close();
+            }
+        }
+    }
+}
