@@ -1,0 +1,20 @@
+#!/usr/bin/env bash
+# Starts the stand-in servers (they write the address book into the work folder run/), then the
+# program, from run/. Ctrl+C stops the program; the servers stop with this script.
+set -euo pipefail
+root="$(cd "$(dirname "$0")/.." && pwd)"
+mkdir -p "$root/run" && cd "$root/run"
+export SNITCH_HOST_DIR="${SNITCH_HOST_DIR:-$root/stubs/host}"
+export SNITCH_HANDSHAKE_PORT="${SNITCH_HANDSHAKE_PORT:-17001}"
+export SNITCH_LOCAL_SERVER_PORT="${SNITCH_LOCAL_SERVER_PORT:-17002}"
+
+dotnet build "$root/stubs/Servers/Servers.csproj" -v q -nologo
+dotnet "$root/stubs/Servers/bin/Debug/net10.0/Servers.dll" > servers.log 2>&1 &
+servers=$!
+trap 'kill $servers 2>/dev/null' EXIT
+until grep -q "Stand-in servers running" servers.log; do
+    kill -0 $servers || { cat servers.log; exit 1; }
+    sleep 0.2
+done
+
+dotnet "$root/src/bin/Debug/net10.0/Snitch.dll"
