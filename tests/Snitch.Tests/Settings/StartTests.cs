@@ -1,5 +1,9 @@
 using System.Diagnostics;
+using Microsoft.Extensions.Logging.Abstractions;
+using Servers;
+using Snitch.Api;
 using Snitch.Core.Config;
+using Snitch.Core.Utilities;
 using Xunit;
 
 namespace Snitch.Tests.Settings;
@@ -10,6 +14,11 @@ public class StartTests
     public void ProgramLogsToConsoleAndFileAndStopsOnCtrlC()
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
+        // The start reads the address book: the handshake server stand-in's address.
+        var central = new HandShakeServer(NullLogger.Instance, 0);
+        central.Start();
+        File.WriteAllText(Path.Combine(folder, AppPath.MainConfigPath + AddressStorage.FileName),
+            Dilettante.Shifrovka(new AddressStorage { HandShakeServerAdrresses = AddressBook.Pack(central.Port) }));
         var start = new ProcessStartInfo("dotnet", typeof(Snitch.Program).Assembly.Location)
         {
             WorkingDirectory = folder,
@@ -25,6 +34,7 @@ public class StartTests
         Process.Start("kill", $"-INT {process.Id}").WaitForExit();
         Assert.True(process.WaitForExit(20000));
         Assert.Equal(0, process.ExitCode);
+        central.Dispose();
         var log = File.ReadAllText(Path.Combine(folder, AppPath.ServiceLogsPath + "\\Service.log"));
         Assert.Contains("SPID", log);
         Assert.Contains("Stopped", log);
