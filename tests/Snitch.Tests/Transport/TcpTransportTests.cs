@@ -42,10 +42,15 @@ public class TcpTransportTests
         var client = await ConnectClient(server.Port, new TaskCompletionSource());
         try
         {
+            // The ping loop goes on every PingDelay (200 ms here).
             var firstPing = client.LastPingTime;
-            await Task.Delay(700);
-            Assert.True(client.IsConnected);
+            var watch = Stopwatch.StartNew();
+            while (client.LastPingTime == firstPing && watch.Elapsed < TimeSpan.FromSeconds(5))
+            {
+                await Task.Delay(50);
+            }
             Assert.True(client.LastPingTime > firstPing);
+            Assert.True(client.IsConnected);
 
             var speed = await client.SpeedTestAsync();
             Assert.True(speed.IsSuccess, speed.Exception?.Message);
