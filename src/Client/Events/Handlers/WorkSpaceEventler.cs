@@ -2,5 +2,8 @@ using Snitch.Client.Events.Args;
 
 namespace Snitch.Client.Events.Handlers
 {
+    /// <summary>
+    /// The peers' work space event; nothing raises it yet.
+    /// </summary>
     public delegate Task WorkSpaceEventler(object sender, WorkSpaceEventArgs args);
 }
