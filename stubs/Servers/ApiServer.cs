@@ -1,8 +1,9 @@
 // Stand-in for the organisation's HTTPS API server (sign-in, comp, request, message, monitoring, org,
 // id), written from the calls of the clients in src/Api. It keeps users, tokens, computers, public ids,
-// requests, messages and reports in memory, so each answer follows from what was sent before. HTTPS
-// (one request per connection) with a certificate made on this machine (stubs/setup.sh, or the tests),
-// which the clients trust through SSL_CERT_FILE.
+// requests, messages and reports (in memory, and in a state file when given one, so they outlive a
+// restart), so each answer follows from what was sent before. HTTPS (one request per connection) with
+// a certificate made on this machine (stubs/start.sh, or the tests), which the clients trust through
+// SSL_CERT_FILE.
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -45,27 +46,40 @@ public class ApiServer : IAsyncDisposable
         public static Reply Json(object value, int status = 200) => new(status, JsonSerializer.Serialize(value));
     }
 
-    private class Account
+    public class Account
     {
-        public long Id;
-        public string Username;
-        public string Password;
-        public int OrgId;
-        public int ClientId;
-        public int PersonId;
+        public long Id { get; set; }
+        public string Username { get; set; }
+        public string Password { get; set; }
+        public int OrgId { get; set; }
+        public int ClientId { get; set; }
+        public int PersonId { get; set; }
+    }
+
+    public record SupportRequest(int PersonId, int RequestId, string Text);
+
+    /// <summary>All that the server keeps; tokens name their user.</summary>
+    public class State
+    {
+        public Dictionary<string, Account> Users { get; set; } = new();
+        public Dictionary<string, string> Tokens { get; set; } = new();
+        public Dictionary<string, string> RefreshTokens { get; set; } = new();
+        public Dictionary<string, ulong> PublicIds { get; set; } = new();
+        public Dictionary<int, string> CrmPasswords { get; set; } = new();
+        public int LastPersonId { get; set; }
+        public int LastRequestId { get; set; }
+        public ulong LastPublicId { get; set; } = 100000000;
+        public Dictionary<int, CompModel> Comps { get; set; } = new();
+        public List<SupportRequest> Requests { get; set; } = new();
+        public List<CompMessageModel> Messages { get; set; } = new();
+        /// <summary>The LanteTia tasks' reports (MonitoringInformationModel JSON), as sent.</summary>
+        public List<string> Monitoring { get; set; } = new();
     }
 
     private readonly object _sync = new();
     private readonly TcpListener _listener;
     private readonly X509Certificate2 _certificate;
-    private readonly Dictionary<string, Account> _users = new();
-    private readonly Dictionary<string, Account> _tokens = new();
-    private readonly Dictionary<string, Account> _refreshTokens = new();
-    private readonly Dictionary<string, ulong> _publicIds = new();
-    private readonly Dictionary<int, string> _crmPasswords = new();
-    private int _lastPersonId;
-    private int _lastRequestId;
-    private ulong _lastPublicId = 100000000;
+    private readonly string _stateFile;
 
     public string Host { get; }
     public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
@@ -73,29 +87,28 @@ public class ApiServer : IAsyncDisposable
     public Dictionary<string, Func<Call, Reply>> Routes { get; } = new(StringComparer.OrdinalIgnoreCase);
     /// <summary>The paths of the requests received, in order.</summary>
     public List<string> Paths { get; } = new();
-    public Dictionary<int, CompModel> Comps { get; } = new();
-    public List<(int PersonId, int RequestId, string Text)> Requests { get; } = new();
-    public List<CompMessageModel> Messages { get; } = new();
-    /// <summary>The LanteTia tasks' reports (MonitoringInformationModel JSON), as sent.</summary>
-    public List<string> Monitoring { get; } = new();
+    /// <summary>Kept in the state file, when one is given, so that it outlives a restart.</summary>
+    public State Data { get; }
 
     /// <summary>Starts listening on host:port (port 0 takes a free one, see Port).</summary>
-    public ApiServer(string host, int port, X509Certificate2 certificate)
+    public ApiServer(string host, int port, X509Certificate2 certificate, string stateFile = null)
     {
         Host = host;
         _certificate = certificate;
+        _stateFile = stateFile;
+        Data = stateFile != null && File.Exists(stateFile) ? JsonSerializer.Deserialize<State>(File.ReadAllText(stateFile)) : new State();
         Routes["/api/Users/register"] = call => Register(call.Read<UserModel>(), call);
         Routes["/api/Users/authenticate"] = call => Authenticate(call.Read<UserModel>(), call);
         Routes["/api/Users/refresh-token"] = RefreshToken;
         Routes["/api/Comp/CompSync"] = call => Authorized(call, user => CompSync(user, call.Read<CompModel>()));
         Routes["/api/Comp/EndSession"] = call => Authorized(call, user => EndSession(user, call.Read<CompModel>()));
-        Routes["/api/Comp/SendMessage"] = call => Authorized(call, user => Store(Messages, call.Read<CompMessageModel>()));
-        Routes["/api/Comp/SendMonitoringInformation"] = call => Authorized(call, user => Store(Monitoring, call.Body));
+        Routes["/api/Comp/SendMessage"] = call => Authorized(call, user => Store(Data.Messages, call.Read<CompMessageModel>()));
+        Routes["/api/Comp/SendMonitoringInformation"] = call => Authorized(call, user => Store(Data.Monitoring, call.Body));
         Routes["/api/Request/Add"] = call => Authorized(call, user => AddRequest(call.Read<MobileRequestSendModel>()));
         Routes["/api/Org/GetCRMConfiguration"] = call => Authorized(call, GetCRMConfiguration);
         Routes["/api/id/getpublicid"] = call => GetPublicId(call.Read<PublicIdRequestModel>());
         Routes["/api/id/checkpublicid"] = call =>
-            Reply.Json(new CheckPublicIdResponseModel { Exists = _publicIds.ContainsValue(call.Read<CheckPublicIdRequestModel>().PublicID) });
+            Reply.Json(new CheckPublicIdResponseModel { Exists = Data.PublicIds.ContainsValue(call.Read<CheckPublicIdRequestModel>().PublicID) });
         _listener = new TcpListener(IPAddress.Parse(host), port);
         _listener.Start();
         _ = AcceptAll();
@@ -103,12 +116,14 @@ public class ApiServer : IAsyncDisposable
 
     /// <summary>
     /// The servers program's start: the address, port and certificate files come from the
-    /// environment (SNITCH_API_HOST, SNITCH_API_PORT, SNITCH_API_CERT, SNITCH_API_KEY).
+    /// environment (SNITCH_API_HOST, SNITCH_API_PORT, SNITCH_API_CERT, SNITCH_API_KEY), and so does
+    /// the state file (SNITCH_API_STATE).
     /// </summary>
     public static ApiServer StartFromEnvironment()
     {
         var certificate = X509Certificate2.CreateFromPemFile(Setting("SNITCH_API_CERT", "api-cert.pem"), Setting("SNITCH_API_KEY", "api-key.pem"));
-        var server = new ApiServer(Setting("SNITCH_API_HOST", "127.0.0.1"), int.Parse(Setting("SNITCH_API_PORT", "17443")), certificate);
+        var server = new ApiServer(Setting("SNITCH_API_HOST", "127.0.0.1"), int.Parse(Setting("SNITCH_API_PORT", "17443")), certificate,
+            Setting("SNITCH_API_STATE", "api-state.json"));
         Console.WriteLine($"API server on https://{server.Host}:{server.Port}");
         return server;
     }
@@ -169,6 +184,8 @@ public class ApiServer : IAsyncDisposable
                 {
                     Paths.Add(call.Path);
                     reply = Routes.TryGetValue(call.Path, out var route) ? Handle(route, call) : new Reply(404);
+                    if (_stateFile != null)
+                        File.WriteAllText(_stateFile, JsonSerializer.Serialize(Data));
                 }
                 var content = Encoding.UTF8.GetBytes(reply.Body);
                 var cookie = call.SetCookie == null ? "" : $"Set-Cookie: {call.SetCookie}; path=/; secure; httponly\r\n";
@@ -200,20 +217,20 @@ public class ApiServer : IAsyncDisposable
     {
         if (string.IsNullOrEmpty(model?.Username) || string.IsNullOrEmpty(model.Password))
             return Reply.Json(new { message = "Username and password are required" }, 400);
-        if (_users.ContainsKey(model.Username))
+        if (Data.Users.ContainsKey(model.Username))
             return Reply.Json(new { message = "Username '" + model.Username + "' is already taken" }, 400);
         var user = new Account
         {
-            Id = _users.Count + 1, Username = model.Username, Password = model.Password,
-            OrgId = model.OrgId == 0 ? 1 : model.OrgId, ClientId = model.ClientId == 0 ? 1 : model.ClientId, PersonId = ++_lastPersonId
+            Id = Data.Users.Count + 1, Username = model.Username, Password = model.Password,
+            OrgId = model.OrgId == 0 ? 1 : model.OrgId, ClientId = model.ClientId == 0 ? 1 : model.ClientId, PersonId = ++Data.LastPersonId
         };
-        _users[user.Username] = user;
+        Data.Users[user.Username] = user;
         return SignedIn(user, call);
     }
 
     private Reply Authenticate(UserModel model, Call call)
     {
-        if (model?.Username == null || !_users.TryGetValue(model.Username, out var user) || user.Password != model.Password)
+        if (model?.Username == null || !Data.Users.TryGetValue(model.Username, out var user) || user.Password != model.Password)
             return Reply.Json(new { message = "Username or password is incorrect" }, 400);
         return SignedIn(user, call);
     }
@@ -222,9 +239,9 @@ public class ApiServer : IAsyncDisposable
     private Reply RefreshToken(Call call)
     {
         var refreshToken = call.Cookie("refreshToken");
-        if (refreshToken == null || !_refreshTokens.Remove(refreshToken, out var user))
+        if (refreshToken == null || !Data.RefreshTokens.Remove(refreshToken, out var username))
             return Reply.Json(new { message = "Invalid token" }, 401);
-        return SignedIn(user, call);
+        return SignedIn(Data.Users[username], call);
     }
 
     /// <summary>A new token in the reply and a new refresh token in the refreshtoken cookie.</summary>
@@ -232,8 +249,8 @@ public class ApiServer : IAsyncDisposable
     {
         var token = NewSecret();
         var refreshToken = NewSecret();
-        _tokens[token] = user;
-        _refreshTokens[refreshToken] = user;
+        Data.Tokens[token] = user.Username;
+        Data.RefreshTokens[refreshToken] = user.Username;
         call.SetCookie = "refreshtoken=" + refreshToken;
         return Reply.Json(new AuthenticateResponse
         {
@@ -245,7 +262,7 @@ public class ApiServer : IAsyncDisposable
 
     /// <summary>Runs the handler for the account of the token in the Authorization header, else 401.</summary>
     private Reply Authorized(Call call, Func<Account, Reply> handler) =>
-        _tokens.TryGetValue(call.Headers.GetValueOrDefault("Authorization", ""), out var user) ? handler(user) : Reply.Json(new { message = "Unauthorized" }, 401);
+        Data.Tokens.TryGetValue(call.Headers.GetValueOrDefault("Authorization", ""), out var username) ? handler(Data.Users[username]) : Reply.Json(new { message = "Unauthorized" }, 401);
 
     /// <summary>
     /// Finds the computer by its CompId, else by its hardware id (then its ids are restored), else
@@ -254,18 +271,18 @@ public class ApiServer : IAsyncDisposable
     private Reply CompSync(Account user, CompModel model)
     {
         var restored = false;
-        if (!Comps.TryGetValue(model.CompId, out var comp) || comp.OrgId != user.OrgId)
+        if (!Data.Comps.TryGetValue(model.CompId, out var comp) || comp.OrgId != user.OrgId)
         {
-            comp = Comps.Values.FirstOrDefault(c => c.OrgId == user.OrgId && c.HardwareId == model.HardwareId);
+            comp = Data.Comps.Values.FirstOrDefault(c => c.OrgId == user.OrgId && c.HardwareId == model.HardwareId);
             restored = comp != null;
-            comp ??= new CompModel { CompId = Comps.Count + 1, OrgId = user.OrgId, ClientId = user.ClientId };
+            comp ??= new CompModel { CompId = Data.Comps.Count + 1, OrgId = user.OrgId, ClientId = user.ClientId };
         }
         model.CompId = comp.CompId;
         model.OrgId = comp.OrgId;
         model.ClientId = comp.ClientId;
         if (model.PublicId == 0 || model.PublicId == NoPublicId)
-            model.PublicId = comp.PublicId != 0 ? comp.PublicId : (int)++_lastPublicId;
-        Comps[comp.CompId] = model;
+            model.PublicId = comp.PublicId != 0 ? comp.PublicId : (int)++Data.LastPublicId;
+        Data.Comps[comp.CompId] = model;
         return Reply.Json(new CompResponseModel
         {
             orgId = model.OrgId, clientId = model.ClientId, compId = model.CompId, publicId = model.PublicId, name = model.Name, Restored = restored
@@ -273,7 +290,7 @@ public class ApiServer : IAsyncDisposable
     }
 
     private Reply EndSession(Account user, CompModel model) =>
-        Comps.TryGetValue(model.CompId, out var comp) && comp.OrgId == user.OrgId ? new Reply(200) : new Reply(404);
+        Data.Comps.TryGetValue(model.CompId, out var comp) && comp.OrgId == user.OrgId ? new Reply(200) : new Reply(404);
 
     private static Reply Store<T>(List<T> list, T item)
     {
@@ -285,11 +302,11 @@ public class ApiServer : IAsyncDisposable
     {
         if (string.IsNullOrWhiteSpace(model.Text))
             return Reply.Json(new RequestResponseModel { Ok = false, Message = new List<string> { "The request has no text" } });
-        var personId = model.mobilePersonModel?.PersonId is > 0 and var id ? id : ++_lastPersonId;
-        Requests.Add((personId, ++_lastRequestId, model.Text));
+        var personId = model.mobilePersonModel?.PersonId is > 0 and var id ? id : ++Data.LastPersonId;
+        Data.Requests.Add(new SupportRequest(personId, ++Data.LastRequestId, model.Text));
         return Reply.Json(new RequestResponseModel
         {
-            Ok = true, PersonId = personId, RequestId = _lastRequestId, Message = new List<string> { "Request " + _lastRequestId + " added" }
+            Ok = true, PersonId = personId, RequestId = Data.LastRequestId, Message = new List<string> { "Request " + Data.LastRequestId + " added" }
         });
     }
 
@@ -299,8 +316,8 @@ public class ApiServer : IAsyncDisposable
     /// </summary>
     private Reply GetCRMConfiguration(Account user)
     {
-        if (!_crmPasswords.TryGetValue(user.OrgId, out var password))
-            _crmPasswords[user.OrgId] = password = NewSecret();
+        if (!Data.CrmPasswords.TryGetValue(user.OrgId, out var password))
+            Data.CrmPasswords[user.OrgId] = password = NewSecret();
         var crm = $"https://{Host}:{Port}/crm/{user.OrgId}";
         var json = JsonSerializer.Serialize(new
         {
@@ -315,8 +332,8 @@ public class ApiServer : IAsyncDisposable
     {
         if (string.IsNullOrEmpty(model?.DeviceId))
             return Reply.Json(new { message = "DeviceId is required" }, 400);
-        if (!_publicIds.TryGetValue(model.DeviceId, out var publicId))
-            _publicIds[model.DeviceId] = publicId = ++_lastPublicId;
+        if (!Data.PublicIds.TryGetValue(model.DeviceId, out var publicId))
+            Data.PublicIds[model.DeviceId] = publicId = ++Data.LastPublicId;
         return Reply.Json(new PublicIdResponseModel { PublicId = publicId, Guid = model.Guid });
     }
 }

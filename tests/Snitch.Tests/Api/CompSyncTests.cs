@@ -19,7 +19,7 @@ public class CompSyncTests(ApiFixture api)
         sync.Sync(ref restored, false);
 
         Assert.False(restored);
-        var comp = api.Server.Comps[global._compModel.CompId];
+        var comp = api.Server.Data.Comps[global._compModel.CompId];
         Assert.Equal("1.0.0.0", comp.ServiceVersion);
         Assert.Equal("", comp.Processor);
         var saved = new FileReader<CompModel>(Connector.GlobalPath).ReadFromFile(CompModel.FileNameToSave);
@@ -30,7 +30,7 @@ public class CompSyncTests(ApiFixture api)
         local.Connect();
         CompSync.getInstance(local).Sync(ref restored, false);
         Assert.Equal(comp.CompId, local._compModel.CompId);
-        Assert.NotEmpty(api.Server.Comps[comp.CompId].Processor);
+        Assert.NotEmpty(api.Server.Data.Comps[comp.CompId].Processor);
 
         sync.EndSession();
         Assert.Equal("/api/Comp/EndSession", api.Server.Paths.Last());

@@ -1,3 +1,4 @@
+using Servers;
 using Snitch.Api.Request.Classes;
 using Snitch.Api.SendMessage;
 using Snitch.Api.SendMessage.Models;
@@ -34,9 +35,9 @@ public class RequestTests(ApiFixture api)
 
         var response = new CRMRequestSender(connector).Send(new MobileRequestSendModel { Text = "The printer is down", mobilePersonModel = new MobilePersonModel { Name = "Anna" } });
         Assert.True(response.Ok);
-        Assert.Equal((response.PersonId, response.RequestId, "The printer is down"), api.Server.Requests.Last());
+        Assert.Equal(new ApiServer.SupportRequest(response.PersonId, response.RequestId, "The printer is down"), api.Server.Data.Requests.Last());
 
         new MessageSender(connector).SendMessage(new CompMessageModel { CompId = 7, K1 = "disk", K2 = "full", Date = DateTime.Now });
-        Assert.Equal(("disk", "full"), (api.Server.Messages.Last().K1, api.Server.Messages.Last().K2));
+        Assert.Equal(("disk", "full"), (api.Server.Data.Messages.Last().K1, api.Server.Data.Messages.Last().K2));
     }
 }
