@@ -47,6 +47,9 @@ public class ApiFixture : IAsyncLifetime
         setenv("SSL_CERT_FILE", file, 1);
     }
 
+    private readonly string _previousHostDir = Environment.GetEnvironmentVariable("SNITCH_HOST_DIR");
+
+    /// <summary>The Local sync reads the sample host data (and writes none).</summary>
     public Task InitializeAsync()
     {
         Environment.SetEnvironmentVariable("SNITCH_HOST_DIR", FindUp("stubs/host"));
@@ -55,7 +58,11 @@ public class ApiFixture : IAsyncLifetime
         return Task.CompletedTask;
     }
 
-    public async Task DisposeAsync() => await Server.DisposeAsync();
+    public async Task DisposeAsync()
+    {
+        Environment.SetEnvironmentVariable("SNITCH_HOST_DIR", _previousHostDir);
+        await Server.DisposeAsync();
+    }
 
     /// <summary>
     /// The next start: no cached connectors, syncs or CRM settings; unless keepFiles, the settings
