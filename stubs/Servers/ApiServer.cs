@@ -107,8 +107,7 @@ public class ApiServer : IAsyncDisposable
         Routes["/api/Request/Add"] = call => Authorized(call, user => AddRequest(call.Read<MobileRequestSendModel>()));
         Routes["/api/Org/GetCRMConfiguration"] = call => Authorized(call, GetCRMConfiguration);
         Routes["/api/id/getpublicid"] = call => GetPublicId(call.Read<PublicIdRequestModel>());
-        Routes["/api/id/checkpublicid"] = call =>
-            Reply.Json(new CheckPublicIdResponseModel { Exists = Data.PublicIds.ContainsValue(call.Read<CheckPublicIdRequestModel>().PublicID) });
+        Routes["/api/id/checkpublicid"] = call => CheckPublicId(call.Read<CheckPublicIdRequestModel>().PublicID);
         _listener = new TcpListener(IPAddress.Parse(host), port);
         _listener.Start();
         _ = AcceptAll();
@@ -200,14 +199,14 @@ public class ApiServer : IAsyncDisposable
         }
     }
 
-    /// <summary>A body the handler can't read is a bad request.</summary>
+    /// <summary>A body the handler can't read, or none, is a bad request.</summary>
     private static Reply Handle(Func<Call, Reply> route, Call call)
     {
         try
         {
             return route(call);
         }
-        catch (JsonException ex)
+        catch (Exception ex) when (ex is JsonException or NullReferenceException)
         {
             return Reply.Json(new { message = ex.Message }, 400);
         }
@@ -326,6 +325,12 @@ public class ApiServer : IAsyncDisposable
         });
         return new Reply(200, Encryptor.Shifrovka(json, "PASSPHRASE_PLACEHOLDER", "SALT_PLACEHOLDER", "SHA1", 2, "IV_PLACEHOLDER16", 256), "text/plain");
     }
+
+    /// <summary>An id exists once given to a device or a computer.</summary>
+    private Reply CheckPublicId(ulong publicId) => Reply.Json(new CheckPublicIdResponseModel
+    {
+        Exists = Data.PublicIds.ContainsValue(publicId) || Data.Comps.Values.Any(c => (ulong)c.PublicId == publicId)
+    });
 
     /// <summary>One public id per device id, kept for good.</summary>
     private Reply GetPublicId(PublicIdRequestModel model)
