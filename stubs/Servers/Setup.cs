@@ -1,4 +1,4 @@
-// Writes, in the work folder (the current directory), the settings that point the program at the
+// Writes, in the work folder (the current directory, or the folder given), the settings that point the program at the
 // stand-in servers on this machine: the encrypted ConnectionSettings.json of the Global connector, the
 // address book's address packs, and the installed-files layout whose file versions SoftwareVersions reads
 // (copies of the program's own assembly), all pointing at the stand-in API server. Run when the servers
@@ -14,19 +14,19 @@ namespace Servers;
 
 public static class Setup
 {
-    public static void WriteSettings(ConnectionInfoModel api)
+    public static void WriteSettings(ConnectionInfoModel api, string folder = "")
     {
-        new FileSaver(Connector.GlobalPath).SaveToFile(new ConnectionSettingsModel(api.IP, api.Port.ToString()) { FileName = ConnectionSettingsModel.FileNameToSave });
+        new FileSaver(Path.Combine(folder, Connector.GlobalPath)).SaveToFile(new ConnectionSettingsModel(api.IP, api.Port.ToString()) { FileName = ConnectionSettingsModel.FileNameToSave });
 
-        Directory.CreateDirectory(AppPath.MainConfigPath);
-        var file = AppPath.MainConfigPath + AddressStorage.FileName;
+        Directory.CreateDirectory(Path.Combine(folder, AppPath.MainConfigPath));
+        var file = Path.Combine(folder, AppPath.MainConfigPath + AddressStorage.FileName);
         var book = File.Exists(file) ? Dilettante.DeShifrovka<AddressStorage>(File.ReadAllText(file)) : new AddressStorage();
         book.LVIDAdrresses = book.GlobalApiAdrresses = book.LocalApiAdrresses = book.LVUCAdrresses =
             Dilettante.Shifrovka(new AddressPack { Adrresses = new[] { api } });
         File.WriteAllText(file, Dilettante.Shifrovka(book));
 
-        Directory.CreateDirectory(AppPath.LiteViewerPath);
+        Directory.CreateDirectory(Path.Combine(folder, AppPath.LiteViewerPath));
         foreach (var exe in new[] { AppPath.ClientPath, AppPath.LiteViewerPath + "\\Service\\" + AppPath.ServiceName + ".exe", AppPath.LiteViewerPath + "\\Updater\\Updater.exe" })
-            File.Copy(typeof(Connector).Assembly.Location, exe, true);
+            File.Copy(typeof(Connector).Assembly.Location, Path.Combine(folder, exe), true);
     }
 }

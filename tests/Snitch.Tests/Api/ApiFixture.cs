@@ -25,6 +25,7 @@ public class ApiCollection : ICollectionFixture<ApiFixture>
 public class ApiFixture : IAsyncLifetime
 {
     public static X509Certificate2 Certificate { get; private set; }
+    public static string CertificateFile { get; private set; }
     public ApiServer Server { get; private set; }
     public ConnectionInfoModel Address => new() { IP = "127.0.0.1", Port = Server.Port };
 
@@ -42,9 +43,9 @@ public class ApiFixture : IAsyncLifetime
         request.CertificateExtensions.Add(names.Build());
         request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
         Certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
-        var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "api-cert.pem");
-        File.WriteAllText(file, Certificate.ExportCertificatePem());
-        setenv("SSL_CERT_FILE", file, 1);
+        CertificateFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "api-cert.pem");
+        File.WriteAllText(CertificateFile, Certificate.ExportCertificatePem());
+        setenv("SSL_CERT_FILE", CertificateFile, 1);
     }
 
     private readonly string _previousHostDir = Environment.GetEnvironmentVariable("SNITCH_HOST_DIR");
@@ -89,7 +90,7 @@ public class ApiFixture : IAsyncLifetime
         return new ConnectionInfoModel { IP = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port };
     }
 
-    private static string FindUp(string relative)
+    public static string FindUp(string relative)
     {
         for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
             if (Directory.Exists(Path.Combine(dir.FullName, relative)))

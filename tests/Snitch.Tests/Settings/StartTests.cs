@@ -4,6 +4,7 @@ using Servers;
 using Snitch.Api;
 using Snitch.Core.Config;
 using Snitch.Core.Utilities;
+using Snitch.Tests.Api;
 using Xunit;
 
 namespace Snitch.Tests.Settings;
@@ -19,10 +20,14 @@ public class StartTests
         central.Start();
         File.WriteAllText(Path.Combine(folder, AppPath.MainConfigPath + AddressStorage.FileName),
             Dilettante.Shifrovka(new AddressStorage { HandShakeServerAdrresses = AddressBook.Pack(central.Port) }));
+        // And the API settings: the API server stand-in's address, trusted through SSL_CERT_FILE.
+        var api = new ApiServer("127.0.0.1", 0, ApiFixture.Certificate);
+        Setup.WriteSettings(new() { IP = "127.0.0.1", Port = api.Port }, folder);
         var start = new ProcessStartInfo("dotnet", typeof(Snitch.Program).Assembly.Location)
         {
             WorkingDirectory = folder,
-            RedirectStandardOutput = true
+            RedirectStandardOutput = true,
+            Environment = { ["SSL_CERT_FILE"] = ApiFixture.CertificateFile, ["SNITCH_HOST_DIR"] = ApiFixture.FindUp("stubs/host") }
         };
         using var process = Process.Start(start);
         string line;
@@ -38,5 +43,8 @@ public class StartTests
         var log = File.ReadAllText(Path.Combine(folder, AppPath.ServiceLogsPath + "\\Service.log"));
         Assert.Contains("SPID", log);
         Assert.Contains("Stopped", log);
+        Assert.Contains("Public id", log);
+        Assert.Contains("Local API: user", log);
+        Assert.Equal(2, api.Paths.Count(p => p == "/api/Comp/EndSession"));
     }
 }
