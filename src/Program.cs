@@ -79,6 +79,7 @@ public static class Program
 
         portalServer.Dispose();
         localServer.Dispose();
+
         foreach (var sync in new[] { globalSync, localSync })
         {
             try
@@ -90,6 +91,7 @@ public static class Program
                 logger.LogError(ex, "API EndSession failed");
             }
         }
+
         logger.LogInformation("Stopped");
     }
 }

@@ -10,7 +10,7 @@ export SNITCH_HANDSHAKE_PORT="${SNITCH_HANDSHAKE_PORT:-17001}"
 export SNITCH_LOCAL_SERVER_PORT="${SNITCH_LOCAL_SERVER_PORT:-17002}"
 # The stand-in API server's certificate, made here and trusted through SSL_CERT_FILE.
 export SNITCH_API_HOST="${SNITCH_API_HOST:-127.0.0.1}" SSL_CERT_FILE="$PWD/api-cert.pem"
-[ -f api-cert.pem ] || openssl req -x509 -newkey rsa:2048 -nodes -days 30 -subj "/CN=$SNITCH_API_HOST" \
+[ -f api-cert.pem ] || openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj "/CN=$SNITCH_API_HOST" \
     -addext "subjectAltName=IP:$SNITCH_API_HOST" -addext "basicConstraints=critical,CA:TRUE" \
     -addext "extendedKeyUsage=serverAuth" -keyout api-key.pem -out api-cert.pem 2>/dev/null
 
