@@ -10,12 +10,11 @@ public class IdApiTests(ApiFixture api)
     public async Task PublicIdIsTheServersIdForThisDeviceAndCheckTellsKnownFromUnknown()
     {
         api.NewStart();
-        var first = await IdApiManager.GetPublicId(api.Address, Guid.NewGuid());
         var guid = Guid.NewGuid();
-        var again = await IdApiManager.GetPublicId(api.Address, guid);
-        Assert.Equal((first.PublicId, guid), (again.PublicId, again.Guid));
+        var response = await IdApiManager.GetPublicId(api.Address, guid);
+        Assert.Equal((api.Server.Data.PublicIds[UniqueId.GetMyUniqueId()], guid), (response.PublicId, response.Guid));
 
-        Assert.True((await IdApiManager.CheckPublicId(first.PublicId)).Value);
+        Assert.True((await IdApiManager.CheckPublicId(response.PublicId)).Value);
         Assert.False((await IdApiManager.CheckPublicId(1)).Value);
     }
 
