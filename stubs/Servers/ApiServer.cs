@@ -127,7 +127,7 @@ public class ApiServer : IAsyncDisposable
         return server;
     }
 
-    public static string Setting(string name, string fallback) => Environment.GetEnvironmentVariable(name) is { Length: > 0 } v ? v : fallback;
+    private static string Setting(string name, string fallback) => Environment.GetEnvironmentVariable(name) is { Length: > 0 } v ? v : fallback;
 
     public ValueTask DisposeAsync()
     {
