@@ -2,6 +2,7 @@ using System.Reflection;
 using System.Text.Json;
 using System.Timers;
 using LanteTia.Interfaces;
+using LanteTia.UniversalTasks;
 using Microsoft.Extensions.Logging;
 
 namespace LanteTia
@@ -66,13 +67,19 @@ namespace LanteTia
             }
         }
 
+        /// <summary>Starts the timers of the enabled tasks.</summary>
         public void Start()
         {
             foreach (var task in Tasks)
             {
                 try
                 {
-                    if (task.Enabled)
+                    // DiskQMonitoring starts its timer and its counter sampler itself.
+                    if (task is DiskQMonitoring diskQMonitoring)
+                    {
+                        diskQMonitoring.ApplySettings();
+                    }
+                    else if (task.Enabled)
                     {
                         task.Timer.Start();
                     }
@@ -84,12 +91,26 @@ namespace LanteTia
             }
         }
 
+        /// <summary>Stops the timers and detaches the ticks, so the singletons can be set up again.</summary>
         public void Stop()
         {
             foreach (var task in Tasks)
             {
                 task.Timer.Stop();
                 task.Timer.Elapsed -= _handlers[task];
+                if (task is DiskQMonitoring diskQMonitoring)
+                {
+                    // Disabled, ApplySettings ends the sampler.
+                    diskQMonitoring.Enabled = false;
+                    try
+                    {
+                        diskQMonitoring.ApplySettings();
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.LogError(e, $"Task DiskQMonitoring {task.Id} did not stop cleanly: {e.Message}");
+                    }
+                }
             }
         }
 

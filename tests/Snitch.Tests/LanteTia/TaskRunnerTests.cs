@@ -1,17 +1,28 @@
-using Xunit;
+using System.Collections.Concurrent;
 using global::LanteTia;
+using global::LanteTia.Interfaces;
+using global::LanteTia.Models;
 using global::LanteTia.UniversalTasks;
 using Microsoft.Extensions.Logging.Abstractions;
+using Snitch.Tests.Host;
+using Xunit;
 
 namespace Snitch.Tests.LanteTia;
 
-[Collection("HostState")]
-public class TaskRunnerTests
+public class TaskRunnerTests : HostTest
 {
-    private static TaskRunner StartRunner(HostDir host, FakeSender sender, string items)
+    private class FakeSender : IMonitoringInformationSender
     {
-        host.Write("tasks.json", "[" + items + "]");
-        var runner = new TaskRunner(host.Path("tasks.json"), sender, 42, NullLogger.Instance);
+        public ConcurrentQueue<MonitoringInformationModel> Sent { get; } = new();
+
+        public void Send(MonitoringInformationModel monitoringInformationModel) => Sent.Enqueue(monitoringInformationModel);
+    }
+
+    private TaskRunner StartRunner(FakeSender sender, string items)
+    {
+        var list = Path.Combine(HostDir, "tasks.json");
+        File.WriteAllText(list, "[" + items + "]");
+        var runner = new TaskRunner(list, sender, 42, NullLogger.Instance);
         runner.Start();
         return runner;
     }
@@ -19,12 +30,11 @@ public class TaskRunnerTests
     [Fact]
     public void FailingTaskIsLogged_OthersGoOnSending()
     {
-        using var host = new HostDir();
-        host.Write("wmi/Win32_OperatingSystem.json", "[{\"TotalVisibleMemorySize\": 100, \"FreePhysicalMemory\": 50}]");
+        File.WriteAllText(Path.Combine(HostDir, "wmi/Win32_OperatingSystem.json"), "[{\"TotalVisibleMemorySize\": 100, \"FreePhysicalMemory\": 50}]");
         VPNCreator.getInstance().WasRunned = false;
         var sender = new FakeSender();
 
-        var runner = StartRunner(host, sender,
+        var runner = StartRunner(sender,
             "{\"Name\":\"VPNCreator\",\"Id\":1,\"Type\":2,\"Interval\":20,\"Enabled\":true,\"Additional\":\"not json\"}," +
             "{\"Name\":\"RamMonitoring\",\"Id\":2,\"Type\":1,\"Interval\":20,\"Enabled\":true}");
         SpinWait.SpinUntil(() => sender.Sent.Count >= 3, 5000);
@@ -38,19 +48,19 @@ public class TaskRunnerTests
     [Fact]
     public void LimitedTaskRunsOnce_MissingEntryReportsNotCreated()
     {
-        using var host = new HostDir();
-        RouteCreator.getInstance().WasRunned = false;
+        var task = RouteCreator.getInstance();
+        task.WasRunned = false;
+        task.TimesTaken = 0;
         var sender = new FakeSender();
 
-        var runner = StartRunner(host, sender,
+        var runner = StartRunner(sender,
             "{\"Name\":\"RouteCreator\",\"Id\":3,\"Type\":5,\"Interval\":20,\"Enabled\":true," +
             "\"Additional\":\"{\\\"VPNName\\\":\\\"none\\\",\\\"Destination\\\":\\\"10.2.0.0\\\",\\\"Mask\\\":24,\\\"Metric\\\":1}\"}");
-        SpinWait.SpinUntil(() => !RouteCreator.getInstance().Timer.Enabled, 5000);
+        SpinWait.SpinUntil(() => !task.Timer.Enabled, 5000);
         Thread.Sleep(100);
         runner.Stop();
 
-        Assert.Single(sender.Sent);
-        Assert.Contains("10.2.0.0/24 was not created", sender.Sent.Single().MonitoringInfoJson);
-        Assert.Equal(1, RouteCreator.getInstance().TimesTaken);
+        Assert.Contains("10.2.0.0/24 was not created", Assert.Single(sender.Sent).MonitoringInfoJson);
+        Assert.Equal(1, task.TimesTaken);
     }
 }
