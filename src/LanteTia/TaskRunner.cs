@@ -30,7 +30,7 @@ namespace LanteTia
         private readonly ILogger _logger;
         private readonly Dictionary<IUniversalTask, ElapsedEventHandler> _handlers = new Dictionary<IUniversalTask, ElapsedEventHandler>();
 
-        public List<IUniversalTask> Tasks { get; } = new List<IUniversalTask>();
+        private readonly List<IUniversalTask> _tasks = new List<IUniversalTask>();
 
         public TaskRunner(string taskListPath, IMonitoringInformationSender sender, int compId, ILogger logger)
         {
@@ -58,7 +58,7 @@ namespace LanteTia
                     ElapsedEventHandler handler = (_, _) => Run(task);
                     task.Timer.Elapsed += handler;
                     _handlers[task] = handler;
-                    Tasks.Add(task);
+                    _tasks.Add(task);
                 }
                 catch (Exception e)
                 {
@@ -70,7 +70,7 @@ namespace LanteTia
         /// <summary>Starts the timers of the enabled tasks.</summary>
         public void Start()
         {
-            foreach (var task in Tasks)
+            foreach (var task in _tasks)
             {
                 try
                 {
@@ -94,7 +94,7 @@ namespace LanteTia
         /// <summary>Stops the timers and detaches the ticks, so the singletons can be set up again.</summary>
         public void Stop()
         {
-            foreach (var task in Tasks)
+            foreach (var task in _tasks)
             {
                 task.Timer.Stop();
                 task.Timer.Elapsed -= _handlers[task];
