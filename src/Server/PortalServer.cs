@@ -29,6 +29,8 @@ public class PortalServer : CoreObtadexUdpServer
 
     /// <summary>
     /// Closes the socket and binds a new one on the same port; the receive loop goes on with it.
+    /// It pings the central server at once, so that a connection that came back shows without
+    /// waiting for the ping loop (BestIpMaster.ServerCheck waits 2 s for it).
     /// </summary>
     public void RestartSocket()
     {
@@ -39,6 +41,13 @@ public class PortalServer : CoreObtadexUdpServer
         Socket?.Close();
         socket.Bind(new IPEndPoint(IPAddress.IPv6Any, Port));
         Socket = socket;
+        Task.Run(async () =>
+        {
+            if (await Ping())
+            {
+                await ManageConnectionAsync();
+            }
+        });
     }
 
     /// <summary>

@@ -54,8 +54,7 @@ namespace Snitch.Core.Utilities
             List<string> AllLocalAddresses = new List<string>();
 
             // A remote address counts as local only when its interface shares a gateway with one
-            // of ours. A remote list with two or more shared gateways adds the same address more
-            // than once.
+            // of ours; it is added once, however many of ours share that gateway.
             foreach (var info in FarLocalInformation)
             {
                 if (!string.IsNullOrWhiteSpace(info.Gateway))
@@ -68,6 +67,7 @@ namespace Snitch.Core.Utilities
                             {
                                 TempLocalCandate.Add(new CandidateIp() { EndPoint = new IPEndPoint(IPAddress.Parse(adr), Port), Type = CandidateType.Local });
                             }
+                            break;
                         }
                     }
                 }
