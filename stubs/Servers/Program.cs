@@ -19,6 +19,8 @@ public static class Program
         var book = new AddressStorage();
         book.HandShakeServerAdrresses = AddressBook.Pack(HandShakeServer.Run(logger));
         AddressBook.Save(book);
+        await using var api = ApiServer.StartFromEnvironment();
+        Setup.WriteSettings(new() { IP = api.Host, Port = api.Port });
 
         var stop = new TaskCompletionSource();
         Console.CancelKeyPress += (_, e) =>
