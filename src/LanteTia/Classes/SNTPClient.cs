@@ -1,6 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
-using Stubs;
+using System.Runtime.InteropServices;
 
 namespace LanteTia.Classes
 {
@@ -13,6 +13,22 @@ namespace LanteTia.Classes
         private const int NtpPort = 123;
         private const int TimeoutMs = 5000;
         private static readonly DateTime NtpEpoch = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct SYSTEMTIME
+        {
+            public ushort wYear;
+            public ushort wMonth;
+            public ushort wDayOfWeek;
+            public ushort wDay;
+            public ushort wHour;
+            public ushort wMinute;
+            public ushort wSecond;
+            public ushort wMilliseconds;
+        }
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool SetSystemTime(ref SYSTEMTIME systemTime);
 
         public SNTPClient(string host)
         {
@@ -57,7 +73,7 @@ namespace LanteTia.Classes
                 wSecond = (ushort)now.Second,
                 wMilliseconds = (ushort)now.Millisecond
             };
-            if (!Kernel32.SetSystemTime(ref systemTime))
+            if (!SetSystemTime(ref systemTime))
             {
                 throw new InvalidOperationException("The system clock was not set to " + now.ToString("o"));
             }
