@@ -1819,7 +1819,7 @@ namespace Snitch.Server
                         nTruck.Trafic = false;
                         await PrepareSend(nTruck);
                         current++;
-                        TraficBusyWait(lenght, TraficLimitVariants[Shakal]);
+                        await TraficBusyWait(lenght, TraficLimitVariants[Shakal]);
                         continue;
                     }
 

@@ -113,18 +113,19 @@ public class UdpTransportTests
         a.Start();
         try
         {
-            // About 1000 bytes a packet at 86250 bytes/s: some 11 ms between packets.
+            // About 1500 bytes a packet at 86250 bytes/s: some 17 ms between packets, past the 15 ms
+            // at which the wait yields before it spins.
             var watch = Stopwatch.StartNew();
             var sends = Enumerable.Range(0, 10).Select(_ =>
             {
-                var request = SpeedTestRequest(a, 900, out var payload);
+                var request = SpeedTestRequest(a, 1400, out var payload);
                 request.Trafic = true;
                 request.DefaultSinglePacketMode = false;
                 request.SinglePacket = true;
                 return AssertEchoed(a.SendRequestAsyncControl(request, TimeSpan.FromSeconds(3)), payload);
             });
             await Task.WhenAll(sends);
-            Assert.True(watch.ElapsedMilliseconds >= 80, $"{watch.ElapsedMilliseconds} ms");
+            Assert.True(watch.ElapsedMilliseconds >= 150, $"{watch.ElapsedMilliseconds} ms");
         }
         finally
         {
