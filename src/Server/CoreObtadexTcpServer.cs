@@ -274,13 +274,21 @@ public abstract class CoreObtadexTcpServer
             // if there is no tokens, set the parameter of SocketAsyncEventArgs for accepting connections
             acceptEventArg.AcceptSocket = null;
 
-            // A null Socket means the server was disconnected or disposed, so accepting stops.
-            if (Socket == null)
+            // A null or closed Socket means the server was disconnected or disposed, so accepting stops.
+            var socket = Socket;
+            if (socket == null)
             {
                 return;
             }
 
-            willRaiseEvent = Socket.AcceptAsync(acceptEventArg);
+            try
+            {
+                willRaiseEvent = socket.AcceptAsync(acceptEventArg);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
 
             if (!willRaiseEvent)
             {

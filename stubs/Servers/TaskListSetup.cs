@@ -1,6 +1,7 @@
 // Writes the LanteTia task list (AppPath.TaskListFilePath, in the work folder) with all eight
 // universal tasks, their targets on this machine: ping and NTP on 127.0.0.1, a local user, a VPN
-// entry in the phone book and a route through it. Run by `Servers setup`.
+// entry in the phone book and a route through it, when the work folder has no task list yet, so a
+// list the user edited stays. Run by the servers program at every start.
 using System.Text.Json;
 using Snitch.Core.Config;
 
@@ -10,6 +11,11 @@ public static class TaskListSetup
 {
     public static void Write()
     {
+        if (File.Exists(AppPath.TaskListFilePath))
+        {
+            return;
+        }
+
         var user = new { UserName = "support", Password = "Support-123", Rights = "Admin", UserFIO = "Support account", UserDescription = "Made by the task agent" };
         var vpn = new { Name = "Office VPN", Type = "SSTP", IP = "127.0.0.1", UserName = "vpnuser", Password = "vpn-pass", RequireMSChap2 = true, preSharedKey = "psk" };
         var route = new { VPNName = "Office VPN", Destination = "10.10.0.0", Mask = 16, Metric = 10 };

@@ -13,8 +13,16 @@ namespace Snitch.Core.Utilities
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(Object)));
         }
 
+        /// <summary>
+        /// Пустой или null текст даёт default: адреса (например, Teredo) могут отсутствовать.
+        /// </summary>
         public static T DeShifrovka<T>(string text)
         {
+            if (string.IsNullOrEmpty(text))
+            {
+                return default;
+            }
+
             return JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(Convert.FromBase64String(text)));
         }
     }

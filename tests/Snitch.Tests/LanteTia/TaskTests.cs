@@ -124,6 +124,7 @@ public class TaskTests : HostTest
         Assert.Null(task.GetMonitoringModelToSend());
 
         var set = DateTime.Parse(File.ReadAllText(HostFile("systemtime.txt"))).ToUniversalTime();
-        Assert.InRange(set, DateTime.UtcNow.AddSeconds(-5), DateTime.UtcNow);
+        // The offset from the exchange's timestamps may put the time a moment past this clock's.
+        Assert.InRange(set, DateTime.UtcNow.AddSeconds(-5), DateTime.UtcNow.AddSeconds(1));
     }
 }

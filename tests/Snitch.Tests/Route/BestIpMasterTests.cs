@@ -30,7 +30,8 @@ public class BestIpMasterTests : IClassFixture<BestIpMasterTests.RouteNamespaces
         LocalConnectString = localConnectString,
         ConnectString = Dilettante.Shifrovka(publicAddress),
         MyConnectString = Dilettante.Shifrovka("10.231.9.1"),
-        TeredoString = Dilettante.Shifrovka(teredoAddress)
+        // A peer with no Teredo address sends none.
+        TeredoString = teredoAddress == null ? null : Dilettante.Shifrovka(teredoAddress)
     };
 
     private static string Interfaces(string gateway, params string[] addresses) =>

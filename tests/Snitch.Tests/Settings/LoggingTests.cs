@@ -22,6 +22,8 @@ public class LoggingTests
         {
             logger.LogWarning("hello {Who}", "file");
         }
+        // Closed scopes are gone from later lines.
+        logger.LogWarning("hello {Who}", "file");
         return File.ReadAllText(options.LogFilePath);
     }
 
@@ -30,10 +32,10 @@ public class LoggingTests
     {
         var raised = new List<LogMessageEventArgs>();
         var full = LogOnce(new FileLoggerOptions { IsLogMethods = true }, raised);
-        Assert.Matches(@"^\[\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3}\] \[Warning\] \[Probe\] \[Outer\]\[Inner\] hello file\r?\n$", full);
-        Assert.Equal(LogLevel.Warning, Assert.Single(raised).LogLevel);
+        Assert.Matches(@"^\[\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3}\] \[Warning\] \[Probe\] \[Outer\]\[Inner\] hello file\r?\n\[[^\]]+\] \[Warning\] \[Probe\] hello file\r?\n$", full);
+        Assert.Equal(LogLevel.Warning, raised[0].LogLevel);
 
         var bare = LogOnce(new FileLoggerOptions { IsLogLogLevel = false, IsLogTime = false });
-        Assert.Equal("[Probe] hello file" + Environment.NewLine, bare);
+        Assert.Equal("[Probe] hello file" + Environment.NewLine + "[Probe] hello file" + Environment.NewLine, bare);
     }
 }

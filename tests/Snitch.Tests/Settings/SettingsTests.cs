@@ -30,6 +30,7 @@ public class SettingsTests
     [Fact]
     public void LocalConnectOptionsKeepTheFirstPort()
     {
+        using var kept = new LocalConnectOptionsKept();
         File.Delete(AppPath.LocalConnectOptionsFilePath);
 
         Assert.Equal(5101, ConfigMaster.GetLocalConnectOptions(5101).WorkerLocalServerPort);
@@ -61,5 +62,26 @@ public class SettingsTests
         Assert.True(JObject.Parse(File.ReadAllText(AppPath.UpdateStatusFilePath))["FailUpdate"].Value<bool>());
         ConfigMaster.SetFailUpdate(false);
         Assert.False(ConfigMaster.GetUpdateStatus().FailUpdate);
+    }
+}
+
+/// <summary>
+/// The local connect options file is the machine's own (under /usr/share on Linux): a test that
+/// changes it puts it back as it found it, its bytes or no file.
+/// </summary>
+public sealed class LocalConnectOptionsKept : IDisposable
+{
+    private readonly byte[] _found = File.Exists(AppPath.LocalConnectOptionsFilePath) ? File.ReadAllBytes(AppPath.LocalConnectOptionsFilePath) : null;
+
+    public void Dispose()
+    {
+        if (_found == null)
+        {
+            File.Delete(AppPath.LocalConnectOptionsFilePath);
+        }
+        else
+        {
+            File.WriteAllBytes(AppPath.LocalConnectOptionsFilePath, _found);
+        }
     }
 }

@@ -9,11 +9,14 @@ using Xunit;
 
 namespace Snitch.Tests.Settings;
 
+[Collection("AppPath")]
 public class StartTests
 {
     [Fact]
     public void ProgramLogsToConsoleAndFileAndStopsOnCtrlC()
     {
+        // The program makes the machine's local connect options file when there is none.
+        using var kept = new LocalConnectOptionsKept();
         var folder = Directory.CreateTempSubdirectory().FullName;
         // The start reads the address book: the handshake server stand-in's address.
         var central = new HandShakeServer(NullLogger.Instance, 0);

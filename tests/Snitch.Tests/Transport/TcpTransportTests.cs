@@ -101,6 +101,19 @@ public class TcpTransportTests
     }
 
     [Fact]
+    public void ServerDisposedWhileAcceptingEndsQuietly()
+    {
+        // Closing the socket completes the pending accept; the accept loop must end, not throw on
+        // a thread-pool callback, which would kill the process.
+        for (var i = 0; i < 500; i++)
+        {
+            var server = StartServer();
+            Thread.Sleep(i % 5);
+            server.Dispose();
+        }
+    }
+
+    [Fact]
     public async Task ClientSeesTheServerGoAndReconnectsWhenItIsBack()
     {
         var first = new DroppableServer();

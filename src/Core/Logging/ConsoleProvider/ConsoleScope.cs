@@ -5,7 +5,7 @@ namespace Snitch.Core.Logging.ConsoleProvider;
 /// </summary>
 class ConsoleScope : IDisposable
 {
-    private static string _localScope;
+    private string _localScope;
     /// <summary>
     /// Static, so the scope list is shared by every ConsoleScope in the process.
     /// </summary>

@@ -7,7 +7,7 @@ namespace Snitch.Core.Logging.FileProvider
     internal class FileScope : IDisposable
     {
         private static readonly List<string> _scopes = new List<string>();
-        private static string _localScope;
+        private string _localScope;
 
         public FileScope(string scope)
         {
