@@ -33,7 +33,7 @@ public class LoggingTests
         var raised = new List<LogMessageEventArgs>();
         var full = LogOnce(new FileLoggerOptions { IsLogMethods = true }, raised);
         Assert.Matches(@"^\[\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3}\] \[Warning\] \[Probe\] \[Outer\]\[Inner\] hello file\r?\n\[[^\]]+\] \[Warning\] \[Probe\] hello file\r?\n$", full);
-        Assert.Equal(LogLevel.Warning, raised[0].LogLevel);
+        Assert.Equal(new[] { LogLevel.Warning, LogLevel.Warning }, raised.Select(x => x.LogLevel));
 
         var bare = LogOnce(new FileLoggerOptions { IsLogLogLevel = false, IsLogTime = false });
         Assert.Equal("[Probe] hello file" + Environment.NewLine + "[Probe] hello file" + Environment.NewLine, bare);
