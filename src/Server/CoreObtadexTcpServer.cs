@@ -353,8 +353,9 @@ public abstract class CoreObtadexTcpServer
                 var requestBytes = new byte[requestSize];
 
                 // The body is read straight from the socket, outside the pooled args, into an
-                // array sized by the prefix.
-                await token.Socket.ReceiveAsync(requestBytes, SocketFlags.None);
+                // array sized by the prefix, until all of it has come, however many segments it
+                // arrives in.
+                await new NetworkStream(token.Socket, false).ReadExactlyAsync(requestBytes);
 
                 // The request is handled on the thread pool, so a slow handler does not hold up
                 // reading the next frame on this connection.
@@ -557,7 +558,7 @@ public abstract class CoreObtadexTcpServer
                 var requestSize = BitConverter.ToUInt16(LenghtRequestBuffer, 0);
                 var RequestBuffer = new byte[requestSize];
 
-                await clientSocket.ReceiveAsync(RequestBuffer, SocketFlags.None);
+                await new NetworkStream(clientSocket, false).ReadExactlyAsync(RequestBuffer);
 
                 _ = ProcessingRequest(RequestBuffer, clientSocket);
             }
@@ -866,7 +867,9 @@ public abstract class CoreObtadexTcpServer
     private async Task ConnectAsync(bool toLog = true)
     {
         // Takes the receive lock so the socket is not replaced while StartReceive is partway
-        // through a frame.
+        // through a frame. A receive still waiting on a silently dropped link holds that lock, so
+        // the old socket is closed first, which ends that receive.
+        Socket?.Close();
         await _receiveLock.WaitAsync();
 
         try
@@ -945,7 +948,7 @@ public abstract class CoreObtadexTcpServer
                         {
                             var requestSize = BitConverter.ToUInt16(LengthRequestBuffer, 0);
                             byte[] requestBytes = new byte[requestSize];
-                            await Socket.ReceiveAsync(requestBytes, SocketFlags.None);
+                            await new NetworkStream(Socket, false).ReadExactlyAsync(requestBytes);
 
                             // The frame is handled on the thread pool, so the loop goes back to
                             // reading while the response is built.
@@ -1481,7 +1484,12 @@ public abstract class CoreObtadexTcpServer
         {
             BusyWait();
             // Each frame is a two-byte length from BitConverter (host byte order), then the
-            // serialized bytes. Receivers read the same two bytes as a ushort.
+            // serialized bytes. Receivers read the same two bytes as a ushort, so a larger body
+            // fails here instead of going out with a wrong length.
+            if (webRequestBytes.Length > ushort.MaxValue)
+            {
+                throw new Exception("Request of " + webRequestBytes.Length + " bytes is larger than a frame holds");
+            }
             await socket.SendAsync(BitConverter.GetBytes((short)webRequestBytes.Length), SocketFlags.None);
             BusyWait();
             await socket.SendAsync(webRequestBytes, SocketFlags.None);
@@ -1511,6 +1519,10 @@ public abstract class CoreObtadexTcpServer
         try
         {
             BusyWait();
+            if (webRequestBytes.Length > ushort.MaxValue)
+            {
+                throw new Exception("Request of " + webRequestBytes.Length + " bytes is larger than a frame holds");
+            }
             await socket.SendAsync(BitConverter.GetBytes((short)webRequestBytes.Length), SocketFlags.None);
             BusyWait();
             await socket.SendAsync(webRequestBytes, SocketFlags.None);

@@ -274,6 +274,9 @@ namespace Snitch.Server
 
                 lock (StatLock)
                 {
+                    // Only the last second's sizes are kept.
+                    SendedRequestDic.Clear();
+                    ReadedRequestDic.Clear();
                     foreach (var processedRequest in sendRequests)
                     {
                         if (!SendedRequestDic.TryGetValue(processedRequest.Name, out var list))
@@ -431,6 +434,7 @@ namespace Snitch.Server
 
 
                 processingBufferPool = System.Buffers.ArrayPool<byte>.Create(Options.BufferSize, Options.MaxPooledObjects);
+                sendBufferPool = System.Buffers.ArrayPool<byte>.Create(Options.BufferSize, Options.MaxPooledObjects);
 
                 Task.Run(RefrainReceive);
 
@@ -1813,12 +1817,14 @@ namespace Snitch.Server
             {
                 try
                 {
-                    if (TraficDictionary.TryGetValue(current, out nTruck))
+                    // A truck leaves the map and the counter moves on as it is taken, so a sent
+                    // or failing truck is neither kept nor taken again.
+                    if (TraficDictionary.TryRemove(current, out nTruck))
                     {
+                        current++;
                         int lenght = nTruck.webPacketBytes.Length;
                         nTruck.Trafic = false;
                         await PrepareSend(nTruck);
-                        current++;
                         await TraficBusyWait(lenght, TraficLimitVariants[Shakal]);
                         continue;
                     }
@@ -1833,7 +1839,6 @@ namespace Snitch.Server
                 }
                 catch (Exception e)
                 {
-                    SendDictionary.Remove(current, out var _);
                     Logger.LogError("RefrainTraficSend fail: " + e.Message + " StackTrace:" + e.StackTrace);
                 }
             }

@@ -411,7 +411,7 @@ namespace Snitch.Core.NFile
                 // this call.
                 Bitmap bmp = new Bitmap((Image)bitmap, ((Image)bitmap).Width, ((Image)bitmap).Height);
                 bmp.SetResolution(((Image)bitmap).HorizontalResolution, ((Image)bitmap).VerticalResolution);
-                System.Drawing.Graphics.FromImage(bmp);
+                System.Drawing.Graphics.FromImage(bmp).Dispose();
                 ((Image)bitmap).Dispose();
                 bitmap = bmp;
                 ((Image)bitmap).Save(memoryStream, ImageFormat.Bmp);

@@ -2,7 +2,11 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using BinaryPack;
 using Microsoft.Extensions.Logging.Abstractions;
+using Snitch.Core.Web;
+using Snitch.Core.Web.Request;
+using Snitch.Core.Web.Response;
 using Snitch.Server;
 using Snitch.Server.Options;
 using Xunit;
@@ -141,6 +145,101 @@ public class TcpTransportTests
             client.Disconnect();
             second?.Dispose();
         }
+    }
+
+    [Fact]
+    public async Task BodiesSplitAcrossSegmentsAreReadWholeByServerAndClient()
+    {
+        // Server side: a ping whose body comes in two pieces is answered.
+        var server = StartServer();
+        try
+        {
+            using var raw = new TcpClient { NoDelay = true };
+            await raw.ConnectAsync(IPAddress.Loopback, server.Port);
+            var ping = new WebRequest { Type = (ushort)RequestMarkEnum.PingRequest, RequestId = Guid.NewGuid(), Data = BinaryConverter.Serialize(new PingRequest()) };
+            await SendSplit(raw.GetStream(), ping);
+            var answer = await ReadFrame(raw.GetStream()).WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(((ushort)RequestMarkEnum.ResponseRequest, ping.RequestId), (answer.Type, answer.RequestId));
+        }
+        finally
+        {
+            server.Dispose();
+        }
+
+        // Client side: pings answered in two pieces bring the link up.
+        using var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            using var peer = await listener.AcceptTcpClientAsync();
+            peer.NoDelay = true;
+            while (true)
+            {
+                var request = await ReadFrame(peer.GetStream());
+                await SendSplit(peer.GetStream(), new WebRequest { Type = (ushort)RequestMarkEnum.ResponseRequest, RequestId = request.RequestId, Data = BinaryConverter.Serialize(new PingResponse()) });
+            }
+        });
+        var client = await ConnectClient(((IPEndPoint)listener.LocalEndpoint).Port, new TaskCompletionSource());
+        client.Disconnect();
+    }
+
+    [Fact]
+    public async Task ClientReconnectsWhenTheLinkGoesSilent()
+    {
+        // The peer accepts and never answers, as a link dropped without a reset looks; the failed
+        // ping must lead to a new connection.
+        using var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var client = new WorkerLocalServer(NullLogger.Instance, Options());
+        client.SetEndPoint(((IPEndPoint)listener.LocalEndpoint).Port);
+        await client.StartInClientMode();
+        try
+        {
+            using var first = await listener.AcceptSocketAsync().WaitAsync(TimeSpan.FromSeconds(5));
+            using var second = await listener.AcceptSocketAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        }
+        finally
+        {
+            client.Disconnect();
+        }
+    }
+
+    [Fact]
+    public async Task RequestLargerThanAFrameFailsAndTheLinkGoesOn()
+    {
+        var server = StartServer();
+        var client = await ConnectClient(server.Port, new TaskCompletionSource());
+        try
+        {
+            var big = await client.SendRequestAsyncControl(Enumerable.Repeat((byte)0xFF, 70000).ToArray(), 9999, TimeSpan.FromSeconds(3));
+            Assert.StartsWith("Request of ", big.Exception?.Message);
+
+            var next = await client.SendRequestAsyncControl(new byte[1], 9999, TimeSpan.FromSeconds(3));
+            Assert.Null(next.Exception);
+        }
+        finally
+        {
+            client.Disconnect();
+            server.Dispose();
+        }
+    }
+
+    private static async Task SendSplit(NetworkStream stream, WebRequest request)
+    {
+        var body = BinaryConverter.Serialize(request);
+        var frame = BitConverter.GetBytes((ushort)body.Length).Concat(body).ToArray();
+        await stream.WriteAsync(frame.AsMemory(0, frame.Length / 2));
+        await Task.Delay(200);
+        await stream.WriteAsync(frame.AsMemory(frame.Length / 2));
+    }
+
+    private static async Task<WebRequest> ReadFrame(NetworkStream stream)
+    {
+        var prefix = new byte[2];
+        await stream.ReadExactlyAsync(prefix);
+        var body = new byte[BitConverter.ToUInt16(prefix)];
+        await stream.ReadExactlyAsync(body);
+        return BinaryConverter.Deserialize<WebRequest>(body);
     }
 
     /// <summary>

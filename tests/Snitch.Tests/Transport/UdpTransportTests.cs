@@ -1,4 +1,8 @@
+using System.Collections;
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using BinaryPack;
 using Microsoft.Extensions.Logging.Abstractions;
 using Servers;
@@ -8,6 +12,8 @@ using Snitch.Core.Web.Response;
 using Snitch.Server;
 using Snitch.Server.Options;
 using Xunit;
+using WebRequest = Snitch.Core.Web.WebRequest;
+using WebResponse = Snitch.Core.Web.WebResponse;
 
 namespace Snitch.Tests.Transport;
 
@@ -126,11 +132,35 @@ public class UdpTransportTests
             });
             await Task.WhenAll(sends);
             Assert.True(watch.ElapsedMilliseconds >= 150, $"{watch.ElapsedMilliseconds} ms");
+            // Sent packets leave the traffic queue.
+            var queue = typeof(CoreObtadexUdpServer).GetField("TraficDictionary", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.Empty((ICollection)queue.GetValue(a));
         }
         finally
         {
             a.Dispose();
             b.Dispose();
+        }
+    }
+
+    [Fact]
+    public async Task RequestSentWithSocketArgsReachesTheirEndPoint()
+    {
+        using var receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        var a = Peer();
+        a.Start();
+        try
+        {
+            var request = SpeedTestRequest(a, 60, out _);
+            var sent = await a.SendRequestInternalAsyncNoResponse(request, new SocketAsyncEventArgs { RemoteEndPoint = receiver.Client.LocalEndPoint }, SocketFlags.None);
+            Assert.True(sent.IsSuccess, sent.Exception?.Message);
+
+            var datagram = await receiver.ReceiveAsync().WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(request.RequestId, BinaryConverter.Deserialize<WebPacket>(datagram.Buffer).Requests[0].RequestId);
+        }
+        finally
+        {
+            a.Dispose();
         }
     }
 
