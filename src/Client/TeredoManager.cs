@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net.NetworkInformation;
 using System.Text;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Snitch.Client;
 
@@ -16,6 +17,7 @@ public class TeredoManager
 
     public TeredoManager()
     {
+        Logger = NullLogger.Instance;
     }
 
     public TeredoManager(ILogger logger)

@@ -26,6 +26,8 @@ public class TeredoTests : HostTest
         Assert.False(new TeredoManager(_logger).PrepareTeredo());
         Assert.Contains("Teredo Interface not found", _logger.Errors);
         Assert.Contains("Reinstallation of Teredo failed. Closing the application ...", _logger.Errors);
+        // Built without a logger, it reports the failure all the same.
+        Assert.False(new TeredoManager().PrepareTeredo());
     }
 
     private class ListLogger : ILogger
