@@ -91,12 +91,12 @@ namespace LanteTia.UniversalTasks
             else 
             {
                 // This branch only dials the named phone book entry with its stored credentials
-                // and adds no route, yet it reports the route as created when the dial succeeds.
+                // and adds no route, and its response says so when the dial succeeds.
                 try
                 {
-                    RasPhoneBook phoneBook = new RasPhoneBook();
+                    using RasPhoneBook phoneBook = new RasPhoneBook();
                     phoneBook.Open();
-                    var dialer = new RasDialer()
+                    using var dialer = new RasDialer()
                     {
                         EntryName = routeModel.VPNName,
                         PhoneBookPath = phoneBook.Path,
@@ -105,11 +105,9 @@ namespace LanteTia.UniversalTasks
                     };
                     dialer.Dial();
 
-                    dialer.Dispose();
-                    phoneBook.Dispose();
                     taskResponse = new TaskResponse
                     {
-                        Response = $"Route for  {routeModel.VPNName} to {routeModel.Destination}/{routeModel.Mask} was created"
+                        Response = $"VPN {routeModel.VPNName} was dialed; no route to {routeModel.Destination}/{routeModel.Mask} was added"
                     };
 
                 }
