@@ -67,7 +67,7 @@ namespace LanteTia.UniversalTasks
             // Must run before VpnStrategy is read below.
             vPNModel.SetStrategy();
  
-            RasPhoneBook rasPhoneBook = new RasPhoneBook();
+            using RasPhoneBook rasPhoneBook = new RasPhoneBook();
 
             rasPhoneBook.Open();
 
@@ -141,10 +141,7 @@ namespace LanteTia.UniversalTasks
 
             }
 
-            // The phone book is disposed only on this path; an exception above skips it and leaves
-            // WasRunned false.
-            rasPhoneBook.Dispose();
-    
+            // An exception above leaves WasRunned false.
             WasRunned = true;
             monitoringInformationModel = new MonitoringInformationModel
             {
