@@ -67,7 +67,7 @@ namespace LanteTia.UniversalTasks
             // is set, so the next call tries again.
             LocalUserModel localUserModel = JsonSerializer.Deserialize<LocalUserModel>(Additional);
 
-            UserPrincipal user = cAD.GetUser(localUserModel.UserName);
+            using UserPrincipal user = cAD.GetUser(localUserModel.UserName);
 
             UserManager UserManager = UserManager.getInstance();
 
@@ -75,11 +75,10 @@ namespace LanteTia.UniversalTasks
             // its password reset and is added to the group for its Rights.
             if (user == null)
             {
-                UserManager.CreateUser(Additional);
-                UserManager.UserCreated = true;
+                UserManager.UserCreated = UserManager.CreateUser(Additional);
                 taskResponse = new TaskResponse
                 {
-                    Response = $"User {localUserModel.UserName} was added"
+                    Response = UserManager.UserCreated ? $"User {localUserModel.UserName} was added" : $"User {localUserModel.UserName} was not added"
                 };
 
             }
@@ -89,7 +88,6 @@ namespace LanteTia.UniversalTasks
                 string ts = "";
 
                 cAD.AddUserToGroup(localUserModel.UserName, UserManager.getAdminUserString(localUserModel.Rights), out ts);
-                user.Dispose();
 
                 taskResponse = new TaskResponse
                 {
