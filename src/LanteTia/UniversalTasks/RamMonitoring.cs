@@ -48,14 +48,15 @@ namespace LanteTia.UniversalTasks
 
         public MonitoringInformationModel GetMonitoringModelToSend()
         {
-            ManagementObjectSearcher ramdata = new ManagementObjectSearcher("SELECT TotalVisibleMemorySize,FreePhysicalMemory FROM Win32_OperatingSystem");
+            using ManagementObjectSearcher ramdata = new ManagementObjectSearcher("SELECT TotalVisibleMemorySize,FreePhysicalMemory FROM Win32_OperatingSystem");
 
             ulong total=0;
             ulong free=0;
             ulong used=0;
 
+            using ManagementObjectCollection ramresults = ramdata.Get();
             // Win32_OperatingSystem returns one row, so the last assignment is the only one.
-            foreach (ManagementObject RamTotalKB in ramdata.Get())
+            foreach (ManagementObject RamTotalKB in ramresults)
             {
                 total = Convert.ToUInt64(RamTotalKB["TotalVisibleMemorySize"]);
                 free = Convert.ToUInt64(RamTotalKB["FreePhysicalMemory"]);
