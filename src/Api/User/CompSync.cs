@@ -27,7 +27,7 @@ namespace Snitch.Api.User
     public class CompSync
     {
         /// <summary>
-        /// One lock object guards creation of both cached instances.
+        /// One lock object guards creation of the cached instances.
         /// </summary>
         private static object syncRoot = new Object();
         private IReader<CompModel> _compModelReader;
@@ -37,12 +37,9 @@ namespace Snitch.Api.User
 
         private System.Timers.Timer _timer;
 
-        /// <summary>
-        /// Global and LVUC connectors share this slot, so whichever type is created first is
-        /// returned for both.
-        /// </summary>
         private static CompSync instance;
         private static CompSync instanceLocal;
+        private static CompSync instanceLVUC;
         
         bool SelfContained;
         bool ToUpdate;
@@ -176,8 +173,7 @@ namespace Snitch.Api.User
             return null;
         }
         /// <summary>
-        /// Global and LVUC both resolve to the shared instance field. Local and any other type
-        /// return null.
+        /// Global and LVUC each have their own instance. Local and any other type return null.
         /// </summary>
         public static CompSync getInstance(Connector connector, bool selfContained, bool toUpdate)
         {
@@ -198,16 +194,16 @@ namespace Snitch.Api.User
                     }
                 case Connector.TypeOfConnector.LVUC:
                     {
-                        if (instance is null)
+                        if (instanceLVUC is null)
                         {
                             lock (syncRoot)
                             {
-                                if (instance is null)
-                                    instance = new CompSync(connector,selfContained,toUpdate);
+                                if (instanceLVUC is null)
+                                    instanceLVUC = new CompSync(connector,selfContained,toUpdate);
                             }
                         }
 
-                        return instance;
+                        return instanceLVUC;
                     }
             }
             return null;

@@ -47,12 +47,9 @@ namespace Snitch.Api.User
         public string Token;
         public string _refreshtoken;
         
-        /// <summary>
-        /// Shared by the LVUC and Global types, so whichever is requested first is returned for
-        /// both.
-        /// </summary>
         static Connector instance;
         static Connector instanceLocal;
+        static Connector instanceLVUC;
         public AuthenticateResponse AuthenticateResponse;
         public IClientService ClientService {get;set;}
         public bool IsConnected {get;set;}
@@ -127,16 +124,16 @@ namespace Snitch.Api.User
             {
                 case TypeOfConnector.LVUC:
                     {
-                        if (instance is null)
+                        if (instanceLVUC is null)
                         {
                             lock (syncRoot)
                             {
-                                if (instance is null)
-                                    instance = new Connector(LVUCPath,model, TypeOfConnector.LVUC);
+                                if (instanceLVUC is null)
+                                    instanceLVUC = new Connector(LVUCPath,model, TypeOfConnector.LVUC);
                             }
                         }
 
-                        return instance;
+                        return instanceLVUC;
 
                     }
                 case TypeOfConnector.Global:
@@ -242,7 +239,7 @@ namespace Snitch.Api.User
                     _saver.SaveToFile(tokenModel);
                 }
 
-                IsConnected = true;
+                IsConnected = AuthenticateResponse != null;
                 var t = ClientService;
             }
             catch (Exception ex)
@@ -266,6 +263,10 @@ namespace Snitch.Api.User
             _userModel.Username = PasswordGenerator.GetUserName();
             _userModel.Password = PasswordGenerator.GetPassword();
             string userModelJson = JsonSerializer.Serialize(_userModel);
+            // Kept only once the server has answered, so a failed request leaves no unregistered
+            // credentials behind and the next Connect registers again.
+            var credentials = (_userModel.Username, _userModel.Password);
+            _userModel.Username = _userModel.Password = null;
 
            
             var httpWebRequest = (HttpWebRequest)WebRequest.Create(
@@ -284,6 +285,7 @@ namespace Snitch.Api.User
             using (var stream = httpResponse.GetResponseStream())
             using (var reader = new StreamReader(stream))
             {
+                (_userModel.Username, _userModel.Password) = credentials;
                 var response = reader.ReadToEnd();
                 // The indexer returns null when no refreshtoken cookie is set, and then .Value
                 // throws.

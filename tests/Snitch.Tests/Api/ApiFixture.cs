@@ -71,8 +71,8 @@ public class ApiFixture : IAsyncLifetime
     /// </summary>
     public void NewStart(bool keepFiles = false, ConnectionInfoModel server = null)
     {
-        foreach (var (type, field) in new[] { (typeof(Connector), "instance"), (typeof(Connector), "instanceLocal"),
-                     (typeof(CompSync), "instance"), (typeof(CompSync), "instanceLocal"), (typeof(CRMConfiguration), "_instance") })
+        foreach (var (type, field) in new[] { (typeof(Connector), "instance"), (typeof(Connector), "instanceLocal"), (typeof(Connector), "instanceLVUC"),
+                     (typeof(CompSync), "instance"), (typeof(CompSync), "instanceLocal"), (typeof(CompSync), "instanceLVUC"), (typeof(CRMConfiguration), "_instance") })
             type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         if (keepFiles)
             return;

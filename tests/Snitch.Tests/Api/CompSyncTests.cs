@@ -1,6 +1,8 @@
 using System.Net;
+using Servers;
 using Snitch.Api.User;
 using Snitch.Api.User.Models;
+using Snitch.Client.Service;
 using Xunit;
 
 namespace Snitch.Tests.Api;
@@ -34,6 +36,24 @@ public class CompSyncTests(ApiFixture api)
 
         sync.EndSession();
         Assert.Equal("/api/Comp/EndSession", api.Server.Paths.Last());
+    }
+
+    [Fact]
+    public async Task LvucAndGlobalEachSyncThroughTheirOwnConnector()
+    {
+        await using var server = new ApiServer("127.0.0.1", 0, ApiFixture.Certificate);
+        var address = new ConnectionInfoModel { IP = "127.0.0.1", Port = server.Port };
+        api.NewStart(server: address);
+        var lvuc = Connector.getInstance(Connector.TypeOfConnector.LVUC, address);
+        lvuc.Connect();
+        var restored = false;
+        CompSync.getInstance(lvuc, false, false).Sync(ref restored, false);
+
+        var global = Connector.getInstance(Connector.TypeOfConnector.Global, null);
+        Assert.Equal(Connector.TypeOfConnector.Global, global.Type);
+        global.Connect();
+        CompSync.getInstance(global).Sync(ref restored, false);
+        Assert.Equal(server.Data.Comps[global._compModel.CompId].PublicId, global._compModel.PublicId);
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System.Net;
 using Servers;
 using Snitch.Api.User;
 using Snitch.Api.User.Models;
+using Snitch.Client.Service;
 using Xunit;
 
 namespace Snitch.Tests.Api;
@@ -75,5 +76,44 @@ public class SignInTests(ApiFixture api)
         var connector = Connector.getInstance(Connector.TypeOfConnector.Global, new() { IP = "127.0.0.1", Port = server.Port });
         Assert.Throws<NullReferenceException>(() => connector.Connect());
         Assert.False(File.Exists(Connector.GlobalPath + UserModel.FileNameToSave));
+    }
+
+    [Fact]
+    public async Task FailedRegistrationIsRetriedAndAZeroIdIsNoSignIn()
+    {
+        await using var server = new ApiServer("127.0.0.1", 0, ApiFixture.Certificate);
+        var register = server.Routes["/api/Users/register"];
+        var failures = 1;
+        server.Routes["/api/Users/register"] = call => failures-- > 0 ? new ApiServer.Reply(500) : register(call);
+
+        api.NewStart();
+        var address = new ConnectionInfoModel { IP = "127.0.0.1", Port = server.Port };
+        var connector = Connector.getInstance(Connector.TypeOfConnector.Global, address);
+        Assert.Throws<WebException>(() => connector.Connect());
+        connector.Connect();
+        Assert.Equal("/api/Users/register", server.Paths.Last());
+        Assert.True(connector.IsConnected);
+
+        var authenticate = server.Routes["/api/Users/authenticate"];
+        server.Routes["/api/Users/authenticate"] = call =>
+        {
+            authenticate(call);
+            return ApiServer.Reply.Json(new AuthenticateResponse());
+        };
+        api.NewStart(keepFiles: true);
+        connector = Connector.getInstance(Connector.TypeOfConnector.Global, address);
+        connector.Connect();
+        Assert.Equal("/api/Users/authenticate", server.Paths.Last());
+        Assert.False(connector.IsConnected);
+    }
+
+    [Fact]
+    public void SettingsSavedFromAnAddressPointTheNextStartThere()
+    {
+        api.NewStart(server: ApiFixture.DeadAddress());
+        new FileSaver(Connector.GlobalPath).SaveToFile(new ConnectionSettingsModel("127.0.0.1", api.Server.Port.ToString()));
+        var connector = Connector.getInstance(Connector.TypeOfConnector.Global, null);
+        connector.Connect();
+        Assert.True(connector.IsConnected);
     }
 }

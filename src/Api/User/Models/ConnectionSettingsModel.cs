@@ -20,6 +20,7 @@ public class ConnectionSettingsModel : ISaveToFileAble, IReadFromFileAble
         {
             Ipadress = ipadress;
             Port = port;
+            FileName = FileNameToSave;
         }
 
         public ConnectionSettingsModel()
