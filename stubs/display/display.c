@@ -1,5 +1,5 @@
 /* Stand-in for the display that ScreenResolution asks through user32/gdi32 (Windows only):
- * GetDesktopWindow, GetDC and GetDeviceCaps(DESKTOPHORZRES/DESKTOPVERTRES) answered from
+ * GetDesktopWindow, GetDC, ReleaseDC and GetDeviceCaps(DESKTOPHORZRES/DESKTOPVERTRES) answered from
  * $SNITCH_HOST_DIR/display.json ({"Width": ..., "Height": ...}). The build names it
  * libUser32.dll.so and libgdi32.dll.so, the names .NET probes for "User32.dll" and "gdi32.dll". */
 #include <stdio.h>
@@ -17,6 +17,11 @@ void *GetDesktopWindow(void)
 void *GetDC(void *window)
 {
     return window;
+}
+
+int ReleaseDC(void *window, void *hdc)
+{
+    return 1;
 }
 
 int GetDeviceCaps(void *hdc, int index)

@@ -27,7 +27,7 @@ namespace Snitch.Api.IdApi
             }
             catch (Exception)
             {
-                var softw = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
+                using var softw = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
                 RegistryKey k = softw.OpenSubKey("LiteViewer", true);
                 if (k == null)
                 {

@@ -300,9 +300,12 @@ namespace Snitch.Api.User
         public void EndSession()
         {
             _compModel.LastTimeStarted = DateTime.Now;
-            // Cleared so the installed-software list is left out of the end-of-session report.
+            // Cleared so the installed-software list is left out of the end-of-session report, then
+            // put back for later syncs.
+            var softInstalled = _compModel.SoftInstalled;
             _compModel.SoftInstalled = "";
             string compModelJson = JsonSerializer.Serialize(_compModel);
+            _compModel.SoftInstalled = softInstalled;
 
 
             var httpWebRequest = (HttpWebRequest)WebRequest.Create($"https://{_connector.ConnectionSettingsModel.Ipadress}:{_connector.ConnectionSettingsModel.Port}/api/Comp/EndSession");

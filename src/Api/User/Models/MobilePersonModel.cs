@@ -71,6 +71,10 @@ public class MobilePersonModel : ICloneable
             if (!flag) result = false;
         }
 
+        foreach (var contactModel2 in mobilePersonModel2.contactInformationModels)
+            if (!mobilePersonModel1.contactInformationModels.Exists(contactModel => contactModel.Value == contactModel2.Value))
+                result = false;
+
         return result;
     }
 }

@@ -47,11 +47,11 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
 
         private async static Task<string> DiskSystem() 
         {
-            string result = "Дисковая подсистема";
+            string result = "";
             try
             {
-                ManagementObjectSearcher st = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_DiskDrive");
-                ManagementObjectCollection collection = st.Get();
+                using ManagementObjectSearcher st = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_DiskDrive");
+                using ManagementObjectCollection collection = st.Get();
                 DiskDrive[] disks = new DiskDrive[collection.Count];
                 int diskid = 0;
                 foreach (ManagementObject wmi_HD in collection)
@@ -63,9 +63,9 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                     disks[diskid].Manufacturer = (wmi_HD["Manufacturer"])?.ToString() ?? "";
                     disks[diskid].SerialNumber = (wmi_HD["SerialNumber"])?.ToString() ?? "";
                     disks[diskid].Size = Math.Round(Convert.ToDouble(wmi_HD["Size"]) / 1024 / 1024 / 1024, 2);
-                    ManagementObjectSearcher deviceInfo = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_LogicalDisk ");
+                    using ManagementObjectSearcher deviceInfo = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_LogicalDisk ");
 
-                    ManagementObjectCollection partitions = wmi_HD.GetRelated("Win32_DiskPartition");                    
+                    using ManagementObjectCollection partitions = wmi_HD.GetRelated("Win32_DiskPartition");                    
                     disks[diskid].Partitions = new Partition[partitions.Count];
                     int partitionid = 0;
 
@@ -75,7 +75,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                         disks[diskid].Partitions[partitionid].Name = (patition["Name"])?.ToString() ?? "";
                         disks[diskid].Partitions[partitionid].Size = Math.Round(Convert.ToDouble(patition["Size"]) / 1024 / 1024 / 1024, 2);
 
-                        ManagementObjectCollection logicdisks = patition.GetRelated("Win32_LogicalDisk");
+                        using ManagementObjectCollection logicdisks = patition.GetRelated("Win32_LogicalDisk");
                         disks[diskid].Partitions[partitionid].logicalDisks = new LogicalDisk[logicdisks.Count];
                         int logicdiskid = 0;
 

@@ -22,8 +22,8 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
             string result = "";
             try
             {
-                ManagementObjectSearcher st = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
-                ManagementObjectCollection collection = st.Get();
+                using ManagementObjectSearcher st = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
+                using ManagementObjectCollection collection = st.Get();
                 HardwareId[] ids = new HardwareId[collection.Count];
                 int hwid = 0;
                 foreach (ManagementObject wmi_HW in collection)

@@ -32,9 +32,9 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
             try
             {
 
-                ManagementObjectSearcher mo_20 = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_NetworkAdapterConfiguration");
+                using ManagementObjectSearcher mo_20 = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_NetworkAdapterConfiguration");
                 string diag = "";
-                ManagementObjectCollection mo20_moc = mo_20.Get();
+                using ManagementObjectCollection mo20_moc = mo_20.Get();
 
                 int totalAdapters = 0;
 
@@ -117,7 +117,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                 }
 
             }
-            catch { }
+            catch { return ""; }
 
             return JsonSerializer.Serialize(nis);
         }

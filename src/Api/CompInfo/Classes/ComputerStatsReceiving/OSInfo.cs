@@ -7,7 +7,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
 {
     public class OSInfo
     {
-        private const string DefaultValue = @"[{'Name':'Unckown','Version':'Unckown'}]";
+        private const string DefaultValue = @"[{""Name"":""Unckown"",""Version"":""Unckown""}]";
 
         public string Name { get; set; }
         public string Version { get; set; }
@@ -25,8 +25,8 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
             string inf = DefaultValue;
             await Task.Run(() =>
             {
-                ManagementObjectSearcher st = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
-                ManagementObjectCollection collection = st.Get();
+                using ManagementObjectSearcher st = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
+                using ManagementObjectCollection collection = st.Get();
                 OSInfo[] os = new OSInfo[collection.Count];
                 int osid = 0;
                 foreach (ManagementObject wmi_OS in collection)
@@ -47,8 +47,8 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
             string inf = DefaultValue;
             try
             {
-                ManagementObjectSearcher st = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
-                ManagementObjectCollection collection = st.Get();
+                using ManagementObjectSearcher st = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem");
+                using ManagementObjectCollection collection = st.Get();
                 OSInfo[] os = new OSInfo[collection.Count];
                 int osid = 0;
                 foreach (ManagementObject wmi_OS in collection)

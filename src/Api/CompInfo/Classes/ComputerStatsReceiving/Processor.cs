@@ -8,7 +8,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
 {
     public class Processor
     {
-        private const string DefaltValue = @"[{'Name':'ucknown','ProcessorId':'ucknown','NumberOfCores':1}]";
+        private const string DefaltValue = @"[{""Name"":""ucknown"",""ProcessorId"":""ucknown"",""NumberOfCores"":1}]";
         public string Name { get; set; }
         public int NumberOfCores { get; set; }
 
@@ -27,8 +27,8 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
             string result = DefaltValue;
             try
             {
-                var cpuProps = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Processor");
-                var collection = cpuProps.Get();
+                using var cpuProps = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Processor");
+                using var collection = cpuProps.Get();
                 Processor[] processors = new Processor[collection.Count];
                 int cpuid = 0;
                 foreach (ManagementObject obj in collection)

@@ -21,6 +21,8 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
             public static extern IntPtr GetDesktopWindow();
             [DllImport("User32.dll")]
             public static extern IntPtr GetDC(IntPtr ptr);
+            [DllImport("User32.dll")]
+            public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
         }
 
         public static string JsonResult 
@@ -40,6 +42,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                 IntPtr hdc = PlatformInvokeUSER32.GetDC(PlatformInvokeUSER32.GetDesktopWindow());
                 size.Width = PlatformInvokeUSER32.GetDeviceCaps(hdc, PlatformInvokeUSER32.DESKTOPHORZRES);
                 size.Height = PlatformInvokeUSER32.GetDeviceCaps(hdc, PlatformInvokeUSER32.DESKTOPVERTRES);
+                PlatformInvokeUSER32.ReleaseDC(PlatformInvokeUSER32.GetDesktopWindow(), hdc);
 
             }
             catch { }

@@ -23,8 +23,8 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
             string result = "";
             try
             {
-                ManagementObjectSearcher st = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Product");
-                ManagementObjectCollection collection = st.Get();
+                using ManagementObjectSearcher st = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Product");
+                using ManagementObjectCollection collection = st.Get();
                 SoftList[] soft = new SoftList[collection.Count];
                 int softid = 0;
                 foreach (ManagementObject wmi_SW in collection)

@@ -23,8 +23,8 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
             string result = "";
             try
             {
-                ManagementObjectSearcher st = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_VideoController");
-                ManagementObjectCollection collection = st.Get();
+                using ManagementObjectSearcher st = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_VideoController");
+                using ManagementObjectCollection collection = st.Get();
                 Videocard[] cards = new Videocard[collection.Count];
                 int cardid = 0;
                 foreach (ManagementObject wmi_VC in collection)

@@ -31,7 +31,7 @@ public class VpnInfoModel
 
         try
         {
-            var rasPhoneBook = new RasPhoneBook();
+            using var rasPhoneBook = new RasPhoneBook();
             rasPhoneBook.Open();
             List<VpnInfoModel> vpnInfoModels = new List<VpnInfoModel>();
             foreach (RasEntry rasEntry in rasPhoneBook.Entries)
@@ -44,8 +44,6 @@ public class VpnInfoModel
             }
 
             json = JsonSerializer.Serialize(vpnInfoModels);
-
-            rasPhoneBook.Dispose();
         }
         catch
         {

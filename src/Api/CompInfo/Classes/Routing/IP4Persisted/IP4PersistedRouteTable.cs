@@ -14,8 +14,8 @@ namespace Snitch.Api.CompInfo.Classes.Routing.IP4Persisted
         {
             List<IP4PersistedRouteEntry> routes = new List<IP4PersistedRouteEntry>();
 
-            var search = new ManagementObjectSearcher(@"SELECT * FROM Win32_IP4PersistedRouteTable");
-            var managmentObjects = search.Get();
+            using var search = new ManagementObjectSearcher(@"SELECT * FROM Win32_IP4PersistedRouteTable");
+            using var managmentObjects = search.Get();
 
             foreach (var item in managmentObjects)
             {
