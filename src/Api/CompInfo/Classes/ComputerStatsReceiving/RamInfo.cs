@@ -24,15 +24,14 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                 using ManagementObjectSearcher st = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PhysicalMemory");
                 using ManagementObjectCollection collection = st.Get();
                 double memsize = 0;
-                string banks = "";
                 foreach (ManagementObject wmi_HD in collection)
                 {
                     memsize += Math.Round(Convert.ToDouble(wmi_HD["Capacity"]) / 1024 / 1024 / 1024, 2);
-                    banks += "BankLabel: " + (wmi_HD["BankLabel"])?.ToString() + ", Value: " + (Math.Round(Convert.ToDouble(wmi_HD["Capacity"]) / 1024 / 1024 / 1024, 2).ToString()) + ", Speed: " + (wmi_HD["Speed"])?.ToString();
+                    result += "BankLabel: " + (wmi_HD["BankLabel"])?.ToString() + ", Value: " + (Math.Round(Convert.ToDouble(wmi_HD["Capacity"]) / 1024 / 1024 / 1024, 2).ToString()) + ", Speed: " + (wmi_HD["Speed"])?.ToString();
                 }
                 result = memsize.ToString() + " Гб";
             }
-            catch { }
+            catch { result = "Uncknown"; }
 
             return result;
 
