@@ -24,6 +24,13 @@ namespace System.DirectoryServices.AccountManagement
         }
     }
 
+    public class NoMatchingPrincipalException : Exception
+    {
+        public NoMatchingPrincipalException(string message) : base(message)
+        {
+        }
+    }
+
     /// <summary>Stands in for System.Security.Principal.SecurityIdentifier, which is Windows only.</summary>
     public class SecurityIdentifier
     {

@@ -7,7 +7,7 @@ using Stubs;
 
 namespace System.DirectoryServices
 {
-    public class DirectoryEntry
+    public class DirectoryEntry : IDisposable
     {
         private readonly Dictionary<string, object> _changes = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         private string _schemaClassName;
@@ -158,6 +158,10 @@ namespace System.DirectoryServices
         }
 
         public void Close()
+        {
+        }
+
+        public void Dispose()
         {
         }
     }

@@ -1,3 +1,4 @@
+using System.DirectoryServices.AccountManagement;
 using System.Text.Json.Nodes;
 using Snitch.Api.CompInfo.Classes.LocalUsersOperations;
 using Xunit;
@@ -20,6 +21,8 @@ public class LocalAccountsTests : HostTest
         Assert.Equal("S-1-5-32-544", groups.Single(g => g.Name == "Administrators").SID);
         Assert.Equal("Users", manager.getAdminUserString("User"));
         Assert.Contains("{\"Name\":\"ivanov\",\"Enabled\":true,\"LastLogon\":\"2026-12-10T08:45:12\"}", UserManager.JsonResult);
+        // An account that has never logged on is listed too.
+        Assert.Contains("{\"Name\":\"Guest\",\"Enabled\":false,\"LastLogon\":null}", UserManager.JsonResult);
     }
 
     [Fact]
@@ -34,6 +37,11 @@ public class LocalAccountsTests : HostTest
         var users = new List<User>();
         UserManager.getInstance().getUserList(ref users);
         Assert.Contains(users, u => u.Name == "petrov" && u.FullName == "Петров Пётр" && u.Description == "Склад" && u.Enabled == true);
+
+        // A request that leaves the full name empty makes the account all the same.
+        Assert.True(UserManager.getInstance().CreateUser(
+            "{\"UserName\":\"sidorov\",\"Password\":\"Secret-2\",\"Rights\":\"User\",\"UserFIO\":\"\",\"UserDescription\":\"\"}"));
+        Assert.Equal(new[] { "Users" }, cAD.GetUserGroups("sidorov"));
     }
 
     [Fact]
@@ -74,6 +82,15 @@ public class LocalAccountsTests : HostTest
         Assert.False(cAD.DeleteUser("nobody", out _));
         Assert.Null(cAD.GetGroup("Operators"));
         Assert.False(cAD.IsUserGroupMember("ivanov", "Operators"));
+        Assert.False(cAD.AddUserToGroup("ivanov", "Operators", out err));
+        Assert.Equal("Группа не найдена!", err);
+        Assert.False(cAD.IsAccountLocked("nobody"));
+        Assert.False(cAD.IsUserExpired("nobody"));
+        Assert.Null(cAD.GetUserAuthorizationGroups("nobody"));
+        Assert.Throws<NoMatchingPrincipalException>(() => cAD.EnableUserAccount("nobody"));
+        Assert.Throws<NoMatchingPrincipalException>(() => cAD.DisableUserAccount("nobody"));
+        Assert.Throws<NoMatchingPrincipalException>(() => cAD.ExpireUserPassword("nobody"));
+        Assert.Throws<NoMatchingPrincipalException>(() => cAD.UnlockUserAccount("nobody"));
         // No domain controller answers here.
         Assert.False(cAD.OldValidateController());
     }

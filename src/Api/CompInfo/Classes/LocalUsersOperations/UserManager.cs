@@ -117,42 +117,42 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
 
                 newUser.Invoke("SetPassword", new object[] { user.Password });
 
-                if (user.UserFIO != "")
+                if (!string.IsNullOrEmpty(user.UserFIO))
                 {                    
                     newUser.Invoke("Put", new object[] { "FullName", user.UserFIO });
-                    if (user.UserDescription != "")
-                    { 
-                        newUser.Invoke("Put", new object[] { "Description", user.UserDescription });
-                    }
-
-                    newUser.CommitChanges();
-
-                    DirectoryEntry grp;
-
-                    if (user.Rights == "Admin") 
-                    {
-                        grp = AD.Children.Find(getAdminString(GroupList), "group");
-                    }
-                    else 
-                    {
-                        grp = AD.Children.Find(getUserString(GroupList), "group");
-                    }
-
-                    if (grp != null)
-                    {
-                        grp.Invoke("Add", new object[] { newUser.Path.ToString() });
-                    }
-
-                    UserPrincipal currUserPri = cAD.GetUser(user.UserName);
-                    currUserPri.PasswordNeverExpires = false;
-                    currUserPri.UserCannotChangePassword = false;
-                    currUserPri.PasswordNotRequired = true;
-                    currUserPri.PasswordNotRequired = false;
-                    currUserPri.Save();
-                    result = true;
-
-                    return result;                    
                 }
+                if (!string.IsNullOrEmpty(user.UserDescription))
+                { 
+                    newUser.Invoke("Put", new object[] { "Description", user.UserDescription });
+                }
+
+                newUser.CommitChanges();
+
+                DirectoryEntry grp;
+
+                if (user.Rights == "Admin") 
+                {
+                    grp = AD.Children.Find(getAdminString(GroupList), "group");
+                }
+                else 
+                {
+                    grp = AD.Children.Find(getUserString(GroupList), "group");
+                }
+
+                if (grp != null)
+                {
+                    grp.Invoke("Add", new object[] { newUser.Path.ToString() });
+                }
+
+                UserPrincipal currUserPri = cAD.GetUser(user.UserName);
+                currUserPri.PasswordNeverExpires = false;
+                currUserPri.UserCannotChangePassword = false;
+                currUserPri.PasswordNotRequired = true;
+                currUserPri.PasswordNotRequired = false;
+                currUserPri.Save();
+                result = true;
+
+                return result;                    
             }
             catch (Exception ex)
             {
@@ -199,12 +199,13 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
         }
         public void getGroupList(ref List<Group> GroupList)
         {
-            DirectoryEntry AD = new DirectoryEntry("WinNT://" + Environment.MachineName);
+            using DirectoryEntry AD = new DirectoryEntry("WinNT://" + Environment.MachineName);
             foreach (DirectoryEntry child in AD.Children)
             {
+                using (child)
                 if (child.Properties["groupType"].Count!=0)
                 {
-                    GroupPrincipal currGrp = cAD.GetGroup(child.Name);
+                    using GroupPrincipal currGrp = cAD.GetGroup(child.Name);
                     GroupList.Add(new Group
                     {
                         Name = currGrp.Name,
@@ -221,12 +222,13 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
         public void getUserList(ref List<User> UserList)
         {
             UserList.Clear();
-            DirectoryEntry AD = new DirectoryEntry("WinNT://" + Environment.MachineName);
+            using DirectoryEntry AD = new DirectoryEntry("WinNT://" + Environment.MachineName);
             foreach (DirectoryEntry child in AD.Children)
             {
+                using (child)
                 if (child.Properties["UserFlags"].Count != 0)
                 {
-                    UserPrincipal currUserPri = cAD.GetUser(child.Name);
+                    using UserPrincipal currUserPri = cAD.GetUser(child.Name);
                     UserList.Add(new User
                     {
                         Name = child.Name,
@@ -309,8 +311,8 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
                         WindowsLocalUserOut usr = new WindowsLocalUserOut()
                         {
                             Name = user.Name,
-                            Enabled = user.Enabled.Value,
-                            LastLogon = user.LastLogon.Value
+                            Enabled = user.Enabled,
+                            LastLogon = user.LastLogon
                         };
                         users.Add(usr);
                     }
@@ -342,8 +344,8 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
 public class WindowsLocalUserOut
 {
     public string Name { get; set; }
-    public bool Enabled { get; set; }
-    public DateTime LastLogon { get; set; }
+    public bool? Enabled { get; set; }
+    public DateTime? LastLogon { get; set; }
 }
 
 }

@@ -37,7 +37,7 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
         public static bool OldValidateController()
         {
             string message;
-            var ctx = TryGetPrincipalContext(out message);
+            using var ctx = TryGetPrincipalContext(out message);
             if (ctx == null)
                 return false;
 
@@ -50,7 +50,7 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
         public static bool IsUserExpired(string sUserName)
         {
             UserPrincipal oUserPrincipal = GetUser(sUserName);
-            return oUserPrincipal.AccountExpirationDate == null;
+            return oUserPrincipal != null && oUserPrincipal.AccountExpirationDate == null;
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
         public static bool IsAccountLocked(string sUserName)
         {
             UserPrincipal oUserPrincipal = GetUser(sUserName);
-            return oUserPrincipal.IsAccountLockedOut();
+            return oUserPrincipal != null && oUserPrincipal.IsAccountLockedOut();
         }
         #endregion
         #region Work with users and groups
@@ -96,6 +96,7 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
                     {
                         oUserPrincipal.SamAccountName = null;
                         oUserPrincipal.Name = sUserName;
+                        principalSearcher.Dispose();
                         principalSearcher = new PrincipalSearcher(oUserPrincipal);
                         user = principalSearcher.FindOne() as UserPrincipal;
                     }
@@ -198,7 +199,7 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
         /// </summary>
         public static void EnableUserAccount(string sUserName)
         {
-            using (UserPrincipal oUserPrincipal = GetUser(sUserName))
+            using (UserPrincipal oUserPrincipal = GetUser(sUserName) ?? throw new NoMatchingPrincipalException("Пользователь не найден!"))
             {
                 oUserPrincipal.Enabled = true;
                 oUserPrincipal.Save();
@@ -210,7 +211,7 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
         /// </summary>
         public static void DisableUserAccount(string sUserName)
         {
-            using (UserPrincipal oUserPrincipal = GetUser(sUserName))
+            using (UserPrincipal oUserPrincipal = GetUser(sUserName) ?? throw new NoMatchingPrincipalException("Пользователь не найден!"))
             {
                 oUserPrincipal.Enabled = false;
                 oUserPrincipal.Save();
@@ -222,7 +223,7 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
         /// </summary>
         public static void ExpireUserPassword(string sUserName)
         {
-            using (UserPrincipal oUserPrincipal = GetUser(sUserName))
+            using (UserPrincipal oUserPrincipal = GetUser(sUserName) ?? throw new NoMatchingPrincipalException("Пользователь не найден!"))
             {
                 oUserPrincipal.PasswordNeverExpires = false;
                 oUserPrincipal.ExpirePasswordNow();
@@ -240,7 +241,7 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
         /// </summary>
         public static void UnlockUserAccount(string sUserName)
         {
-            using (UserPrincipal oUserPrincipal = GetUser(sUserName))
+            using (UserPrincipal oUserPrincipal = GetUser(sUserName) ?? throw new NoMatchingPrincipalException("Пользователь не найден!"))
             {
                 oUserPrincipal.UnlockAccount();
                 oUserPrincipal.Save();
@@ -341,6 +342,11 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
                             return false;
                         }
                     }
+                    else
+                    {
+                        err = oUserPrincipal == null ? "Пользователь не найден!" : "Группа не найдена!";
+                        return false;
+                    }
                 }
                 err = string.Empty;
                 return true;
@@ -364,6 +370,11 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
                     {
                         oGroupPrincipal.Members.Remove(oUserPrincipal);
                         oGroupPrincipal.Save();
+                    }
+                    else if (oUserPrincipal == null || oGroupPrincipal == null)
+                    {
+                        err = oUserPrincipal == null ? "Пользователь не найден!" : "Группа не найдена!";
+                        return false;
                     }
 
                 err = string.Empty;
@@ -413,7 +424,7 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
 
             sUserPrincipal?.GetUnderlyingObject();
 
-            PrincipalContext oPrincipalContext = GetPrincipalContext();
+            using PrincipalContext oPrincipalContext = GetPrincipalContext();
 
             if (sUserPrincipal != null)
             {
@@ -499,9 +510,13 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
         {
             List<string> grList = new List<string>();
 
-            PrincipalContext oPrincipalContext = GetPrincipalContext();
+            using PrincipalContext oPrincipalContext = GetPrincipalContext();
 
-            using (PrincipalSearchResult<Principal> groupList = GetUser(sUserName).GetAuthorizationGroups())
+            UserPrincipal oUserPrincipal = GetUser(sUserName);
+            if (oUserPrincipal == null)
+                return null;
+
+            using (PrincipalSearchResult<Principal> groupList = oUserPrincipal.GetAuthorizationGroups())
             {
                 foreach (Principal result in groupList)
                 {
