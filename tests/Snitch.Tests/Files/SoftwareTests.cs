@@ -47,11 +47,11 @@ public class SoftwareTests : IDisposable
             zip.CreateEntryFromFile(Dll(typeof(SoftVersions)), "Lib.dll");
             if (withUpdater)
             {
-                // The updater is an executable script that records the arguments it was started with.
+                // The updater is an executable script that writes more than a pipe holds and records the arguments it was started with.
                 var updater = zip.CreateEntry("Updater.exe");
                 updater.ExternalAttributes = Convert.ToInt32("100755", 8) << 16;
                 using var writer = new StreamWriter(updater.Open());
-                writer.Write("#!/bin/sh\necho \"$@\" > \"$0.args\"\n");
+                writer.Write("#!/bin/sh\nseq 30000\necho \"$@\" > \"$0.args\"\n");
             }
         }
         return memory.ToArray();
@@ -79,6 +79,9 @@ public class SoftwareTests : IDisposable
         UpdateManager.CheckPath(false);
 
         Assert.True(UpdateManager.UnpackingUpdate(Pack(true)));
+        // The pack goes into Temp\Update; on Windows its 64\Updater folder is the update path, here a name of its own.
+        Assert.True(File.Exists(Root + "\\Temp\\Update/Lib.dll"));
+        Directory.Move(Root + "\\Temp\\Update", Root + "\\Temp\\Update\\64\\Updater");
         Assert.False(UpdateManager.OnlyUpdater());
         File.Delete(Root + "\\Temp\\Update\\64\\Updater/Lib.dll");
         Assert.True(UpdateManager.OnlyUpdater());
@@ -98,7 +101,7 @@ public class SoftwareTests : IDisposable
 
         Assert.True(UpdateManager.UnpackingUpdate(pack));
         await UpdateManager.UpdateUpdater(true);
-        UpdateManager.StartUpdater(true);
+        Assert.True(Task.Run(() => UpdateManager.StartUpdater(true)).Wait(TimeSpan.FromSeconds(30)));
 
         Assert.Equal("True\n", File.ReadAllText(TempUpdater + ".args"));
         Assert.True(File.Exists(Root + "\\Updater.exe"));

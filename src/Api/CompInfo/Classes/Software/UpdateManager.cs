@@ -150,10 +150,10 @@ namespace Snitch.Api.CompInfo.Classes.Software
             if (!selfContained)
                 tempPath += @"\Update";
 
-            if (!Directory.Exists(UpdatePath))
-                Directory.CreateDirectory(UpdatePath);
+            if (!Directory.Exists(tempPath))
+                Directory.CreateDirectory(tempPath);
 
-            ZipFile.ExtractToDirectory(zipPath, UpdatePath, true);
+            ZipFile.ExtractToDirectory(zipPath, tempPath, true);
         }
 
         private static void DeleteZip(string zipPath)
@@ -242,7 +242,7 @@ namespace Snitch.Api.CompInfo.Classes.Software
                                 File.Copy(file, ClientPath + @"\" + info.Name, true);
                                 break;
                             }
-                            catch
+                            catch when (i < 59)
                             { continue; }
                         }
 
@@ -255,7 +255,7 @@ namespace Snitch.Api.CompInfo.Classes.Software
                                 File.Copy(file, TempPath + @"\" + info.Name, true);
                                 break;
                             }
-                            catch
+                            catch when (i < 59)
                             { continue; }
                         }
                     }
@@ -290,9 +290,9 @@ namespace Snitch.Api.CompInfo.Classes.Software
                 ,
                 Arguments = selfContained.ToString()
                 ,
-                RedirectStandardOutput = true
+                RedirectStandardOutput = false
                 ,
-                RedirectStandardError = true
+                RedirectStandardError = false
                 ,
                 UseShellExecute = false
                 ,
