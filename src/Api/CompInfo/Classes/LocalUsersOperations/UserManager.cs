@@ -151,8 +151,6 @@ namespace Snitch.Api.CompInfo.Classes.LocalUsersOperations
                 currUserPri.PasswordNotRequired = false;
                 currUserPri.Save();
                 result = true;
-
-                return result;                    
             }
             catch (Exception ex)
             {
