@@ -19,7 +19,7 @@ namespace Snitch.Core.Web
 
         HeartBeatRequest = 2,
 
-        HelpСlaimRequest = 3,
+        HelpClaimRequest = 3,
 
         PingRequest = 4,
 
@@ -185,7 +185,7 @@ namespace Snitch.Core.Web
 
         AltCtrlDelRequest = 85,
 
-        AskAcceptСonnectionRequest = 86,
+        AskAcceptConnectionRequest = 86,
 
         AskStartShareRequest = 87,
 
@@ -305,7 +305,7 @@ namespace Snitch.Core.Web
 
         ViaMtuTestResponse = 141,
 
-        AskAcceptСonnectionResponse = 142,
+        AskAcceptConnectionResponse = 142,
 
         AskStartShareResponse = 143,
 

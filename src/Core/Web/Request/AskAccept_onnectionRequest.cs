@@ -8,7 +8,7 @@ namespace Snitch.Core.Web.Request
     /// Asks the receiver to accept a connection started by the peer InitiatorID.
     /// </summary>
     [Serializable]
-    public class AskAcceptСonnectionRequest : IRequestData
+    public class AskAcceptConnectionRequest : IRequestData
     {
         public ulong InitiatorID { get; set; }
     }

@@ -3,6 +3,6 @@ using System;
 
 namespace Snitch.Core.Web.Request {
     [Serializable]
-    public class HelpСlaimRequest : IRequestData {
+    public class HelpClaimRequest : IRequestData {
     }
 }

@@ -3,7 +3,7 @@ using System;
 
 namespace Snitch.Core.Web.Response {
     [Serializable]
-    public class AskAcceptСonnectionResponse : IResponseData {
+    public class AskAcceptConnectionResponse : IResponseData {
         public bool Answer { get; set; }
     }
 }
