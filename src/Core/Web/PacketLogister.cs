@@ -73,8 +73,7 @@ namespace Snitch.Core.Web
             }
             if (Queue.Count > 0)
             {          
-                var bytes = PreparePacket();
-                WebTruck packet = new WebTruck() { webPacketBytes = bytes, EndPointTo = EndPointTo };
+                WebTruck packet = new WebTruck() { webPacketBytes = PreparePacket(), EndPointTo = EndPointTo };
                 packet.ClearAfterFail = false;
                 packet.Mark= RequestMarkEnum.MultiPacket;
                 packet.Trafic = false;
