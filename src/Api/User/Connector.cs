@@ -109,7 +109,7 @@ namespace Snitch.Api.User
             
             // The saved token is reloaded, but the refresh token is not, so a new process never
             // takes the refresh branch first.
-            var tokenModel = ((IReader<TokenModel>)new FileReader<TokenModel>(_path)).ReadFromFile("\\token.json");
+            var tokenModel = new FileReader<TokenModel>(_path).ReadFromFile("\\token.json");
             Token = tokenModel?.CurrentToken;
             
         }

@@ -48,7 +48,7 @@ namespace Snitch.Api.CompInfo.Classes.Routing.IP4Persisted
 
             try
             {
-                data = JsonSerializer.Serialize(GetPersistedRouteTable(), (JsonSerializerOptions)null);
+                data = JsonSerializer.Serialize(GetPersistedRouteTable());
             }
             catch { }
 
