@@ -36,7 +36,7 @@ namespace Snitch.Api.SendMessage
                 {
                     using (StreamReader sr = new StreamReader(stream))
                     {
-                        var s2 = sr.ReadToEnd();
+                        sr.ReadToEnd();
                     }
                 }
             }

@@ -40,7 +40,7 @@ namespace Snitch.Api.SendMonitoringInformation
                 {
                     using (StreamReader sr = new StreamReader(stream))
                     {
-                        var s2 = sr.ReadToEnd();
+                        sr.ReadToEnd();
                     }
                 }
             }

@@ -324,7 +324,7 @@ namespace Snitch.Api.User
             using (var reader = new StreamReader(stream))
             {
                 // The body is read to complete the exchange but is otherwise ignored.
-                var response = reader.ReadToEnd();
+                reader.ReadToEnd();
             }
         }
     }

@@ -240,12 +240,10 @@ namespace Snitch.Api.User
                 }
 
                 IsConnected = AuthenticateResponse != null;
-                var t = ClientService;
             }
             catch (Exception ex)
             {
                 IsConnected = false;
-                var t = ClientService;
                 // Rethrowing with "throw ex" resets the stack trace to this line.
                 throw ex;
             }

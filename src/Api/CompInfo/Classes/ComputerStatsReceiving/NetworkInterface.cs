@@ -72,8 +72,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                         }
                         else
                         {
-                            String[] arrDeft = (string[])wmi_HD["DefaultIPGateway"];
-                            nis[totalAdapters].Gateway = arrDeft;
+                            nis[totalAdapters].Gateway = (string[])wmi_HD["DefaultIPGateway"];
                         }
 
 
@@ -83,8 +82,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                         }
                         else
                         {
-                            String[] arrDNS = (string[])wmi_HD["DNSServerSearchOrder"];
-                            nis[totalAdapters].Dns = arrDNS;
+                            nis[totalAdapters].Dns = (string[])wmi_HD["DNSServerSearchOrder"];
                         }
 
                         if (wmi_HD["IPAddress"] == null)
@@ -94,8 +92,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                         }
                         else
                         {
-                            String[] arrIPAddress = (String[])wmi_HD["IPAddress"];
-                            nis[totalAdapters].Ip = arrIPAddress;
+                            nis[totalAdapters].Ip = (String[])wmi_HD["IPAddress"];
                         }
 
                         if (wmi_HD["IPSubnet"] == null)
@@ -104,8 +101,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                         }
                         else
                         {
-                            String[] arrSubnet = (String[])wmi_HD["IPSubnet"];
-                            nis[totalAdapters].Mask = arrSubnet;
+                            nis[totalAdapters].Mask = (String[])wmi_HD["IPSubnet"];
                         }
 
                         nis[totalAdapters].DhcpServer = (wmi_HD["DHCPServer"])?.ToString() ?? "";
