@@ -16,11 +16,11 @@ namespace Snitch.Api.IdApi
         /// </summary>
         public static async Task<Result<bool>> CheckPublicId(ulong publicID)
         {
-            var addresses = AddressStorage.GetAddressStorage();
+            var addressStorage = AddressStorage.GetAddressStorage();
 
-            var adrresses = Dilettante.DeShifrovka<AddressPack>(addresses.LVIDAdrresses);
+            var addressPack = Dilettante.DeShifrovka<AddressPack>(addressStorage.LVIDAdrresses);
             // Only the first decoded address is used. An empty list throws here.
-            var IdApiConnectInfo = adrresses.Adrresses[0];
+            var IdApiConnectInfo = addressPack.Adrresses[0];
 
             var Request = new CheckPublicIdRequestModel()
             {

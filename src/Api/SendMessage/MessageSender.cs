@@ -12,7 +12,7 @@ namespace Snitch.Api.SendMessage
 
         public void SendMessage(CompMessageModel compMessageModel)
         {
-            string s1 = JsonSerializer.Serialize(compMessageModel);
+            string messageJson = JsonSerializer.Serialize(compMessageModel);
 
             var httpWebRequest = (HttpWebRequest)WebRequest.Create($"https://{_connector.ConnectionSettingsModel.Ipadress}:{_connector.ConnectionSettingsModel.Port}/api/Comp/SendMessage");
             httpWebRequest.Method = "POST";
@@ -26,7 +26,7 @@ namespace Snitch.Api.SendMessage
             {
                 using (StreamWriter sr = new StreamWriter(streamWriter))
                 {
-                    sr.Write(s1);
+                    sr.Write(messageJson);
                 }
             }
 

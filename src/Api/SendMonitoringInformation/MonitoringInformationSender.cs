@@ -16,7 +16,7 @@ namespace Snitch.Api.SendMonitoringInformation
 
         public void Send(MonitoringInformationModel monitoringInformationModel)
         {
-            string s1 = JsonSerializer.Serialize(monitoringInformationModel);
+            string monitoringInformationJson = JsonSerializer.Serialize(monitoringInformationModel);
 
             var httpWebRequest = (HttpWebRequest)WebRequest.Create($"https://{_connector.ConnectionSettingsModel.Ipadress}:{_connector.ConnectionSettingsModel.Port}/api/Comp/SendMonitoringInformation");
             httpWebRequest.Method = "POST";
@@ -30,7 +30,7 @@ namespace Snitch.Api.SendMonitoringInformation
             {
                 using (StreamWriter sr = new StreamWriter(streamWriter))
                 {
-                    sr.Write(s1);
+                    sr.Write(monitoringInformationJson);
                 }
             }
 

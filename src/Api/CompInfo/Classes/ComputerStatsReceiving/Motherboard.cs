@@ -25,8 +25,8 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
             string result = "";
             try
             {
-                using ManagementObjectSearcher mo_20 = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BaseBoard");
-                using ManagementObjectCollection moc = mo_20.Get();
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BaseBoard");
+                using ManagementObjectCollection moc = searcher.Get();
                 Motherboard[] hws = new Motherboard[moc.Count];
                 int cntr = 0;
                 foreach (ManagementObject wmi_HD in moc)

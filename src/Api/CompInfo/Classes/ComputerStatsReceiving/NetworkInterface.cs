@@ -32,20 +32,20 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
             try
             {
 
-                using ManagementObjectSearcher mo_20 = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_NetworkAdapterConfiguration");
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_NetworkAdapterConfiguration");
                 string diag = "";
-                using ManagementObjectCollection mo20_moc = mo_20.Get();
+                using ManagementObjectCollection collection = searcher.Get();
 
                 int totalAdapters = 0;
 
                 if (showall)
                 {
-                    nis = new NetworkInterface[mo20_moc.Count];
+                    nis = new NetworkInterface[collection.Count];
                 }
                 else
                 {
                     int noEmptyAdapters = 0;
-                    foreach (ManagementObject wmi_HD in mo20_moc)
+                    foreach (ManagementObject wmi_HD in collection)
                     {
                         if (wmi_HD["IPAddress"] != null && !showall)
                         {
@@ -55,7 +55,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                     nis = new NetworkInterface[noEmptyAdapters];
                 }
 
-                foreach (ManagementObject wmi_HD in mo20_moc)
+                foreach (ManagementObject wmi_HD in collection)
                 {
                     if (wmi_HD["IPAddress"] != null || showall)
                     {
