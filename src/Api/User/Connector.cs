@@ -109,7 +109,7 @@ namespace Snitch.Api.User
             
             // The saved token is reloaded, but the refresh token is not, so a new process never
             // takes the refresh branch first.
-            var tokenModel = ((IReader<TokenModel>)new FileReader<TokenModel>(_path)).ReadFromFile("\\token.json");
+            var tokenModel = new FileReader<TokenModel>(_path).ReadFromFile("\\token.json");
             Token = tokenModel?.CurrentToken;
             
         }
@@ -240,12 +240,10 @@ namespace Snitch.Api.User
                 }
 
                 IsConnected = AuthenticateResponse != null;
-                var t = ClientService;
             }
             catch (Exception ex)
             {
                 IsConnected = false;
-                var t = ClientService;
                 // Rethrowing with "throw ex" resets the stack trace to this line.
                 throw ex;
             }

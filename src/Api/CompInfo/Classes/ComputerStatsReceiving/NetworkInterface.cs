@@ -32,20 +32,20 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
             try
             {
 
-                using ManagementObjectSearcher mo_20 = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_NetworkAdapterConfiguration");
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_NetworkAdapterConfiguration");
                 string diag = "";
-                using ManagementObjectCollection mo20_moc = mo_20.Get();
+                using ManagementObjectCollection collection = searcher.Get();
 
                 int totalAdapters = 0;
 
                 if (showall)
                 {
-                    nis = new NetworkInterface[mo20_moc.Count];
+                    nis = new NetworkInterface[collection.Count];
                 }
                 else
                 {
                     int noEmptyAdapters = 0;
-                    foreach (ManagementObject wmi_HD in mo20_moc)
+                    foreach (ManagementObject wmi_HD in collection)
                     {
                         if (wmi_HD["IPAddress"] != null && !showall)
                         {
@@ -55,7 +55,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                     nis = new NetworkInterface[noEmptyAdapters];
                 }
 
-                foreach (ManagementObject wmi_HD in mo20_moc)
+                foreach (ManagementObject wmi_HD in collection)
                 {
                     if (wmi_HD["IPAddress"] != null || showall)
                     {
@@ -72,8 +72,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                         }
                         else
                         {
-                            String[] arrDeft = (string[])wmi_HD["DefaultIPGateway"];
-                            nis[totalAdapters].Gateway = arrDeft;
+                            nis[totalAdapters].Gateway = (string[])wmi_HD["DefaultIPGateway"];
                         }
 
 
@@ -83,8 +82,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                         }
                         else
                         {
-                            String[] arrDNS = (string[])wmi_HD["DNSServerSearchOrder"];
-                            nis[totalAdapters].Dns = arrDNS;
+                            nis[totalAdapters].Dns = (string[])wmi_HD["DNSServerSearchOrder"];
                         }
 
                         if (wmi_HD["IPAddress"] == null)
@@ -94,8 +92,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                         }
                         else
                         {
-                            String[] arrIPAddress = (String[])wmi_HD["IPAddress"];
-                            nis[totalAdapters].Ip = arrIPAddress;
+                            nis[totalAdapters].Ip = (String[])wmi_HD["IPAddress"];
                         }
 
                         if (wmi_HD["IPSubnet"] == null)
@@ -104,8 +101,7 @@ namespace Snitch.Api.CompInfo.Classes.ComputerStatsReceiving
                         }
                         else
                         {
-                            String[] arrSubnet = (String[])wmi_HD["IPSubnet"];
-                            nis[totalAdapters].Mask = arrSubnet;
+                            nis[totalAdapters].Mask = (String[])wmi_HD["IPSubnet"];
                         }
 
                         nis[totalAdapters].DhcpServer = (wmi_HD["DHCPServer"])?.ToString() ?? "";
