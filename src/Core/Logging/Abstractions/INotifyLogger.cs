@@ -1,4 +1,4 @@
-using Snitch.Core.Logging.Events.lers;
+using Snitch.Core.Logging.Events.Handlers;
 
 namespace Snitch.Core.Logging.Abstractions
 {
@@ -10,6 +10,6 @@ namespace Snitch.Core.Logging.Abstractions
         /// <summary>
         /// Raised once per log message; stays null until something subscribes.
         /// </summary>
-        public event LogMessageEventler OnMessage;
+        public event LogMessageEventHandler OnMessage;
     }
 }

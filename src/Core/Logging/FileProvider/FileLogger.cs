@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Snitch.Core.Logging.Abstractions;
 using Snitch.Core.Logging.Events.Args;
-using Snitch.Core.Logging.Events.lers;
+using Snitch.Core.Logging.Events.Handlers;
 using System;
 using System.IO;
 
@@ -26,7 +26,7 @@ namespace Snitch.Core.Logging.FileProvider
             _options = options;
         }
 
-        public event LogMessageEventler OnMessage;
+        public event LogMessageEventHandler OnMessage;
 
         public IDisposable BeginScope<TState>(TState state)
         {

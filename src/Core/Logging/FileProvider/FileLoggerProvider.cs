@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Snitch.Core.Logging.Events;
-using Snitch.Core.Logging.Events.lers;
+using Snitch.Core.Logging.Events.Handlers;
 
 namespace Snitch.Core.Logging.FileProvider
 {
@@ -14,7 +14,7 @@ namespace Snitch.Core.Logging.FileProvider
             _options = options;
         }
 
-        public event LogMessageEventler OnLogMessage;
+        public event LogMessageEventHandler OnLogMessage;
 
         public void Dispose()
         {

@@ -1,9 +1,9 @@
 using Snitch.Core.Logging.Events.Args;
 
-namespace Snitch.Core.Logging.Events.lers
+namespace Snitch.Core.Logging.Events.Handlers
 {
     /// <summary>
     /// The event signature for log messages, taking the sender and the message arguments.
     /// </summary>
-    public delegate void LogMessageEventler(object sender, LogMessageEventArgs args);
+    public delegate void LogMessageEventHandler(object sender, LogMessageEventArgs args);
 }
