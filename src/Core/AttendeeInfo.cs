@@ -108,7 +108,7 @@ namespace Snitch.Core
         /// <summary>
         /// A shallow copy: Value and Exception references are shared with the original.
         /// </summary>
-        public Result<T> Сlone()
+        public Result<T> Clone()
         {
             return new Result<T>(IsSuccess, Value, Error, Exception, ErrorCode);
         }
