@@ -485,8 +485,8 @@ namespace Snitch.Core.NFile
         {
             lock (Lock)
             {
-                FileBagAssemblyInfo Гамавщик = FileBagAssemblyInfos.First(x => x.FileGuid == Pack.FileGuid);
-                FilePackInfo pack = Гамавщик.filePackInfos.First(x => x.Order == Pack.Order);
+                FileBagAssemblyInfo bagInfo = FileBagAssemblyInfos.First(x => x.FileGuid == Pack.FileGuid);
+                FilePackInfo pack = bagInfo.filePackInfos.First(x => x.Order == Pack.Order);
 
 
 
