@@ -409,12 +409,12 @@ namespace Snitch.Core.NFile
                 // The bitmap is redrawn into a copy with the same size and resolution, then saved
                 // as BMP. The caller's bitmap is disposed, so the caller must not use it after
                 // this call.
-                Bitmap bmp = new Bitmap((Image)bitmap, ((Image)bitmap).Width, ((Image)bitmap).Height);
-                bmp.SetResolution(((Image)bitmap).HorizontalResolution, ((Image)bitmap).VerticalResolution);
+                Bitmap bmp = new Bitmap(bitmap, bitmap.Width, bitmap.Height);
+                bmp.SetResolution(bitmap.HorizontalResolution, bitmap.VerticalResolution);
                 System.Drawing.Graphics.FromImage(bmp).Dispose();
-                ((Image)bitmap).Dispose();
+                bitmap.Dispose();
                 bitmap = bmp;
-                ((Image)bitmap).Save(memoryStream, ImageFormat.Bmp);
+                bitmap.Save(memoryStream, ImageFormat.Bmp);
             }
             else if (Object.GetType().ToString() == "System.String")
             {
