@@ -197,12 +197,10 @@ namespace Snitch.Core.NFile
                 // Копируем файлы из FromPath в ToPath
                 foreach (var item in GetAllFile(FromPath))
                 {
-                    var GetFile = item;
-
-                    string PathDestination = GetFile.Replace(FromPath, ToPath);
+                    string PathDestination = item.Replace(FromPath, ToPath);
                     try
                     {
-                        File.Copy(GetFile, PathDestination, true);
+                        File.Copy(item, PathDestination, true);
                     }
                     catch
                     {
@@ -217,7 +215,7 @@ namespace Snitch.Core.NFile
                             System.Threading.Thread.Sleep(byteCount);
                             try
                             {
-                                File.Copy(GetFile, PathDestination, true);
+                                File.Copy(item, PathDestination, true);
                                 break;
                             }
                             catch (Exception ex)
@@ -267,12 +265,10 @@ namespace Snitch.Core.NFile
                 // Копируем файлы из FromPath в ToPath
                 foreach (var item in FileList)
                 {
-                    var GetFile = item;
-
-                    string PathDestination = GetFile.Replace(FromPath, ToPath);
+                    string PathDestination = item.Replace(FromPath, ToPath);
                     try
                     {
-                        File.Copy(GetFile, PathDestination, true);
+                        File.Copy(item, PathDestination, true);
                     }
                     catch
                     {
@@ -284,7 +280,7 @@ namespace Snitch.Core.NFile
                             System.Threading.Thread.Sleep(byteCount);
                             try
                             {
-                                File.Copy(GetFile, PathDestination, true);
+                                File.Copy(item, PathDestination, true);
                                 break;
                             }
                             catch (Exception ex)
@@ -373,7 +369,6 @@ namespace Snitch.Core.NFile
                 if (Directory.Exists(item.Path) && item.Directory)
                 {
                     fileBag.Directory = true;
-                    DirectoryInfo directory = new DirectoryInfo(item.Path);
                     fileBag.FilePackList.Add(new FilePack(new byte[0], fileBag.FileGuid, 0));
                 }
 
@@ -459,7 +454,6 @@ namespace Snitch.Core.NFile
             var position = memStream.Length - memStream.Position;
             if (position > 0)
             {
-                var packToken = Guid.NewGuid();
                 byte[] array = new byte[position];
                 memStream.Read(array, 0, (int)position);
                 filePacks.Add(new FilePack(array, FileGuid, positionPack));
@@ -555,10 +549,9 @@ namespace Snitch.Core.NFile
                 }
             }
 
-            var FileList = fileBag.FilePackList;
             MemoryStream memStreamForFile = new MemoryStream();
 
-            foreach (var item in FileList)
+            foreach (var item in fileBag.FilePackList)
             {
                 memStreamForFile.Write(item.Buffer, 0, item.Buffer.Length);
             }
@@ -607,8 +600,7 @@ namespace Snitch.Core.NFile
         private FileBag PrepareFilePacket(FileBagAssemblyInfo bagInfo, bool EndTransaction)
         {
             FileBag bag = new FileBag();
-            List<FilePack> packs = new List<FilePack>();
-            packs = CurrentFilePacks;
+            List<FilePack> packs = CurrentFilePacks;
             if (CurrentFilePacks.Count != bagInfo.filePackInfos.Length)
             {
                 // The HashSet uses FilePack equality on FileGuid and Order, so repeated packets

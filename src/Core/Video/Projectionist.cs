@@ -46,12 +46,10 @@ namespace Snitch.Core.Video
         public static FrameBag CollectFrameBag(FramePacket[] FramePackets)
         {
             List<byte> ListEncodedImageBytes = new List<byte>();
-            ushort mtu = 0;
             foreach (var packet in FramePackets)
             {
                 if (packet != null)
                 {
-                    mtu = packet.MTU;
                     ListEncodedImageBytes.AddRange(packet.ImageBytes);
                 }
                 else
