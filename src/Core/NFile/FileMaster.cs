@@ -78,9 +78,9 @@ namespace Snitch.Core.NFile
         public static List<string> GetAllDirectories(string path)
         {
             var result = new List<string>();
-            var firstFiles = Directory.GetDirectories(path);
-            result.AddRange(firstFiles);
-            foreach (var item in firstFiles)
+            var firstDirectories = Directory.GetDirectories(path);
+            result.AddRange(firstDirectories);
+            foreach (var item in firstDirectories)
             {
                 result.AddRange(GetAllDirectories(item));
             }
@@ -360,10 +360,10 @@ namespace Snitch.Core.NFile
                     FileInfo file = new FileInfo(item.Path);
                     fileBag.FileName = file.Name;
 
-                    byte[] array2 = new byte[fstream.Length];
-                    fstream.Read(array2, 0, (int)fstream.Length);
+                    byte[] fileBytes = new byte[fstream.Length];
+                    fstream.Read(fileBytes, 0, (int)fstream.Length);
                     MemoryStream memoryStream = new MemoryStream();
-                    memoryStream.Write(array2, 0, array2.Length);
+                    memoryStream.Write(fileBytes, 0, fileBytes.Length);
                     fileBag.FilePackList.AddRange(GetPackets(fileBag.FileGuid, memoryStream, MTU));
                 }
                 if (Directory.Exists(item.Path) && item.Directory)

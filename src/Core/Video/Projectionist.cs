@@ -18,25 +18,25 @@ namespace Snitch.Core.Video
         public static byte[][] Chunk(byte[] mass, int MaxSize)
         {
             int fullLenght = mass.Length / MaxSize;
-            byte[][] y = new byte[fullLenght + 1][];
+            byte[][] chunks = new byte[fullLenght + 1][];
             int shift = 0;
             for (int i = 0; i <= fullLenght; i++)
             {
 
                 if (i == fullLenght)
                 {
-                    y[i] = new byte[mass.Length - shift];
-                    Array.Copy(mass, shift, y[i], 0, y[i].Length);
+                    chunks[i] = new byte[mass.Length - shift];
+                    Array.Copy(mass, shift, chunks[i], 0, chunks[i].Length);
                 }
                 else
                 {
 
-                    y[i] = new byte[MaxSize];
-                    Array.Copy(mass, shift, y[i], 0, MaxSize);
+                    chunks[i] = new byte[MaxSize];
+                    Array.Copy(mass, shift, chunks[i], 0, MaxSize);
                 }
-                shift += y[i].Length;
+                shift += chunks[i].Length;
             }
-            return y;
+            return chunks;
         }
 
         /// <summary>
