@@ -71,9 +71,9 @@ namespace Snitch.Core.Utilities
                         }
                     }
                 }
-                foreach (var mine in info.Adrress)
+                foreach (var adr in info.Adrress)
                 {
-                    AllLocalAddresses.Add(mine);
+                    AllLocalAddresses.Add(adr);
                 }
             }
             Logger.LogInformation($"TempLocalCandate count: {TempLocalCandate.Count}");
@@ -131,9 +131,9 @@ namespace Snitch.Core.Utilities
             Candidates = new List<CandidateIp>();
             List<string> AllLocalAddresses = new List<string>();
 
-            foreach (var mine in FarLocalInformation)
+            foreach (var info in FarLocalInformation)
             {
-                foreach (var adr in mine.Adrress)
+                foreach (var adr in info.Adrress)
                 {
                     AllLocalAddresses.Add(adr);
                 }
@@ -264,7 +264,7 @@ namespace Snitch.Core.Utilities
         /// The handshake asks the server for the peer's endpoint, so it needs a live connection and
         /// different public addresses, meaning the peer is behind another NAT.
         /// </summary>
-        public async Task HandShakeTest(string MyPublicAddress, string PublicAddress)
+        public async Task HandShakeTest(string PublicAddress, string MyPublicAddress)
         {
             if (Server.IsConnected && MyPublicAddress != PublicAddress)
             {
