@@ -78,9 +78,9 @@ namespace Snitch.Core.NFile
         public static List<string> GetAllDirectories(string path)
         {
             var result = new List<string>();
-            var firstFiles = Directory.GetDirectories(path);
-            result.AddRange(firstFiles);
-            foreach (var item in firstFiles)
+            var firstDirectories = Directory.GetDirectories(path);
+            result.AddRange(firstDirectories);
+            foreach (var item in firstDirectories)
             {
                 result.AddRange(GetAllDirectories(item));
             }
@@ -197,12 +197,10 @@ namespace Snitch.Core.NFile
                 // Копируем файлы из FromPath в ToPath
                 foreach (var item in GetAllFile(FromPath))
                 {
-                    var GetFile = item;
-
-                    string PathDestination = GetFile.Replace(FromPath, ToPath);
+                    string PathDestination = item.Replace(FromPath, ToPath);
                     try
                     {
-                        File.Copy(GetFile, PathDestination, true);
+                        File.Copy(item, PathDestination, true);
                     }
                     catch
                     {
@@ -217,7 +215,7 @@ namespace Snitch.Core.NFile
                             System.Threading.Thread.Sleep(byteCount);
                             try
                             {
-                                File.Copy(GetFile, PathDestination, true);
+                                File.Copy(item, PathDestination, true);
                                 break;
                             }
                             catch (Exception ex)
@@ -267,12 +265,10 @@ namespace Snitch.Core.NFile
                 // Копируем файлы из FromPath в ToPath
                 foreach (var item in FileList)
                 {
-                    var GetFile = item;
-
-                    string PathDestination = GetFile.Replace(FromPath, ToPath);
+                    string PathDestination = item.Replace(FromPath, ToPath);
                     try
                     {
-                        File.Copy(GetFile, PathDestination, true);
+                        File.Copy(item, PathDestination, true);
                     }
                     catch
                     {
@@ -284,7 +280,7 @@ namespace Snitch.Core.NFile
                             System.Threading.Thread.Sleep(byteCount);
                             try
                             {
-                                File.Copy(GetFile, PathDestination, true);
+                                File.Copy(item, PathDestination, true);
                                 break;
                             }
                             catch (Exception ex)
@@ -364,16 +360,15 @@ namespace Snitch.Core.NFile
                     FileInfo file = new FileInfo(item.Path);
                     fileBag.FileName = file.Name;
 
-                    byte[] array2 = new byte[fstream.Length];
-                    fstream.Read(array2, 0, (int)fstream.Length);
+                    byte[] fileBytes = new byte[fstream.Length];
+                    fstream.Read(fileBytes, 0, (int)fstream.Length);
                     MemoryStream memoryStream = new MemoryStream();
-                    memoryStream.Write(array2, 0, array2.Length);
+                    memoryStream.Write(fileBytes, 0, fileBytes.Length);
                     fileBag.FilePackList.AddRange(GetPackets(fileBag.FileGuid, memoryStream, MTU));
                 }
                 if (Directory.Exists(item.Path) && item.Directory)
                 {
                     fileBag.Directory = true;
-                    DirectoryInfo directory = new DirectoryInfo(item.Path);
                     fileBag.FilePackList.Add(new FilePack(new byte[0], fileBag.FileGuid, 0));
                 }
 
@@ -409,12 +404,12 @@ namespace Snitch.Core.NFile
                 // The bitmap is redrawn into a copy with the same size and resolution, then saved
                 // as BMP. The caller's bitmap is disposed, so the caller must not use it after
                 // this call.
-                Bitmap bmp = new Bitmap((Image)bitmap, ((Image)bitmap).Width, ((Image)bitmap).Height);
-                bmp.SetResolution(((Image)bitmap).HorizontalResolution, ((Image)bitmap).VerticalResolution);
+                Bitmap bmp = new Bitmap(bitmap, bitmap.Width, bitmap.Height);
+                bmp.SetResolution(bitmap.HorizontalResolution, bitmap.VerticalResolution);
                 System.Drawing.Graphics.FromImage(bmp).Dispose();
-                ((Image)bitmap).Dispose();
+                bitmap.Dispose();
                 bitmap = bmp;
-                ((Image)bitmap).Save(memoryStream, ImageFormat.Bmp);
+                bitmap.Save(memoryStream, ImageFormat.Bmp);
             }
             else if (Object.GetType().ToString() == "System.String")
             {
@@ -459,7 +454,6 @@ namespace Snitch.Core.NFile
             var position = memStream.Length - memStream.Position;
             if (position > 0)
             {
-                var packToken = Guid.NewGuid();
                 byte[] array = new byte[position];
                 memStream.Read(array, 0, (int)position);
                 filePacks.Add(new FilePack(array, FileGuid, positionPack));
@@ -485,8 +479,8 @@ namespace Snitch.Core.NFile
         {
             lock (Lock)
             {
-                FileBagAssemblyInfo Гамавщик = FileBagAssemblyInfos.First(x => x.FileGuid == Pack.FileGuid);
-                FilePackInfo pack = Гамавщик.filePackInfos.First(x => x.Order == Pack.Order);
+                FileBagAssemblyInfo bagInfo = FileBagAssemblyInfos.First(x => x.FileGuid == Pack.FileGuid);
+                FilePackInfo pack = bagInfo.filePackInfos.First(x => x.Order == Pack.Order);
 
 
 
@@ -555,10 +549,9 @@ namespace Snitch.Core.NFile
                 }
             }
 
-            var FileList = fileBag.FilePackList;
             MemoryStream memStreamForFile = new MemoryStream();
 
-            foreach (var item in FileList)
+            foreach (var item in fileBag.FilePackList)
             {
                 memStreamForFile.Write(item.Buffer, 0, item.Buffer.Length);
             }
@@ -607,8 +600,7 @@ namespace Snitch.Core.NFile
         private FileBag PrepareFilePacket(FileBagAssemblyInfo bagInfo, bool EndTransaction)
         {
             FileBag bag = new FileBag();
-            List<FilePack> packs = new List<FilePack>();
-            packs = CurrentFilePacks;
+            List<FilePack> packs = CurrentFilePacks;
             if (CurrentFilePacks.Count != bagInfo.filePackInfos.Length)
             {
                 // The HashSet uses FilePack equality on FileGuid and Order, so repeated packets
