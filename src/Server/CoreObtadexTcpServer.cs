@@ -18,7 +18,7 @@ using Snitch.Core.Utilities;
 using Snitch.Core.Web;
 using Snitch.Core.Web.Request;
 using Snitch.Core.Web.Response;
-using Snitch.Server.Events.lers;
+using Snitch.Server.Events.Handlers;
 using Snitch.Server.Lotions;
 using WebRequest = Snitch.Core.Web.WebRequest;
 using WebResponse = Snitch.Core.Web.WebResponse;
@@ -73,9 +73,9 @@ public abstract class CoreObtadexTcpServer
     /// </summary>
     protected ConcurrentDictionary<Guid, TaskCompletionSource<byte[]>> DictionaryResponseTask = new();
 
-    public event ClientConnectedEventler ClientConnected;
-    public event ClientDisconnectedEventler ClientDisconnected;
-    public event PingedEventler Pinged;
+    public event ClientConnectedEventHandler ClientConnected;
+    public event ClientDisconnectedEventHandler ClientDisconnected;
+    public event PingedEventHandler Pinged;
 
     protected ILogger Logger { get; set; }
 

@@ -21,7 +21,7 @@ using Snitch.Core.Utilities.Statistic;
 using Snitch.Core.Web;
 using Snitch.Core.Web.Request;
 using Snitch.Core.Web.Response;
-using Snitch.Server.Events.lers;
+using Snitch.Server.Events.Handlers;
 using Snitch.Server.Lotions;
 using Wizard.Win32;
 using WebRequest = Snitch.Core.Web.WebRequest;
@@ -74,10 +74,10 @@ namespace Snitch.Server
 
         #region Events
 
-        public event ClientConnectedEventler? ClientConnected;
-        public event ClientDisconnectedEventler? ClientDisconnected;
+        public event ClientConnectedEventHandler? ClientConnected;
+        public event ClientDisconnectedEventHandler? ClientDisconnected;
 
-        public event PingedEventler? Pinged;
+        public event PingedEventHandler? Pinged;
 
         protected ILogger Logger { get; set; }
         protected ILogger? QuantumLogger { get; set; }

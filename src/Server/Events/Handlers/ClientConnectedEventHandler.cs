@@ -1,9 +1,9 @@
 using Snitch.Server.Events.Args;
 
-namespace Snitch.Server.Events.lers
+namespace Snitch.Server.Events.Handlers
 {
     /// <summary>
     /// The event signature raised when a client connects; the arguments describe that client.
     /// </summary>
-    public delegate void ClientConnectedEventler(object sender, ClientConnectedEventArgs args);
+    public delegate void ClientConnectedEventHandler(object sender, ClientConnectedEventArgs args);
 }

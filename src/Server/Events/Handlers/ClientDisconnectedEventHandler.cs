@@ -1,10 +1,10 @@
 using Snitch.Server.Events.Args;
 
-namespace Snitch.Server.Events.lers
+namespace Snitch.Server.Events.Handlers
 {
     /// <summary>
     /// The event signature raised when a client disconnects, passing the sender and the disconnect
     /// details.
     /// </summary>
-    public delegate void ClientDisconnectedEventler(object sender, ClientDisconnectedEventArgs args);
+    public delegate void ClientDisconnectedEventHandler(object sender, ClientDisconnectedEventArgs args);
 }
