@@ -19,7 +19,6 @@ using Snitch.Core.Web;
 using Snitch.Core.Web.Request;
 using Snitch.Core.Web.Response;
 using Snitch.Server.Events.Handlers;
-using Snitch.Server.Lotions;
 using WebRequest = Snitch.Core.Web.WebRequest;
 using WebResponse = Snitch.Core.Web.WebResponse;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 
-namespace Snitch.Server.Lotions
+namespace Snitch.Server
 {
     /// <summary>
     /// State for one pending read: a buffer, the caller's memory, the completion source to finish,
