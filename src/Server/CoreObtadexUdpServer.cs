@@ -33,11 +33,11 @@ namespace Snitch.Server
         #region Params
 
         protected object CurrentMTULock = new object();
-        private ushort _CurrentMTU = 576;
-        public  ushort FixMTUValue { get; protected set; } = 576;
+        private ushort _CurrentMTU = MinMTU;
+        public  ushort FixMTUValue { get; protected set; } = MinMTU;
 
         protected object CurrentDelayLock = new object();
-        private double _CurrentDelay = 300;
+        private double _CurrentDelay = DefaultDelay;
         protected bool DetailedLogs;
 
         #endregion
@@ -592,7 +592,7 @@ namespace Snitch.Server
             }
 
 
-            if (webRequest.Type == 6)
+            if (webRequest.Type == (int)RequestMarkEnum.ResponseRequest)
             {
                 ManageResponseRequest(webRequest.Data, webRequest.RequestId);
                 return;
@@ -602,7 +602,7 @@ namespace Snitch.Server
 
             if (_webResponse.NeedAnswer)
             {
-                var webRequest2 = GenerateRequest(_webResponse.Data, 6, _webResponse.CallingRequestId);
+                var webRequest2 = GenerateRequest(_webResponse.Data, (ushort)RequestMarkEnum.ResponseRequest, _webResponse.CallingRequestId);
                 if (_webResponse.FastAnswer)
                 {
                     webRequest2.DefaultSinglePacketMode = false;
@@ -884,7 +884,7 @@ namespace Snitch.Server
             SpeedTestResponse SpeedTestResponse = null;
             try
             {
-                SpeedTestRequestData = new SpeedTestRequest(Mtu - 23 - MinPacketSize);
+                SpeedTestRequestData = new SpeedTestRequest(Mtu - MinRequestSize - MinPacketSize);
                 DateTime Start = DateTime.Now;
 
                 var request = GenerateRequest(
@@ -967,7 +967,7 @@ namespace Snitch.Server
                 for (var I = 0; I < 20; I++)
                 {
                     ResultMTU -= 50;
-                    var SpeedTestRequestData = new SpeedTestRequest(ResultMTU - 23 - MinPacketSize);
+                    var SpeedTestRequestData = new SpeedTestRequest(ResultMTU - MinRequestSize - MinPacketSize);
 
                     var request = GenerateRequest(
                         BinaryConverter.Serialize(SpeedTestRequestData),
@@ -1712,7 +1712,7 @@ namespace Snitch.Server
         {
             try
             {
-                if (request.Data != null && request.Data.Length + 5 + 23 >= CurrentMTU - 1)
+                if (request.Data != null && request.Data.Length + MinPacketSize + MinRequestSize >= CurrentMTU - 1)
                 {
 
                     WebPacket webPacket = new WebPacket
