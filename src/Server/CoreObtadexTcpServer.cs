@@ -1212,9 +1212,8 @@ public abstract class CoreObtadexTcpServer
         return await SendRequestAsyncTryAsync(socket, request, Count, false);
     }
 
-    private async Task<WebResponse> SendRequestAsyncTryAsync(Socket socket, WebRequest Request, int Count, bool TimeOut, TimeSpan timeSpan = default)
+    private async Task<WebResponse> SendRequestAsyncTryAsync(Socket socket, WebRequest request, int Count, bool TimeOut, TimeSpan timeSpan = default)
     {
-        var request = Request;
         var response = new WebResponse();
         var webRequestType = request.Type;
         // Tries are numbered from 1 to Count. A Count of 0 or less sends nothing and returns an
@@ -1263,7 +1262,7 @@ public abstract class CoreObtadexTcpServer
             }
         }
 
-        Request = null;
+        request = null;
 
         return response;
     }

@@ -343,8 +343,7 @@ namespace Snitch.Server
 
                 case RequestMarkEnum.SpeedTestRequest:
                     {
-                        SpeedTestRequest webRequest2 = BinaryConverter.Deserialize<SpeedTestRequest>(webRequest.Data!);
-                        return ManageSpeedTestRequest(webRequest2);
+                        return ManageSpeedTestRequest(BinaryConverter.Deserialize<SpeedTestRequest>(webRequest.Data!));
                     }
 
                 default:
@@ -439,8 +438,7 @@ namespace Snitch.Server
 
                 if (Options.TraficControl)
                 {
-                    Kernel32.QueryPerformanceFrequency(out long l);
-                    frequency = l;
+                    Kernel32.QueryPerformanceFrequency(out frequency);
 
                     Shakal = Options.Shakal;
                     TraficLimitVariants = Options.TraficLimitVariants;
@@ -623,8 +621,7 @@ namespace Snitch.Server
             catch (Exception e)
             {
                 Logger.LogError(e, e.Message);
-                WebResponse webResponse1 = WebResponse.GetFailed(e, webRequest.RequestId);
-                return webResponse1;
+                return WebResponse.GetFailed(e, webRequest.RequestId);
             }
         }
 
@@ -638,16 +635,15 @@ namespace Snitch.Server
 
             inputBuffer.CopyTo(rentedMemory);
 
-            var eventArgs = clientArgs;
-            eventArgs.SetBuffer(rentedMemory);
-            eventArgs.SocketFlags = socketFlags;
-            eventArgs.UserToken = new AsyncWriteToken(rentedBuffer, inputBuffer, tcs, cancellationToken);
+            clientArgs.SetBuffer(rentedMemory);
+            clientArgs.SocketFlags = socketFlags;
+            clientArgs.UserToken = new AsyncWriteToken(rentedBuffer, inputBuffer, tcs, cancellationToken);
 
-            var isPending = Socket.SendToAsync(eventArgs);
+            var isPending = Socket.SendToAsync(clientArgs);
 
             if (!isPending)
             {
-                var bytesTransferred = eventArgs.BytesTransferred;
+                var bytesTransferred = clientArgs.BytesTransferred;
                 sendBufferPool.Return(rentedBuffer, true);
 
                 return Task.FromResult(bytesTransferred);
@@ -1207,9 +1203,8 @@ namespace Snitch.Server
         }
 
 
-        protected async Task<WebResponse> SendRequestTryAsync(WebRequest Request, IPEndPoint EndPointTo, int Count, bool SinglePacket)
+        protected async Task<WebResponse> SendRequestTryAsync(WebRequest request, IPEndPoint EndPointTo, int Count, bool SinglePacket)
         {
-            WebRequest request = Request;
             WebResponse result = new WebResponse();
             var RequestName = request.Type;
             for (int i = 1; i <= Count; i++)
@@ -1244,7 +1239,7 @@ namespace Snitch.Server
                     }
                 }
             }
-            Request = null;
+            request = null;
             return result;
         }
         protected async Task<WebResponse> SendRequestAssuranceTryAsync(WebRequest request, IPEndPoint EndPointTo, int Count, TimeSpan timeSpan, bool SinglePacket, bool Double)
@@ -1856,12 +1851,10 @@ namespace Snitch.Server
                 {
                     if (SendDictionary.TryGetValue(current, out nTruck))
                     {
-                        var current2 = current;
-                        
                         if (!nTruck.ClearAfterFail)
-                            await SendPacket(current2, nTruck);
+                            await SendPacket(current, nTruck);
                         else
-                            await SendPacketF(current2, nTruck);
+                            await SendPacketF(current, nTruck);
 
                         current++;
                     }
