@@ -1314,7 +1314,7 @@ public abstract class CoreObtadexTcpServer
         var webRequestBytes = BinaryConverter.Serialize(request);
 
         var tcs = new TaskCompletionSource<byte[]>();
-        var Task1 = tcs.Task;
+        var responseTask = tcs.Task;
 
         // The pending task is registered before sending, so a reply that arrives before the await
         // below still finds its entry.
@@ -1333,11 +1333,11 @@ public abstract class CoreObtadexTcpServer
 
         // Waits for the reply or the configured receive timeout, whichever comes first. On timeout
         // the entry is removed, and a later reply is then ignored.
-        var isTimeout = await Task.WhenAny(Task1, Task.Delay(Options.StandartReceiveTimeout)) != Task1;
+        var isTimeout = await Task.WhenAny(responseTask, Task.Delay(Options.StandartReceiveTimeout)) != responseTask;
 
         WebResponse webResponse = null;
         if (!isTimeout)
-            webResponse = new WebResponse(Task1.Result);
+            webResponse = new WebResponse(responseTask.Result);
 
         // The entry is removed on every path once waiting ends, so the dictionary only holds
         // requests still in flight.
@@ -1387,7 +1387,7 @@ public abstract class CoreObtadexTcpServer
         var webRequestBytes = BinaryConverter.Serialize(request);
 
         var tcs = new TaskCompletionSource<byte[]>();
-        var Task1 = tcs.Task;
+        var responseTask = tcs.Task;
 
         DictionaryResponseTask.TryAdd(request.RequestId, tcs);
 
@@ -1404,11 +1404,11 @@ public abstract class CoreObtadexTcpServer
 
         // Same as the overload above, but the caller supplies the timeout, such as 3 s for ping
         // and 5 s for the speed test.
-        var isTimeout = await Task.WhenAny(Task1, Task.Delay(timeSpan)) != Task1;
+        var isTimeout = await Task.WhenAny(responseTask, Task.Delay(timeSpan)) != responseTask;
 
         WebResponse webResponse = null;
         if (!isTimeout)
-            webResponse = new WebResponse(Task1.Result);
+            webResponse = new WebResponse(responseTask.Result);
 
         DictionaryResponseTask.RemoveIfContained(request.RequestId);
 
@@ -1552,14 +1552,14 @@ public abstract class CoreObtadexTcpServer
 
         // Throws for a transport failure, or for an error string set by the remote side. Otherwise
         // it returns the decoded reply.
-        var CheckTaskResponse = BinaryConverter.Deserialize<OkResponse>(WebResponse.Data);
+        var okResponse = BinaryConverter.Deserialize<OkResponse>(WebResponse.Data);
 
-        if (!string.IsNullOrWhiteSpace(CheckTaskResponse.ErrorString))
+        if (!string.IsNullOrWhiteSpace(okResponse.ErrorString))
         {
-            throw new Exception("|OS|" + CheckTaskResponse.ErrorString);
+            throw new Exception("|OS|" + okResponse.ErrorString);
         }
 
-        return CheckTaskResponse;
+        return okResponse;
     }
 
     /// <summary>

@@ -550,8 +550,8 @@ namespace Snitch.Server
                     Task?[] responseTask = new Task[webPacket.Requests.Length];
                     for (int i = 0; i < webPacket.Requests.Length; i++)
                     {
-                        WebRequest _webRequest = webPacket.Requests[i];
-                        responseTask[i] = Task.Run(async () => await GetResponseAndSend(_webRequest, RemoteEndPoint));
+                        WebRequest webRequest = webPacket.Requests[i];
+                        responseTask[i] = Task.Run(async () => await GetResponseAndSend(webRequest, RemoteEndPoint));
                     }
                     await Task.WhenAll(responseTask);
                 }
@@ -596,17 +596,17 @@ namespace Snitch.Server
                 return;
             }
 
-            WebResponse _webResponse = await GetResponse(webRequest, RemoteEndPoint);
+            WebResponse webResponse = await GetResponse(webRequest, RemoteEndPoint);
 
-            if (_webResponse.NeedAnswer)
+            if (webResponse.NeedAnswer)
             {
-                var webRequest2 = GenerateRequest(_webResponse.Data, (ushort)RequestMarkEnum.ResponseRequest, _webResponse.CallingRequestId);
-                if (_webResponse.FastAnswer)
+                var responseRequest = GenerateRequest(webResponse.Data, (ushort)RequestMarkEnum.ResponseRequest, webResponse.CallingRequestId);
+                if (webResponse.FastAnswer)
                 {
-                    webRequest2.DefaultSinglePacketMode = false;
-                    webRequest2.SinglePacket = true;
+                    responseRequest.DefaultSinglePacketMode = false;
+                    responseRequest.SinglePacket = true;
                 }
-                await SendRequestAsyncNoResponse(webRequest2, RemoteEndPoint);
+                await SendRequestAsyncNoResponse(responseRequest, RemoteEndPoint);
             }
         }
         protected async Task<WebResponse> GetResponse(WebRequest webRequest, IPEndPoint RemoteEndPoint)
@@ -1252,7 +1252,7 @@ namespace Snitch.Server
             }
 
 
-            WebResponse _WebResponse = new WebResponse();
+            WebResponse webResponse = new WebResponse();
             byte[]? webPacketBytes = null;
             
 
@@ -1266,7 +1266,7 @@ namespace Snitch.Server
                 webPacketBytes = BinaryConverter.Serialize(webPacket);
             }
             TaskCompletionSource<byte[]> tcs = new TaskCompletionSource<byte[]>();
-            Task<byte[]> Task1 = tcs.Task;
+            Task<byte[]> responseTask = tcs.Task;
             DictionaryResponseTask.TryAdd(request.RequestId, tcs);
 
             for (int i = 1; i <= Count; i++)
@@ -1334,45 +1334,45 @@ namespace Snitch.Server
                 }
 
 
-                bool add = !(await Task.WhenAny(Task1, Task.Delay(timeSpan)) == Task1);
+                bool isTimeout = !(await Task.WhenAny(responseTask, Task.Delay(timeSpan)) == responseTask);
 
-                if (!add)
+                if (!isTimeout)
                 {
-                    _WebResponse = new WebResponse(Task1.Result);
+                    webResponse = new WebResponse(responseTask.Result);
 
                 }
-                if (add)
+                if (isTimeout)
                 {
                     if (i == Count)
                     {
                         Logger.LogError("Fail send " + ((RequestMarkEnum)request.Type).ToString() + " : all attempts are over");
                         var e = new Exception("Fail send " + ((RequestMarkEnum)request.Type).ToString() + " : all attempts are over");
-                        _WebResponse = WebResponse.GetFailed(e, request.RequestId);
+                        webResponse = WebResponse.GetFailed(e, request.RequestId);
                         break;
                     }
                     continue;
                 }
 
-                if (_WebResponse == null)
+                if (webResponse == null)
                 {
                     Exception ex = new Exception("WebResponse is null");
                     Logger.LogError(ex, "SendRequestAssuranceTryAsync Fail: " + ex.Message);
-                    _WebResponse = WebResponse.GetFailed(ex, request.RequestId);
+                    webResponse = WebResponse.GetFailed(ex, request.RequestId);
                     break;
                 }
-                if (_WebResponse.Data == null)
+                if (webResponse.Data == null)
                 {
                     Exception e = new Exception("WebResponse has is null");
                     Logger.LogError(e, "SendRequestAssuranceTryAsync Fail: " + e.Message);
-                    _WebResponse = WebResponse.GetFailed(e, request.RequestId);
+                    webResponse = WebResponse.GetFailed(e, request.RequestId);
                     break;
                 }
 
-                if (_WebResponse.Data.Length == 0)
+                if (webResponse.Data.Length == 0)
                 {
                     Exception e = new Exception("WebResponse has no data");
                     Logger.LogError(e, "SendRequestAssuranceTryAsync Fail: " + e.Message);
-                    _WebResponse = WebResponse.GetFailed(e, request.RequestId);
+                    webResponse = WebResponse.GetFailed(e, request.RequestId);
                     break;
                 }
 
@@ -1386,7 +1386,7 @@ namespace Snitch.Server
             {
                 Array.Clear(webPacketBytes, 0, webPacketBytes.Length);
             }
-            return _WebResponse;
+            return webResponse;
         }
 
 
@@ -1530,7 +1530,7 @@ namespace Snitch.Server
                 return WebResponse.GetFailed(ex, request.RequestId);
             }
             TaskCompletionSource<byte[]> tcs = new TaskCompletionSource<byte[]>();
-            Task<byte[]> Task1 = tcs.Task;
+            Task<byte[]> responseTask = tcs.Task;
             DictionaryResponseTask.TryAdd(request.RequestId, tcs);
             
 
@@ -1570,45 +1570,45 @@ namespace Snitch.Server
             }
 
 
-            bool add = !(await Task.WhenAny(Task1, Task.Delay(Options.StandartReceiveTimeout)) == Task1);
+            bool isTimeout = !(await Task.WhenAny(responseTask, Task.Delay(Options.StandartReceiveTimeout)) == responseTask);
 
-            WebResponse _WebResponse = null;
-            if (!add)
+            WebResponse webResponse = null;
+            if (!isTimeout)
             {
-                _WebResponse = new WebResponse(Task1.Result);
+                webResponse = new WebResponse(responseTask.Result);
 
             }
 
 
             DictionaryResponseTask.Remove(request.RequestId, out _);
 
-            if (add)
+            if (isTimeout)
             {
                 return WebResponse.GetFailed(new System.Exception(
                     $"Timeout: {Options.StandartReceiveTimeout.TotalMilliseconds} ms."), request.RequestId);
             }
 
-            if (_WebResponse == null)
+            if (webResponse == null)
             {
                 Exception ex = new Exception("WebResponse is null");
                 Logger.LogError(ex, "SendRequestInternalAsync Fail: " + ex.Message);
                 return WebResponse.GetFailed(ex, request.RequestId);
             }
-            if (_WebResponse.Data == null)
+            if (webResponse.Data == null)
             {
                 Exception e = new Exception("WebResponse has no data");
                 Logger.LogError(e, "SendRequestInternalAsync Fail: " + e.Message );
                 return WebResponse.GetFailed(e, request.RequestId);
             }
 
-            if (_WebResponse.Data.Length == 0)
+            if (webResponse.Data.Length == 0)
             {
                 Exception e = new Exception("WebResponse has no data");
                 Logger.LogError(e, "SendRequestInternalAsync Fail: " + e.Message);
                 return WebResponse.GetFailed(e, request.RequestId);
             }
 
-            return _WebResponse;
+            return webResponse;
         }
         public async Task<WebResponse> SendRequestInternalAsync(WebRequest request, IPEndPoint EndPointTo, TimeSpan timeSpan, bool SinglePacket)
         {
@@ -1622,7 +1622,7 @@ namespace Snitch.Server
                 
 
             TaskCompletionSource<byte[]> tcs = new TaskCompletionSource<byte[]>();
-            Task<byte[]> Task1 = tcs.Task;
+            Task<byte[]> responseTask = tcs.Task;
             DictionaryResponseTask.TryAdd(request.RequestId, tcs);
             
 
@@ -1662,45 +1662,45 @@ namespace Snitch.Server
             }
 
 
-            bool add = !(await Task.WhenAny(Task1, Task.Delay(timeSpan)) == Task1);
+            bool isTimeout = !(await Task.WhenAny(responseTask, Task.Delay(timeSpan)) == responseTask);
 
-            WebResponse _WebResponse = null;
-            if (!add)
+            WebResponse webResponse = null;
+            if (!isTimeout)
             {
-                _WebResponse = new WebResponse(Task1.Result);
+                webResponse = new WebResponse(responseTask.Result);
 
             }
 
 
             DictionaryResponseTask.Remove(request.RequestId, out _);
 
-            if (add)
+            if (isTimeout)
             {
                 return WebResponse.GetFailed(new System.Exception(
                     $"Timeout: {timeSpan.TotalMilliseconds} ms."), request.RequestId);
             }
 
-            if (_WebResponse == null)
+            if (webResponse == null)
             {
                 Exception ex = new Exception("WebResponse is null");
                 Logger.LogError(ex, "SendRequestInternalAsync Fail: " + ex.Message);
                 return WebResponse.GetFailed(ex, request.RequestId);
             }
-            if (_WebResponse.Data == null)
+            if (webResponse.Data == null)
             {
                 Exception e = new Exception("WebResponse has no data");
                 Logger.LogError(e, "SendRequestInternalAsync Fail: " + e.Message);
                 return WebResponse.GetFailed(e, request.RequestId);
             }
 
-            if (_WebResponse.Data.Length == 0)
+            if (webResponse.Data.Length == 0)
             {
                 Exception e = new Exception("WebResponse has no data");
                 Logger.LogError(e, "SendRequestInternalAsync Fail: " + e.Message);
                 return WebResponse.GetFailed(e, request.RequestId);
             }
 
-            return _WebResponse;
+            return webResponse;
         }
 
         public async Task LogisticRequest(WebRequest request, IPEndPoint EndPointTo)
