@@ -284,7 +284,7 @@ namespace Snitch.Server
                             SendedRequestDic.Add(processedRequest.Name, list);
                         }
 
-                        list.Add((uint)processedRequest.Size);
+                        list.Add(processedRequest.Size);
                     }
 
                     foreach (var processedRequest in readRequests)
@@ -295,7 +295,7 @@ namespace Snitch.Server
                             ReadedRequestDic.Add(processedRequest.Name, list);
                         }
 
-                        list.Add((uint)processedRequest.Size);
+                        list.Add(processedRequest.Size);
                     }
                 }
                 sendRequests.Clear();
@@ -1804,7 +1804,7 @@ namespace Snitch.Server
         private async Task RefrainTraficSend()
         {
 
-            var current = (uint)0;
+            uint current = 0;
 
             WebTruck nTruck;
             while (RefrainServer)
@@ -1842,7 +1842,7 @@ namespace Snitch.Server
         private async Task RefrainSend()
         {
 
-            var current = (uint)0;
+            uint current = 0;
 
             WebTruck nTruck;
             while (RefrainServer)
