@@ -526,7 +526,7 @@ public abstract class CoreObtadexTcpServer
 
             try
             {
-                var task = Task.Run(async () => await ProcessingRequest(requestBytes, socket));
+                _ = Task.Run(async () => await ProcessingRequest(requestBytes, socket));
 
                 //wait for next packet..
                 var willRaiseEvent = socket.ReceiveAsync(e);

@@ -1039,7 +1039,7 @@ namespace Snitch.Server
 
                 for (var i = 0; i < 1000; i++)
                 {
-                    var task = Task.Run(async () =>
+                    _ = Task.Run(async () =>
                     {
                         return await SpeedTestAsync(endPoint, MTU);
                     });
