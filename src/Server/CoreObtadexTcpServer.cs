@@ -18,8 +18,7 @@ using Snitch.Core.Utilities;
 using Snitch.Core.Web;
 using Snitch.Core.Web.Request;
 using Snitch.Core.Web.Response;
-using Snitch.Server.Events.lers;
-using Snitch.Server.Lotions;
+using Snitch.Server.Events.Handlers;
 using WebRequest = Snitch.Core.Web.WebRequest;
 using WebResponse = Snitch.Core.Web.WebResponse;
 
@@ -73,9 +72,9 @@ public abstract class CoreObtadexTcpServer
     /// </summary>
     protected ConcurrentDictionary<Guid, TaskCompletionSource<byte[]>> DictionaryResponseTask = new();
 
-    public event ClientConnectedEventler ClientConnected;
-    public event ClientDisconnectedEventler ClientDisconnected;
-    public event PingedEventler Pinged;
+    public event ClientConnectedEventHandler ClientConnected;
+    public event ClientDisconnectedEventHandler ClientDisconnected;
+    public event PingedEventHandler Pinged;
 
     protected ILogger Logger { get; set; }
 
@@ -527,7 +526,7 @@ public abstract class CoreObtadexTcpServer
 
             try
             {
-                var task = Task.Run(async () => await ProcessingRequest(requestBytes, socket));
+                _ = Task.Run(async () => await ProcessingRequest(requestBytes, socket));
 
                 //wait for next packet..
                 var willRaiseEvent = socket.ReceiveAsync(e);
@@ -1213,9 +1212,8 @@ public abstract class CoreObtadexTcpServer
         return await SendRequestAsyncTryAsync(socket, request, Count, false);
     }
 
-    private async Task<WebResponse> SendRequestAsyncTryAsync(Socket socket, WebRequest Request, int Count, bool TimeOut, TimeSpan timeSpan = default)
+    private async Task<WebResponse> SendRequestAsyncTryAsync(Socket socket, WebRequest request, int Count, bool TimeOut, TimeSpan timeSpan = default)
     {
-        var request = Request;
         var response = new WebResponse();
         var webRequestType = request.Type;
         // Tries are numbered from 1 to Count. A Count of 0 or less sends nothing and returns an
@@ -1264,7 +1262,7 @@ public abstract class CoreObtadexTcpServer
             }
         }
 
-        Request = null;
+        request = null;
 
         return response;
     }
@@ -1316,7 +1314,7 @@ public abstract class CoreObtadexTcpServer
         var webRequestBytes = BinaryConverter.Serialize(request);
 
         var tcs = new TaskCompletionSource<byte[]>();
-        var Task1 = tcs.Task;
+        var responseTask = tcs.Task;
 
         // The pending task is registered before sending, so a reply that arrives before the await
         // below still finds its entry.
@@ -1335,11 +1333,11 @@ public abstract class CoreObtadexTcpServer
 
         // Waits for the reply or the configured receive timeout, whichever comes first. On timeout
         // the entry is removed, and a later reply is then ignored.
-        var isTimeout = await Task.WhenAny(Task1, Task.Delay(Options.StandartReceiveTimeout)) != Task1;
+        var isTimeout = await Task.WhenAny(responseTask, Task.Delay(Options.StandartReceiveTimeout)) != responseTask;
 
         WebResponse webResponse = null;
         if (!isTimeout)
-            webResponse = new WebResponse(Task1.Result);
+            webResponse = new WebResponse(responseTask.Result);
 
         // The entry is removed on every path once waiting ends, so the dictionary only holds
         // requests still in flight.
@@ -1389,7 +1387,7 @@ public abstract class CoreObtadexTcpServer
         var webRequestBytes = BinaryConverter.Serialize(request);
 
         var tcs = new TaskCompletionSource<byte[]>();
-        var Task1 = tcs.Task;
+        var responseTask = tcs.Task;
 
         DictionaryResponseTask.TryAdd(request.RequestId, tcs);
 
@@ -1406,11 +1404,11 @@ public abstract class CoreObtadexTcpServer
 
         // Same as the overload above, but the caller supplies the timeout, such as 3 s for ping
         // and 5 s for the speed test.
-        var isTimeout = await Task.WhenAny(Task1, Task.Delay(timeSpan)) != Task1;
+        var isTimeout = await Task.WhenAny(responseTask, Task.Delay(timeSpan)) != responseTask;
 
         WebResponse webResponse = null;
         if (!isTimeout)
-            webResponse = new WebResponse(Task1.Result);
+            webResponse = new WebResponse(responseTask.Result);
 
         DictionaryResponseTask.RemoveIfContained(request.RequestId);
 
@@ -1554,14 +1552,14 @@ public abstract class CoreObtadexTcpServer
 
         // Throws for a transport failure, or for an error string set by the remote side. Otherwise
         // it returns the decoded reply.
-        var CheckTaskResponse = BinaryConverter.Deserialize<OkResponse>(WebResponse.Data);
+        var okResponse = BinaryConverter.Deserialize<OkResponse>(WebResponse.Data);
 
-        if (!string.IsNullOrWhiteSpace(CheckTaskResponse.ErrorString))
+        if (!string.IsNullOrWhiteSpace(okResponse.ErrorString))
         {
-            throw new Exception("|OS|" + CheckTaskResponse.ErrorString);
+            throw new Exception("|OS|" + okResponse.ErrorString);
         }
 
-        return CheckTaskResponse;
+        return okResponse;
     }
 
     /// <summary>

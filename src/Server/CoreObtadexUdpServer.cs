@@ -21,8 +21,7 @@ using Snitch.Core.Utilities.Statistic;
 using Snitch.Core.Web;
 using Snitch.Core.Web.Request;
 using Snitch.Core.Web.Response;
-using Snitch.Server.Events.lers;
-using Snitch.Server.Lotions;
+using Snitch.Server.Events.Handlers;
 using Wizard.Win32;
 using WebRequest = Snitch.Core.Web.WebRequest;
 using WebResponse = Snitch.Core.Web.WebResponse;
@@ -34,11 +33,11 @@ namespace Snitch.Server
         #region Params
 
         protected object CurrentMTULock = new object();
-        private ushort _CurrentMTU = 576;
-        public  ushort FixMTUValue { get; protected set; } = 576;
+        private ushort _CurrentMTU = MinMTU;
+        public  ushort FixMTUValue { get; protected set; } = MinMTU;
 
         protected object CurrentDelayLock = new object();
-        private double _CurrentDelay = 300;
+        private double _CurrentDelay = DefaultDelay;
         protected bool DetailedLogs;
 
         #endregion
@@ -74,10 +73,10 @@ namespace Snitch.Server
 
         #region Events
 
-        public event ClientConnectedEventler? ClientConnected;
-        public event ClientDisconnectedEventler? ClientDisconnected;
+        public event ClientConnectedEventHandler? ClientConnected;
+        public event ClientDisconnectedEventHandler? ClientDisconnected;
 
-        public event PingedEventler? Pinged;
+        public event PingedEventHandler? Pinged;
 
         protected ILogger Logger { get; set; }
         protected ILogger? QuantumLogger { get; set; }
@@ -285,7 +284,7 @@ namespace Snitch.Server
                             SendedRequestDic.Add(processedRequest.Name, list);
                         }
 
-                        list.Add((uint)processedRequest.Size);
+                        list.Add(processedRequest.Size);
                     }
 
                     foreach (var processedRequest in readRequests)
@@ -296,7 +295,7 @@ namespace Snitch.Server
                             ReadedRequestDic.Add(processedRequest.Name, list);
                         }
 
-                        list.Add((uint)processedRequest.Size);
+                        list.Add(processedRequest.Size);
                     }
                 }
                 sendRequests.Clear();
@@ -344,8 +343,7 @@ namespace Snitch.Server
 
                 case RequestMarkEnum.SpeedTestRequest:
                     {
-                        SpeedTestRequest webRequest2 = BinaryConverter.Deserialize<SpeedTestRequest>(webRequest.Data!);
-                        return ManageSpeedTestRequest(webRequest2);
+                        return ManageSpeedTestRequest(BinaryConverter.Deserialize<SpeedTestRequest>(webRequest.Data!));
                     }
 
                 default:
@@ -440,8 +438,7 @@ namespace Snitch.Server
 
                 if (Options.TraficControl)
                 {
-                    Kernel32.QueryPerformanceFrequency(out long l);
-                    frequency = l;
+                    Kernel32.QueryPerformanceFrequency(out frequency);
 
                     Shakal = Options.Shakal;
                     TraficLimitVariants = Options.TraficLimitVariants;
@@ -553,8 +550,8 @@ namespace Snitch.Server
                     Task?[] responseTask = new Task[webPacket.Requests.Length];
                     for (int i = 0; i < webPacket.Requests.Length; i++)
                     {
-                        WebRequest _webRequest = webPacket.Requests[i];
-                        responseTask[i] = Task.Run(async () => await GetResponseAndSend(_webRequest, RemoteEndPoint));
+                        WebRequest webRequest = webPacket.Requests[i];
+                        responseTask[i] = Task.Run(async () => await GetResponseAndSend(webRequest, RemoteEndPoint));
                     }
                     await Task.WhenAll(responseTask);
                 }
@@ -593,23 +590,23 @@ namespace Snitch.Server
             }
 
 
-            if (webRequest.Type == 6)
+            if (webRequest.Type == (int)RequestMarkEnum.ResponseRequest)
             {
                 ManageResponseRequest(webRequest.Data, webRequest.RequestId);
                 return;
             }
 
-            WebResponse _webResponse = await GetResponse(webRequest, RemoteEndPoint);
+            WebResponse webResponse = await GetResponse(webRequest, RemoteEndPoint);
 
-            if (_webResponse.NeedAnswer)
+            if (webResponse.NeedAnswer)
             {
-                var webRequest2 = GenerateRequest(_webResponse.Data, 6, _webResponse.CallingRequestId);
-                if (_webResponse.FastAnswer)
+                var responseRequest = GenerateRequest(webResponse.Data, (ushort)RequestMarkEnum.ResponseRequest, webResponse.CallingRequestId);
+                if (webResponse.FastAnswer)
                 {
-                    webRequest2.DefaultSinglePacketMode = false;
-                    webRequest2.SinglePacket = true;
+                    responseRequest.DefaultSinglePacketMode = false;
+                    responseRequest.SinglePacket = true;
                 }
-                await SendRequestAsyncNoResponse(webRequest2, RemoteEndPoint);
+                await SendRequestAsyncNoResponse(responseRequest, RemoteEndPoint);
             }
         }
         protected async Task<WebResponse> GetResponse(WebRequest webRequest, IPEndPoint RemoteEndPoint)
@@ -624,8 +621,7 @@ namespace Snitch.Server
             catch (Exception e)
             {
                 Logger.LogError(e, e.Message);
-                WebResponse webResponse1 = WebResponse.GetFailed(e, webRequest.RequestId);
-                return webResponse1;
+                return WebResponse.GetFailed(e, webRequest.RequestId);
             }
         }
 
@@ -639,16 +635,15 @@ namespace Snitch.Server
 
             inputBuffer.CopyTo(rentedMemory);
 
-            var eventArgs = clientArgs;
-            eventArgs.SetBuffer(rentedMemory);
-            eventArgs.SocketFlags = socketFlags;
-            eventArgs.UserToken = new AsyncWriteToken(rentedBuffer, inputBuffer, tcs, cancellationToken);
+            clientArgs.SetBuffer(rentedMemory);
+            clientArgs.SocketFlags = socketFlags;
+            clientArgs.UserToken = new AsyncWriteToken(rentedBuffer, inputBuffer, tcs, cancellationToken);
 
-            var isPending = Socket.SendToAsync(eventArgs);
+            var isPending = Socket.SendToAsync(clientArgs);
 
             if (!isPending)
             {
-                var bytesTransferred = eventArgs.BytesTransferred;
+                var bytesTransferred = clientArgs.BytesTransferred;
                 sendBufferPool.Return(rentedBuffer, true);
 
                 return Task.FromResult(bytesTransferred);
@@ -885,7 +880,7 @@ namespace Snitch.Server
             SpeedTestResponse SpeedTestResponse = null;
             try
             {
-                SpeedTestRequestData = new SpeedTestRequest(Mtu - 23 - MinPacketSize);
+                SpeedTestRequestData = new SpeedTestRequest(Mtu - MinRequestSize - MinPacketSize);
                 DateTime Start = DateTime.Now;
 
                 var request = GenerateRequest(
@@ -968,7 +963,7 @@ namespace Snitch.Server
                 for (var I = 0; I < 20; I++)
                 {
                     ResultMTU -= 50;
-                    var SpeedTestRequestData = new SpeedTestRequest(ResultMTU - 23 - MinPacketSize);
+                    var SpeedTestRequestData = new SpeedTestRequest(ResultMTU - MinRequestSize - MinPacketSize);
 
                     var request = GenerateRequest(
                         BinaryConverter.Serialize(SpeedTestRequestData),
@@ -1044,7 +1039,7 @@ namespace Snitch.Server
 
                 for (var i = 0; i < 1000; i++)
                 {
-                    var task = Task.Run(async () =>
+                    _ = Task.Run(async () =>
                     {
                         return await SpeedTestAsync(endPoint, MTU);
                     });
@@ -1208,9 +1203,8 @@ namespace Snitch.Server
         }
 
 
-        protected async Task<WebResponse> SendRequestTryAsync(WebRequest Request, IPEndPoint EndPointTo, int Count, bool SinglePacket)
+        protected async Task<WebResponse> SendRequestTryAsync(WebRequest request, IPEndPoint EndPointTo, int Count, bool SinglePacket)
         {
-            WebRequest request = Request;
             WebResponse result = new WebResponse();
             var RequestName = request.Type;
             for (int i = 1; i <= Count; i++)
@@ -1245,7 +1239,7 @@ namespace Snitch.Server
                     }
                 }
             }
-            Request = null;
+            request = null;
             return result;
         }
         protected async Task<WebResponse> SendRequestAssuranceTryAsync(WebRequest request, IPEndPoint EndPointTo, int Count, TimeSpan timeSpan, bool SinglePacket, bool Double)
@@ -1258,7 +1252,7 @@ namespace Snitch.Server
             }
 
 
-            WebResponse _WebResponse = new WebResponse();
+            WebResponse webResponse = new WebResponse();
             byte[]? webPacketBytes = null;
             
 
@@ -1272,7 +1266,7 @@ namespace Snitch.Server
                 webPacketBytes = BinaryConverter.Serialize(webPacket);
             }
             TaskCompletionSource<byte[]> tcs = new TaskCompletionSource<byte[]>();
-            Task<byte[]> Task1 = tcs.Task;
+            Task<byte[]> responseTask = tcs.Task;
             DictionaryResponseTask.TryAdd(request.RequestId, tcs);
 
             for (int i = 1; i <= Count; i++)
@@ -1340,45 +1334,45 @@ namespace Snitch.Server
                 }
 
 
-                bool add = !(await Task.WhenAny(Task1, Task.Delay(timeSpan)) == Task1);
+                bool isTimeout = !(await Task.WhenAny(responseTask, Task.Delay(timeSpan)) == responseTask);
 
-                if (!add)
+                if (!isTimeout)
                 {
-                    _WebResponse = new WebResponse(Task1.Result);
+                    webResponse = new WebResponse(responseTask.Result);
 
                 }
-                if (add)
+                if (isTimeout)
                 {
                     if (i == Count)
                     {
                         Logger.LogError("Fail send " + ((RequestMarkEnum)request.Type).ToString() + " : all attempts are over");
                         var e = new Exception("Fail send " + ((RequestMarkEnum)request.Type).ToString() + " : all attempts are over");
-                        _WebResponse = WebResponse.GetFailed(e, request.RequestId);
+                        webResponse = WebResponse.GetFailed(e, request.RequestId);
                         break;
                     }
                     continue;
                 }
 
-                if (_WebResponse == null)
+                if (webResponse == null)
                 {
                     Exception ex = new Exception("WebResponse is null");
                     Logger.LogError(ex, "SendRequestAssuranceTryAsync Fail: " + ex.Message);
-                    _WebResponse = WebResponse.GetFailed(ex, request.RequestId);
+                    webResponse = WebResponse.GetFailed(ex, request.RequestId);
                     break;
                 }
-                if (_WebResponse.Data == null)
+                if (webResponse.Data == null)
                 {
                     Exception e = new Exception("WebResponse has is null");
                     Logger.LogError(e, "SendRequestAssuranceTryAsync Fail: " + e.Message);
-                    _WebResponse = WebResponse.GetFailed(e, request.RequestId);
+                    webResponse = WebResponse.GetFailed(e, request.RequestId);
                     break;
                 }
 
-                if (_WebResponse.Data.Length == 0)
+                if (webResponse.Data.Length == 0)
                 {
                     Exception e = new Exception("WebResponse has no data");
                     Logger.LogError(e, "SendRequestAssuranceTryAsync Fail: " + e.Message);
-                    _WebResponse = WebResponse.GetFailed(e, request.RequestId);
+                    webResponse = WebResponse.GetFailed(e, request.RequestId);
                     break;
                 }
 
@@ -1392,7 +1386,7 @@ namespace Snitch.Server
             {
                 Array.Clear(webPacketBytes, 0, webPacketBytes.Length);
             }
-            return _WebResponse;
+            return webResponse;
         }
 
 
@@ -1536,7 +1530,7 @@ namespace Snitch.Server
                 return WebResponse.GetFailed(ex, request.RequestId);
             }
             TaskCompletionSource<byte[]> tcs = new TaskCompletionSource<byte[]>();
-            Task<byte[]> Task1 = tcs.Task;
+            Task<byte[]> responseTask = tcs.Task;
             DictionaryResponseTask.TryAdd(request.RequestId, tcs);
             
 
@@ -1576,45 +1570,45 @@ namespace Snitch.Server
             }
 
 
-            bool add = !(await Task.WhenAny(Task1, Task.Delay(Options.StandartReceiveTimeout)) == Task1);
+            bool isTimeout = !(await Task.WhenAny(responseTask, Task.Delay(Options.StandartReceiveTimeout)) == responseTask);
 
-            WebResponse _WebResponse = null;
-            if (!add)
+            WebResponse webResponse = null;
+            if (!isTimeout)
             {
-                _WebResponse = new WebResponse(Task1.Result);
+                webResponse = new WebResponse(responseTask.Result);
 
             }
 
 
             DictionaryResponseTask.Remove(request.RequestId, out _);
 
-            if (add)
+            if (isTimeout)
             {
                 return WebResponse.GetFailed(new System.Exception(
                     $"Timeout: {Options.StandartReceiveTimeout.TotalMilliseconds} ms."), request.RequestId);
             }
 
-            if (_WebResponse == null)
+            if (webResponse == null)
             {
                 Exception ex = new Exception("WebResponse is null");
                 Logger.LogError(ex, "SendRequestInternalAsync Fail: " + ex.Message);
                 return WebResponse.GetFailed(ex, request.RequestId);
             }
-            if (_WebResponse.Data == null)
+            if (webResponse.Data == null)
             {
                 Exception e = new Exception("WebResponse has no data");
                 Logger.LogError(e, "SendRequestInternalAsync Fail: " + e.Message );
                 return WebResponse.GetFailed(e, request.RequestId);
             }
 
-            if (_WebResponse.Data.Length == 0)
+            if (webResponse.Data.Length == 0)
             {
                 Exception e = new Exception("WebResponse has no data");
                 Logger.LogError(e, "SendRequestInternalAsync Fail: " + e.Message);
                 return WebResponse.GetFailed(e, request.RequestId);
             }
 
-            return _WebResponse;
+            return webResponse;
         }
         public async Task<WebResponse> SendRequestInternalAsync(WebRequest request, IPEndPoint EndPointTo, TimeSpan timeSpan, bool SinglePacket)
         {
@@ -1628,7 +1622,7 @@ namespace Snitch.Server
                 
 
             TaskCompletionSource<byte[]> tcs = new TaskCompletionSource<byte[]>();
-            Task<byte[]> Task1 = tcs.Task;
+            Task<byte[]> responseTask = tcs.Task;
             DictionaryResponseTask.TryAdd(request.RequestId, tcs);
             
 
@@ -1668,52 +1662,52 @@ namespace Snitch.Server
             }
 
 
-            bool add = !(await Task.WhenAny(Task1, Task.Delay(timeSpan)) == Task1);
+            bool isTimeout = !(await Task.WhenAny(responseTask, Task.Delay(timeSpan)) == responseTask);
 
-            WebResponse _WebResponse = null;
-            if (!add)
+            WebResponse webResponse = null;
+            if (!isTimeout)
             {
-                _WebResponse = new WebResponse(Task1.Result);
+                webResponse = new WebResponse(responseTask.Result);
 
             }
 
 
             DictionaryResponseTask.Remove(request.RequestId, out _);
 
-            if (add)
+            if (isTimeout)
             {
                 return WebResponse.GetFailed(new System.Exception(
                     $"Timeout: {timeSpan.TotalMilliseconds} ms."), request.RequestId);
             }
 
-            if (_WebResponse == null)
+            if (webResponse == null)
             {
                 Exception ex = new Exception("WebResponse is null");
                 Logger.LogError(ex, "SendRequestInternalAsync Fail: " + ex.Message);
                 return WebResponse.GetFailed(ex, request.RequestId);
             }
-            if (_WebResponse.Data == null)
+            if (webResponse.Data == null)
             {
                 Exception e = new Exception("WebResponse has no data");
                 Logger.LogError(e, "SendRequestInternalAsync Fail: " + e.Message);
                 return WebResponse.GetFailed(e, request.RequestId);
             }
 
-            if (_WebResponse.Data.Length == 0)
+            if (webResponse.Data.Length == 0)
             {
                 Exception e = new Exception("WebResponse has no data");
                 Logger.LogError(e, "SendRequestInternalAsync Fail: " + e.Message);
                 return WebResponse.GetFailed(e, request.RequestId);
             }
 
-            return _WebResponse;
+            return webResponse;
         }
 
         public async Task LogisticRequest(WebRequest request, IPEndPoint EndPointTo)
         {
             try
             {
-                if (request.Data != null && request.Data.Length + 5 + 23 >= CurrentMTU - 1)
+                if (request.Data != null && request.Data.Length + MinPacketSize + MinRequestSize >= CurrentMTU - 1)
                 {
 
                     WebPacket webPacket = new WebPacket
@@ -1810,7 +1804,7 @@ namespace Snitch.Server
         private async Task RefrainTraficSend()
         {
 
-            var current = (uint)0;
+            uint current = 0;
 
             WebTruck nTruck;
             while (RefrainServer)
@@ -1848,7 +1842,7 @@ namespace Snitch.Server
         private async Task RefrainSend()
         {
 
-            var current = (uint)0;
+            uint current = 0;
 
             WebTruck nTruck;
             while (RefrainServer)
@@ -1857,12 +1851,10 @@ namespace Snitch.Server
                 {
                     if (SendDictionary.TryGetValue(current, out nTruck))
                     {
-                        var current2 = current;
-                        
                         if (!nTruck.ClearAfterFail)
-                            await SendPacket(current2, nTruck);
+                            await SendPacket(current, nTruck);
                         else
-                            await SendPacketF(current2, nTruck);
+                            await SendPacketF(current, nTruck);
 
                         current++;
                     }
