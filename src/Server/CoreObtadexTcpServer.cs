@@ -87,9 +87,9 @@ public abstract class CoreObtadexTcpServer
 
     public DateTime LastPingTime { get; private protected set; }
 
-    public event WorkSpaceEventler OnWorkSpaceAsync;
-    public event ConnectedEventler OnConnectedAsync;
-    public event DisconnectedEventler OnDisconnectedAsync;
+    public event WorkSpaceEventHandler OnWorkSpaceAsync;
+    public event ConnectedEventHandler OnConnectedAsync;
+    public event DisconnectedEventHandler OnDisconnectedAsync;
     public IWebObtadexServerOptions Options { get; set; }
     public bool IsStarted { get; private protected set; }
     public int Port { get; private protected set; }

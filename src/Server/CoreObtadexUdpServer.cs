@@ -194,17 +194,17 @@ namespace Snitch.Server
         {
         }
         #region GlobalEvents
-        public event WorkSpaceEventler? OnWorkSpaceAsync;
+        public event WorkSpaceEventHandler? OnWorkSpaceAsync;
 
         /// <summary>
         /// Event that is being invoked when client connected
         /// </summary>
-        public event ConnectedEventler? OnConnectedAsync;
+        public event ConnectedEventHandler? OnConnectedAsync;
 
         /// <summary>
         /// Event that is being invoked when client disconnected
         /// </summary>
-        public event DisconnectedEventler? OnDisconnectedAsync;
+        public event DisconnectedEventHandler? OnDisconnectedAsync;
 
         #endregion
 

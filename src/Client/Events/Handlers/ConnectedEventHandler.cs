@@ -5,5 +5,5 @@ namespace Snitch.Client.Events.Handlers
     /// <summary>
     /// Raised by a peer's ping loop when the link comes up (only on the change). Awaited by the raiser.
     /// </summary>
-    public delegate Task ConnectedEventler(object sender, ConnectedEventArgs args);
+    public delegate Task ConnectedEventHandler(object sender, ConnectedEventArgs args);
 }

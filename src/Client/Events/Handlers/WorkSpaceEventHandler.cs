@@ -5,5 +5,5 @@ namespace Snitch.Client.Events.Handlers
     /// <summary>
     /// The peers' work space event; nothing raises it yet.
     /// </summary>
-    public delegate Task WorkSpaceEventler(object sender, WorkSpaceEventArgs args);
+    public delegate Task WorkSpaceEventHandler(object sender, WorkSpaceEventArgs args);
 }
