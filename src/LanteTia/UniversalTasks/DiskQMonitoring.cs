@@ -98,21 +98,21 @@ namespace LanteTia.UniversalTasks
         {
             try
             {
-                ManagementObjectSearcher mdr = new ManagementObjectSearcher("select * from Win32_PerfFormattedData_PerfDisk_PhysicalDisk");
-                var Nn = mdr.Get().Cast<ManagementObject>().Select(mo => new
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_PerfFormattedData_PerfDisk_PhysicalDisk");
+                var disks = searcher.Get().Cast<ManagementObject>().Select(mo => new
                 {
                     Name = mo["Name"],
                     QueueLength = mo["CurrentDiskQueueLength"],
                 }).ToList();
-                for (int i = 0; i < Nn.Count; i++)
+                for (int i = 0; i < disks.Count; i++)
                 {
-                    Name.Add(Convert.ToString(Nn[i].Name));
+                    Name.Add(Convert.ToString(disks[i].Name));
                     list.Add(new List<DiskQInfo> { });
                 }
 
                 // Count is set only after both lists are filled, so on an exception it keeps its
                 // previous value (0 on first use).
-                Count = Nn.Count;
+                Count = disks.Count;
             }
             catch { }
 
@@ -125,7 +125,7 @@ namespace LanteTia.UniversalTasks
         {
             for (int i = 0; i < DiskN.Count; i++)
             {
-                var a = getCurrentDiskQueueLength(DiskN[i]);
+                var sample = getCurrentDiskQueueLength(DiskN[i]);
 
                 double CDiskQ_Avr = 0;
                 double CDiskT_Avr = 0;
@@ -133,7 +133,7 @@ namespace LanteTia.UniversalTasks
                 double CDiskWrite_Avr = 0;
                 double CDiskSplit_Avr = 0;
 
-                SDisk[i].Add(a);
+                SDisk[i].Add(sample);
                 // Caps the history at 300 samples; at the one-second loop in Monitor that is about
                 // the last five minutes.
                 if (SDisk[i].Count > 300) SDisk[i].RemoveAt(0);
@@ -159,11 +159,11 @@ namespace LanteTia.UniversalTasks
                 diskQM[i] = new DiskQInfo
                 {
                     letter = DiskN[i],
-                    CurrentDiskQ = a.CurrentDiskQ,
-                    CurrentDiskRead = a.CurrentDiskRead,
-                    CurrentDiskSplitIO = a.CurrentDiskSplitIO,
-                    CurrentDiskTime = a.CurrentDiskTime,
-                    CurrentDiskWrite = a.CurrentDiskWrite,
+                    CurrentDiskQ = sample.CurrentDiskQ,
+                    CurrentDiskRead = sample.CurrentDiskRead,
+                    CurrentDiskSplitIO = sample.CurrentDiskSplitIO,
+                    CurrentDiskTime = sample.CurrentDiskTime,
+                    CurrentDiskWrite = sample.CurrentDiskWrite,
                     AverageDiskQ = A_CDiskQ,
                     AverageDiskTime = A_CDiskT,
                     AverageDiskRead = A_CDiskRead,
@@ -181,7 +181,7 @@ namespace LanteTia.UniversalTasks
         /// </summary>
         public DiskQInfo getCurrentDiskQueueLength(String Name)
         {
-            DiskQInfo a = new DiskQInfo(Name);
+            DiskQInfo sample = new DiskQInfo(Name);
             PerformanceCounter diskQ = new PerformanceCounter("PhysicalDisk", "Current Disk Queue Length", Name);
             PerformanceCounter diskT = new PerformanceCounter("PhysicalDisk", "% Disk Time", Name);
             PerformanceCounter diskRead = new PerformanceCounter("PhysicalDisk", "Disk Read Bytes/sec", Name);
@@ -189,33 +189,33 @@ namespace LanteTia.UniversalTasks
             PerformanceCounter diskSplitIO = new PerformanceCounter("PhysicalDisk", "Split IO/sec", Name);
 
             // Queue length is an instantaneous counter, so a single read is enough.
-            a.CurrentDiskQ = Math.Round(diskQ.NextValue(), 2);
+            sample.CurrentDiskQ = Math.Round(diskQ.NextValue(), 2);
 
             for (var i = 0; i < 4; i++)
             {
-                a.CurrentDiskTime = Math.Round(diskT.NextValue(), 2);
-                if (a.CurrentDiskTime != 0) break;
+                sample.CurrentDiskTime = Math.Round(diskT.NextValue(), 2);
+                if (sample.CurrentDiskTime != 0) break;
             }
 
             for (var i = 0; i < 4; i++)
             {
-                a.CurrentDiskRead = Math.Round(diskRead.NextValue(), 2);
-                if (a.CurrentDiskRead != 0) break;
+                sample.CurrentDiskRead = Math.Round(diskRead.NextValue(), 2);
+                if (sample.CurrentDiskRead != 0) break;
             }
 
             for (var i = 0; i < 4; i++)
             {
-                a.CurrentDiskWrite = Math.Round(diskWrite.NextValue(), 2);
-                if (a.CurrentDiskWrite != 0) break;
+                sample.CurrentDiskWrite = Math.Round(diskWrite.NextValue(), 2);
+                if (sample.CurrentDiskWrite != 0) break;
             }
 
             for (var i = 0; i < 4; i++)
             {
-                a.CurrentDiskSplitIO = Math.Round(diskSplitIO.NextValue(), 2);
-                if (a.CurrentDiskSplitIO != 0) break;
+                sample.CurrentDiskSplitIO = Math.Round(diskSplitIO.NextValue(), 2);
+                if (sample.CurrentDiskSplitIO != 0) break;
             }
 
-            return a;
+            return sample;
         }
 
         /// <summary>
