@@ -56,10 +56,10 @@ namespace LanteTia.UniversalTasks
 
             using ManagementObjectCollection ramresults = ramdata.Get();
             // Win32_OperatingSystem returns one row, so the last assignment is the only one.
-            foreach (ManagementObject RamTotalKB in ramresults)
+            foreach (ManagementObject ramResult in ramresults)
             {
-                total = Convert.ToUInt64(RamTotalKB["TotalVisibleMemorySize"]);
-                free = Convert.ToUInt64(RamTotalKB["FreePhysicalMemory"]);
+                total = Convert.ToUInt64(ramResult["TotalVisibleMemorySize"]);
+                free = Convert.ToUInt64(ramResult["FreePhysicalMemory"]);
                 used = (total - free);
             }
 
