@@ -63,9 +63,9 @@ namespace LanteTia.UniversalTasks
                return monitoringInformationModel;
             }
 
-            VPNModel vPNModel = JsonSerializer.Deserialize<VPNModel>(Additional);
+            VPNModel vpnModel = JsonSerializer.Deserialize<VPNModel>(Additional);
             // Must run before VpnStrategy is read below.
-            vPNModel.SetStrategy();
+            vpnModel.SetStrategy();
  
             using RasPhoneBook rasPhoneBook = new RasPhoneBook();
 
@@ -73,70 +73,70 @@ namespace LanteTia.UniversalTasks
 
             // Stays true only if no entry with the same name exists, and that is when a new entry
             // is created.
-            bool updated = true;
+            bool notFound = true;
 
             foreach (RasEntry RasConnection in rasPhoneBook.Entries)
             {
-                if (RasConnection.Name == vPNModel.Name)
+                if (RasConnection.Name == vpnModel.Name)
                 {
-                    updated = false;
-                    RasConnection.VpnStrategy = vPNModel.VpnStrategy;
-                    RasConnection.Options.RequirePap = vPNModel.RequirePap;
-                    RasConnection.Options.RequireMSChap = vPNModel.RequireMSChap;
+                    notFound = false;
+                    RasConnection.VpnStrategy = vpnModel.VpnStrategy;
+                    RasConnection.Options.RequirePap = vpnModel.RequirePap;
+                    RasConnection.Options.RequireMSChap = vpnModel.RequireMSChap;
                     // CHAP and Win95 MS-CHAP both follow RequireMSChap; the model has no separate
                     // fields for them.
-                    RasConnection.Options.RequireChap = vPNModel.RequireMSChap ;
-                    RasConnection.Options.RequireWin95MSChap = vPNModel.RequireMSChap;
-                    RasConnection.Options.RequireMSChap2 = vPNModel.RequireMSChap2;
-                    RasConnection.Options.CacheCredentials = vPNModel.CacheCredentials;
-                    RasConnection.Options.UsePreSharedKey = vPNModel.UsePreSharedKey;
-                    RasConnection.Options.UseLogOnCredentials = vPNModel.UseLogOnCredentials;
-                    RasConnection.UpdateCredentials(RasPreSharedKey.Client, vPNModel.preSharedKey);
-                    RasConnection.PhoneNumber = vPNModel.IP;
+                    RasConnection.Options.RequireChap = vpnModel.RequireMSChap ;
+                    RasConnection.Options.RequireWin95MSChap = vpnModel.RequireMSChap;
+                    RasConnection.Options.RequireMSChap2 = vpnModel.RequireMSChap2;
+                    RasConnection.Options.CacheCredentials = vpnModel.CacheCredentials;
+                    RasConnection.Options.UsePreSharedKey = vpnModel.UsePreSharedKey;
+                    RasConnection.Options.UseLogOnCredentials = vpnModel.UseLogOnCredentials;
+                    RasConnection.UpdateCredentials(RasPreSharedKey.Client, vpnModel.preSharedKey);
+                    RasConnection.PhoneNumber = vpnModel.IP;
                     RasConnection.EncryptionType = RasEncryptionType.Optional;
-                    RasConnection.Options.RemoteDefaultGateway = vPNModel.RemoteDefaultGateway;
-                    RasConnection.NetworkProtocols.IPv6 = vPNModel.IPv6;
+                    RasConnection.Options.RemoteDefaultGateway = vpnModel.RemoteDefaultGateway;
+                    RasConnection.NetworkProtocols.IPv6 = vpnModel.IPv6;
                     // The second argument stores the credentials for all users of the entry.
-                    RasConnection.UpdateCredentials(new NetworkCredential(vPNModel.UserName, vPNModel.Password), true);
+                    RasConnection.UpdateCredentials(new NetworkCredential(vpnModel.UserName, vpnModel.Password), true);
                     RasConnection.Update();
 
                     taskResponse = new TaskResponse
                     {
-                        Response = $"VPN tunnel {vPNModel.Name} was modified"
+                        Response = $"VPN tunnel {vpnModel.Name} was modified"
                     };
                 }
             }
 
-            if (updated)
+            if (notFound)
             {
                 // The entry is added to the phone book before its options are set, and Update then
                 // saves those options.
-                RasEntry entry = RasEntry.CreateVpnEntry(vPNModel.Name, vPNModel.IP, vPNModel.VpnStrategy, RasDevice.Create(vPNModel.Name, RasDeviceType.Vpn), false);
+                RasEntry entry = RasEntry.CreateVpnEntry(vpnModel.Name, vpnModel.IP, vpnModel.VpnStrategy, RasDevice.Create(vpnModel.Name, RasDeviceType.Vpn), false);
 
                 rasPhoneBook.Entries.Add(entry);
 
-                entry.Options.RequirePap = vPNModel.RequirePap;
-                entry.Options.RequireMSChap = vPNModel.RequireMSChap;
-                entry.PhoneNumber = vPNModel.IP;
-                entry.Options.RequireWin95MSChap = vPNModel.RequireMSChap;
-                entry.Options.RequireChap = vPNModel.RequireMSChap;
-                entry.Options.RequireMSChap2 = vPNModel.RequireMSChap2;
-                entry.Options.CacheCredentials = vPNModel.CacheCredentials;
-                entry.Options.UsePreSharedKey = vPNModel.UsePreSharedKey;
-                entry.Options.UseLogOnCredentials = vPNModel.UseLogOnCredentials;
-                if (vPNModel.VpnStrategy == RasVpnStrategy.L2tpOnly)
+                entry.Options.RequirePap = vpnModel.RequirePap;
+                entry.Options.RequireMSChap = vpnModel.RequireMSChap;
+                entry.PhoneNumber = vpnModel.IP;
+                entry.Options.RequireWin95MSChap = vpnModel.RequireMSChap;
+                entry.Options.RequireChap = vpnModel.RequireMSChap;
+                entry.Options.RequireMSChap2 = vpnModel.RequireMSChap2;
+                entry.Options.CacheCredentials = vpnModel.CacheCredentials;
+                entry.Options.UsePreSharedKey = vpnModel.UsePreSharedKey;
+                entry.Options.UseLogOnCredentials = vpnModel.UseLogOnCredentials;
+                if (vpnModel.VpnStrategy == RasVpnStrategy.L2tpOnly)
                 {
                     entry.EncryptionType = RasEncryptionType.Optional;
                 }
                 entry.EncryptionType = RasEncryptionType.Optional;
-                entry.Options.RemoteDefaultGateway = vPNModel.RemoteDefaultGateway;
-                entry.NetworkProtocols.IPv6 = vPNModel.IPv6;
-                entry.UpdateCredentials(RasPreSharedKey.Client, vPNModel.preSharedKey);
+                entry.Options.RemoteDefaultGateway = vpnModel.RemoteDefaultGateway;
+                entry.NetworkProtocols.IPv6 = vpnModel.IPv6;
+                entry.UpdateCredentials(RasPreSharedKey.Client, vpnModel.preSharedKey);
                 entry.Update();
 
                 taskResponse = new TaskResponse
                 {
-                    Response = $"VPN tunnel {vPNModel.Name} was created"
+                    Response = $"VPN tunnel {vpnModel.Name} was created"
                 };
 
             }
