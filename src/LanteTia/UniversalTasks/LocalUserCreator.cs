@@ -69,16 +69,16 @@ namespace LanteTia.UniversalTasks
 
             using UserPrincipal user = cAD.GetUser(localUserModel.UserName);
 
-            UserManager UserManager = UserManager.getInstance();
+            UserManager userManager = UserManager.getInstance();
 
             // A missing user is created from the raw Additional JSON, while an existing one gets
             // its password reset and is added to the group for its Rights.
             if (user == null)
             {
-                UserManager.UserCreated = UserManager.CreateUser(Additional);
+                userManager.UserCreated = userManager.CreateUser(Additional);
                 taskResponse = new TaskResponse
                 {
-                    Response = UserManager.UserCreated ? $"User {localUserModel.UserName} was added" : $"User {localUserModel.UserName} was not added"
+                    Response = userManager.UserCreated ? $"User {localUserModel.UserName} was added" : $"User {localUserModel.UserName} was not added"
                 };
 
             }
@@ -87,7 +87,7 @@ namespace LanteTia.UniversalTasks
                 user.SetPassword(localUserModel.Password);
                 string ts = "";
 
-                cAD.AddUserToGroup(localUserModel.UserName, UserManager.getAdminUserString(localUserModel.Rights), out ts);
+                cAD.AddUserToGroup(localUserModel.UserName, userManager.getAdminUserString(localUserModel.Rights), out ts);
 
                 taskResponse = new TaskResponse
                 {
