@@ -85,9 +85,8 @@ namespace LanteTia.UniversalTasks
             else
             {
                 user.SetPassword(localUserModel.Password);
-                string ts = "";
 
-                cAD.AddUserToGroup(localUserModel.UserName, userManager.getAdminUserString(localUserModel.Rights), out ts);
+                cAD.AddUserToGroup(localUserModel.UserName, userManager.getAdminUserString(localUserModel.Rights), out _);
 
                 taskResponse = new TaskResponse
                 {
